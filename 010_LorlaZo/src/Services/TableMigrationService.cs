@@ -1,0 +1,9 @@
+using System.Data.OleDb;
+
+namespace LorlaZo.Services {
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class TableMigrationService {
+    }
+}

@@ -1,0 +1,28 @@
+namespace DataSeeding.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.0")]
+    public sealed partial class FacilityModeRegistrationConfirmationExt : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(FacilityModeRegistrationConfirmationExt));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202007122206097_FacilityModeRegistrationConfirmationExt"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace DataSeeding.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
+    public sealed partial class QuickReportsCompatibility : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(QuickReportsCompatibility));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202105042300305_QuickReportsCompatibility"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
