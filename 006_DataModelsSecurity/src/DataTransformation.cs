@@ -12,7 +12,7 @@ namespace DataModels.Security
 {
     public class DataTransformation
     {
-        private static readonly byte[] KeyBytes = Hex.Decode("REPLACE_WITH_AES_256_KEY_HEX");
+        private static readonly byte[] KeyBytes = Hex.Decode("426bddd38f93148addc244bec14649ae4780c12feefab011b73faa6b804ab090");
 
         private static FipsAes.Key CreateKey() => 
             new FipsAes.Key(KeyBytes);
@@ -94,6 +94,22 @@ namespace DataModels.Security
             }
 
             return Hex.ToHexString(digestCal.GetResult().Collect());
+        }
+
+        public static byte[] SHA256(byte[] input)
+        {
+            if (input == null)
+                throw new ArgumentNullException(nameof(input));
+
+            var digest = CryptoServicesRegistrar.CreateService<IDigestFactory<FipsShs.Parameters>>(FipsShs.Sha256);
+            var digestCal = digest.CreateCalculator();
+
+            using (var outputStream = digestCal.Stream)
+            {
+                outputStream.Write(input, 0, input.Length);
+            }
+
+            return digestCal.GetResult().Collect();
         }
     }
 }

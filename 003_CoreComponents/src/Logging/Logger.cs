@@ -36,7 +36,19 @@ namespace CoreComponents.Logging
             Location = filepath;
         }
 
-        
+        /// <summary>
+        /// Logs into the folder logPath instead of the shared logs folder; without append, the
+        /// tag's file starts empty.
+        /// </summary>
+        public Logger(string logPath, string tag, bool append)
+        {
+            Tag = tag;
+            string filepath = Path.Combine(logPath, tag);
+            if (new FileInfo(filepath).Extension != ".log") filepath += ".log";
+            Location = filepath;
+            if (!append) ClearLogs(Location);
+        }
+
 
         public static void Log(string logFilename, string contents, LogType type, bool append)
         {
@@ -87,6 +99,7 @@ namespace CoreComponents.Logging
                 if (!directoryInfo.Exists)
                 {
                     directoryInfo.Create();
+                    directoryInfo.Refresh();
                     if (directoryInfo.Exists) Log(logFilename, contents, type, append);
                 }
             }
@@ -124,12 +137,15 @@ namespace CoreComponents.Logging
 
                         log = new Log();
                         // The type is matched by substring in this order, so any header that
-                        // matches none of these, including SUCCESS, FAILURE, NOTIFICATION and
-                        // FATAL, is read back as VERBOSE.
+                        // matches none of these is read back as VERBOSE.
                         if (s.Contains("DEBUG")) log.Type = LogType.DEBUG;
                         else if (s.Contains("ERROR")) log.Type = LogType.ERROR;
                         else if (s.Contains("INFO")) log.Type = LogType.INFO;
                         else if (s.Contains("WARNING")) log.Type = LogType.WARNING;
+                        else if (s.Contains("SUCCESS")) log.Type = LogType.SUCCESS;
+                        else if (s.Contains("FAILURE")) log.Type = LogType.FAILURE;
+                        else if (s.Contains("NOTIFICATION")) log.Type = LogType.NOTIFICATION;
+                        else if (s.Contains("FATAL")) log.Type = LogType.FATAL;
                         else log.Type = LogType.VERBOSE;
 
                         // Assumes the timestamp line follows the header directly; if it fails to
