@@ -45,6 +45,8 @@ class Program
       // A closing bracket in a name is doubled so the name stays inside its [ ] quotes, e.g. a]b
       // becomes [a]]b].
       string sql = "CREATE TABLE [" + tableName.Replace("]", "]]") + "] (";
+      // On a retry the table left by the failed attempt is dropped first, so CREATE TABLE runs again.
+      sql = "IF OBJECT_ID(@tableName) IS NOT NULL DROP TABLE [" + tableName.Replace("]", "]]") + "]; " + sql;
       bool first = true;
       foreach (DataRow col in schema.Rows)
       {
@@ -69,6 +71,7 @@ class Program
           {
             cmd.CommandText = sql;
             cmd.CommandTimeout = commandTimeOut;
+            cmd.Parameters.AddWithValue("@tableName", "[" + tableName.Replace("]", "]]") + "]");
             cmd.ExecuteNonQuery();
             log("Table schema created: " + tableName, false);
           }
