@@ -198,7 +198,7 @@ namespace DataModels
         /// </summary>
         /// <param name="plainText">the plaintext, 16 kb max</param>
         /// <returns>the ciphertext </returns>
-        private static string Encrypt(string plainText)
+        internal static string Encrypt(string plainText)
         {
             return Encrypt(plainText, DataTransformation.DEFAULT_KEY, false);
         }
@@ -256,7 +256,7 @@ namespace DataModels
         /// <param name="cipherText">the text envrypted </param>
         /// <returns>decrypted text</returns>
         [Obsolete]
-        private static string Decrypt(string cipherText)
+        internal static string Decrypt(string cipherText)
         {
             return Decrypt(cipherText, DataTransformation.DEFAULT_KEY, false);
         }

@@ -326,25 +326,24 @@ namespace DataModels.Models.Reporting
                 case "DAILY":
                     period.EndDate = startDate.AddMilliseconds(-1).AddDays(1);
                     break;
-                // The calendar types step back one day first and then add the span, giving an end
-                // date at midnight.
+                // The calendar types end one day before the next start, giving an end date at
+                // midnight.
                 case "WEEKLY":
                     period.EndDate = startDate.AddDays(-1).AddDays(7);
                     break;
                 case "MONTHLY":
-                    // Stepping back one day before AddMonths keeps month ends right despite day
-                    // clamping. For example, a start of 1 Feb 2017 gives 31 Jan plus one month,
-                    // which is 28 Feb 2017.
-                    period.EndDate = startDate.AddDays(-1).AddMonths(1);
+                    // Stepping back one day after AddMonths gives the last day of the month. For
+                    // example, a start of 1 Feb 2017 gives 1 Mar minus one day, which is 28 Feb 2017.
+                    period.EndDate = startDate.AddMonths(1).AddDays(-1);
                     break;
                 case "QUARTERLY":
-                    period.EndDate = startDate.AddDays(-1).AddMonths(3);
+                    period.EndDate = startDate.AddMonths(3).AddDays(-1);
                     break;
                 case "SIXMONTHLY":
-                    period.EndDate = startDate.AddDays(-1).AddMonths(6);
+                    period.EndDate = startDate.AddMonths(6).AddDays(-1);
                     break;
                 case "NINEMONTHLY":
-                    period.EndDate = startDate.AddDays(-1).AddMonths(9);
+                    period.EndDate = startDate.AddMonths(9).AddDays(-1);
                     break;
                 case "YEARLY":
                     period.EndDate = startDate.AddDays(-1).AddYears(1);

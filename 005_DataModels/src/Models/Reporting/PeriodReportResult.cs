@@ -1,13 +1,11 @@
 using DataModels.Models.Reporting;
 using DataModels.Models.Reporting.ETL;
 using DataModels.Models.Reporting.PMTCT_EID;
-using DataModels.Tools;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Reflection;
-using DataModels.Interfaces;
 
 namespace DataModels.Models.Reporting
 {
@@ -29,7 +27,7 @@ namespace DataModels.Models.Reporting
         {
             // Period is left out of every table; on reading, the period dates are worked out again
             // from PeriodName or the table name.
-            var props = obj.GetType().GetProperties().Where(a => a.Name != nameof(IQuickData.Period));
+            var props = obj.GetType().GetProperties().Where(a => a.Name != nameof(QuickCQIData.Period));
             foreach (var col in props)
             {
                 var type = col.PropertyType;
@@ -54,7 +52,6 @@ namespace DataModels.Models.Reporting
                 {
                     if (data == null)
                     {
-                        CreateTableColumnsBasedOnObjectProperts(dataTable, data);
                         continue;
                     }
                     CreateTableColumnsBasedOnObjectProperts(dataTable, data);
@@ -72,7 +69,7 @@ namespace DataModels.Models.Reporting
                     if (data == null)
                         continue;
                     var row = dataTable.NewRow();
-                    foreach (var prop in data.GetType().GetProperties().Where(a => a.Name != nameof(IQuickData.Period)))
+                    foreach (var prop in data.GetType().GetProperties().Where(a => a.Name != nameof(QuickCQIData.Period)))
                     {
                         var value = prop.GetValue(data);
                         // A null property is not written, so the cell stays DBNull and reads back
@@ -85,7 +82,7 @@ namespace DataModels.Models.Reporting
             else if (_obj != null)
             {
                 var row = dataTable.NewRow();
-                foreach (var prop in _obj.GetType().GetProperties().Where(a => a.Name != nameof(IQuickData.Period)))
+                foreach (var prop in _obj.GetType().GetProperties().Where(a => a.Name != nameof(QuickCQIData.Period)))
                 {
                     var value = prop.GetValue(_obj);
                     if (value != null)

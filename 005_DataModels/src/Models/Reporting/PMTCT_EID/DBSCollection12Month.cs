@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace DataModels.Models.Reporting.PMTCT_EID
+{
+    /// <summary>
+    /// HIV-exposed infants reaching 12 months in the period and when their DBS sample was collected.
+    /// </summary>
+    [DataContract]
+    public class DBSCollection12Month : BaseSyncModel
+    {
+        [DataMember] public int HEIReached12Months { get; set; }
+        [DataMember] public int CollectedLessThanOrExactly2MonthsOfAge { get; set; }
+        [DataMember] public int Collected2To12MonthsOfAge { get; set; }
+        [DataMember] public int NotCollected { get; set; }
+        [DataMember] public int DiedPriorToCollection { get; set; }
+    }
+}
