@@ -1,4 +1,3 @@
-using CoreComponents.Support_Classes;
 using System;
 using System.Collections.Generic;
 using System.Configuration.Install;
@@ -6,7 +5,6 @@ using System.IO;
 using System.Security;
 using System.ServiceProcess;
 using UIComponents.HelperClasses;
-using CoreComponents.Extensions_String;
 using CoreComponents;
 using CoreComponents.Models;
 using Analytics.Service;
@@ -43,6 +41,7 @@ namespace CompanionService
         static string resetFilename;
 
         private const string TEMP_FILES_INFO_FILENAME = "CompanionAppTempFiles.ini";
+        private const string INITIALIZATION_FILENAME = "Initialization.ini";
 
         const int CORE_ASSEMBLY_MAGIC_NUMBER = 14091992;
 
@@ -54,6 +53,7 @@ namespace CompanionService
 
             globalConfigurationsFolder = GetApplicationDirectory(CONFIG_FOLDER);
             logsFolder = GetApplicationDirectory(LOGS_FOLDER);
+            initializationFilename = Path.Combine(logsFolder, INITIALIZATION_FILENAME);
             dataFolder = GetApplicationDirectory(DATA_FOLDER);
 
             DeletePreviousTempFiles();

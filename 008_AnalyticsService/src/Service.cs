@@ -12,7 +12,6 @@ using UIComponents;
 using UIComponents.HelperClasses;
 using UIComponents.HelperClasses.UI_DACService_Interaction;
 using UIComponents.Models;
-using UIComponents.Models.Messaging;
 
 namespace Analytics.Service
 {

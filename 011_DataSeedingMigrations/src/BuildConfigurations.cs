@@ -40,6 +40,8 @@ namespace DataSeeding.Migrations
                         IsDefault = c.Boolean(nullable: false),
                         BuildResultArtifactsBasePath = c.String(maxLength: 4000),
                         CommandBuild = c.String(maxLength: 4000),
+                        PreBuildCommand = c.String(maxLength: 4000),
+                        PostBuildCommand = c.String(maxLength: 4000),
                         ApiLogDataGroup_ModifiedBy = c.String(maxLength: 3000),
                         ApiLogDataGroup_CreationUserName = c.String(nullable: false, maxLength: 250),
                     })

@@ -72,6 +72,9 @@ namespace DataSeeding.Migrations
                         JSONParameters = c.String(maxLength: 3000),
                         TaskResultJSONSummary = c.String(maxLength: 3000),
                         UniqueName = c.String(nullable: false, maxLength: 250),
+                        DateStarted = c.DateTime(nullable: false),
+                        DateCompleted = c.DateTime(nullable: false),
+                        Directives = c.String(maxLength: 3000),
                     })
                 .PrimaryKey(t => t.Id)
                 .ForeignKey("dbo.AspNetUsers", t => t.CreatedByUserId, cascadeDelete: true)

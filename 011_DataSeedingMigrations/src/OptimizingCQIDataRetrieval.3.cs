@@ -7,9 +7,9 @@ namespace DataSeeding.Migrations
     using System.Resources;
     
     [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
-    public sealed partial class OptimizingCQIDataRetrieval : DbMigration, IMigrationMetadata
+    public sealed partial class OptimizingCQIDataRetrieval2 : DbMigration, IMigrationMetadata
     {
-        private readonly ResourceManager Resources = new global::System.Resources.ResourceManager(typeof(OptimizingCQIDataRetrieval));
+        private readonly ResourceManager Resources = new global::System.Resources.ResourceManager(typeof(OptimizingCQIDataRetrieval2));
         
         string IMigrationMetadata.Id
         {

@@ -20,8 +20,9 @@ namespace DataSeeding.Migrations
                 c => new
                     {
                         Id = c.Int(nullable: false, identity: true),
-                        CreatedByUserId = c.Int(nullable: false),
+                        CreatedByUserId = c.String(nullable: false, maxLength: 128),
                         FileUrl = c.String(nullable: false, maxLength: 50),
+                        HFRCode = c.String(nullable: false, maxLength: 50),
                         PreviousVersionId = c.Int(),
                         DatasetTypeId = c.Int(nullable: false),
                         Comment = c.String(maxLength: 2000),
@@ -29,7 +30,7 @@ namespace DataSeeding.Migrations
                         Hash = c.String(maxLength: 2000),
                         XmlMetaUrl = c.String(nullable: false, maxLength: 128),
                         CreatedOn = c.DateTime(nullable: false),
-                        UpdatedByUserId = c.Int(nullable: false),
+                        UpdatedByUserId = c.String(nullable: false, maxLength: 128),
                         UpdatedOn = c.DateTime(),
                     })
                 .PrimaryKey(t => t.Id)
@@ -50,7 +51,7 @@ namespace DataSeeding.Migrations
                         Id = c.Int(nullable: false, identity: true),
                         Name = c.String(nullable: false, maxLength: 128),
                         Description = c.String(maxLength: 3000),
-                        FileUrlBase = c.String(nullable: false, maxLength: 250),
+                        FileUrlBase = c.String(maxLength: 250),
                     })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.Name, unique: true);

@@ -107,6 +107,7 @@ namespace JalvaLin.Services
                                     // The exception details are stored on the record before the
                                     // failure status is set, and the following SaveChanges
                                     // persists both.
+                                    submission = record;
                                     FinalizeFileProcessingFailure();
                                 }
 

@@ -45,7 +45,7 @@ namespace Analytics.Service.HelperClasses
                 return;
             }
 
-            if (result.Status == CoreComponents.Models.RequestStatus.Success)
+            if (result.Status == System.Net.WebExceptionStatus.Success)
             {
                 DateTime serverTime;
                 if (DateTime.TryParse(result.Body, out serverTime))

@@ -1,4 +1,4 @@
-using AutomaticReportManager;
+using static Analytics.Service.HelperClasses.AutomaticReportManager;
 using CoreComponents.Logging;
 using System;
 using System.Collections.Generic;

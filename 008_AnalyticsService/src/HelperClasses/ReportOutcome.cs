@@ -1,5 +1,3 @@
-using DataModels.Models.Upload;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using System.IO;
 using System.Net;
 using System.Timers;
 using UIComponents.HelperClasses;
-using DataModels.FileType;
+using static DataModels.FileType;
 using Newtonsoft.Json;
 using Analytics.Service.Models;
 
@@ -107,7 +107,7 @@ namespace Analytics.Service.HelperClasses
 
                 String contentType = JSONFormat.MimeType;
                 var result = ServerRequest.Post(serviceUrl, archiveBytes, ZipArchive.MimeType, contentType, false, headers);
-                if (result.Status == RequestResponseEnum.Success)
+                if (result.Status == WebExceptionStatus.Success)
                 {
                     // Both files are deleted only after success, so a failed upload keeps them for
                     // the next attempt.

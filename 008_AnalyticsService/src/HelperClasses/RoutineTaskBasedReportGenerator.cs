@@ -265,7 +265,7 @@ namespace Analytics.Service.HelperClasses
             {
               break;
             }
-            else if (container.State == ReportContainerState.NotRunning)
+            else if (container.State == ReportContainerState.Waiting)
             {
               container.Run();
               break;
@@ -342,7 +342,7 @@ namespace Analytics.Service.HelperClasses
         }
         else if (kvp.Key == typeof(CQIPeriodReport))
         {
-          Result.CQIDatas.AddRange(kvp.Value.Select(a => (QuickCQIData)a.GetReport()).ToList());
+          Result.CQIDatas.AddRange(kvp.Value.Select(a => (DataModels.Models.Reporting.QuickCQIData)a.GetReport()).ToList());
         }
         else if (kvp.Key == typeof(PMTCT_EIDReport))
         {

@@ -1,5 +1,3 @@
-using DataModels.Models.Upload;
-
 using System;
 
 namespace Analytics.Service.HelperClasses

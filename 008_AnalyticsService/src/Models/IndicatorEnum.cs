@@ -1,6 +1,5 @@
 using Analytics.Service.Models;
 using UIComponents;
-using UIComponents.Indicators;
 using UIComponents.Models;
 
 namespace Analytics.Service.Models

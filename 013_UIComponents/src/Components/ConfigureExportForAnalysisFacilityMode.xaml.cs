@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using CoreComponents.Models;
 
-using Synchronization = DataModels.Entities.Synchronization;
 
 namespace UIComponents.Components
 {

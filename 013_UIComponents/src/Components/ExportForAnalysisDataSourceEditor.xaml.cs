@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using CoreComponents;
 using CoreComponents.Support;
 using DataModels;
-using DataModels.BaseClasses;
 using UIComponents.HelperClasses;
 using UIComponents.Models;
 using UIComponents.Models.Configurations;
@@ -398,8 +397,8 @@ namespace UIComponents.Components
                         // Single is safe here because qualifiedFacilityNames and datasets are
                         // always appended together.
                         Dataset existingDataset = datasets.Where(d => d.QualifiedName == dataset.QualifiedName).Single();
-                        string msg = "Data File:\n'" + string.Empty + "'\n\nidentified as '" + dataset.QualifiedName
-                            + "'\n\ncontains the same site as the data file:\n'" + string.Empty
+                        string msg = "Data File:\n'" + filename + "'\n\nidentified as '" + dataset.QualifiedName
+                            + "'\n\ncontains the same site as the data file:\n'" + existingDataset.Name
                             + "'\n\nwhich is also identified as '" + existingDataset.QualifiedName
                             + ".\n\nDuplicate data files are not allowed, so one must be removed in the search directory before continuing";
                         throw new DuplicateNameException(msg);

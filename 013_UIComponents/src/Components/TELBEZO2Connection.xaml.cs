@@ -46,6 +46,7 @@ namespace UIComponents.Components
         private List<string> pendingReports = new List<string>();
         private void GetPendingFacilitiesToReport()
         {
+            this.pendingReports.Clear();
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             string existingRequestsFolder = System.IO.Path.Combine(appData, Publisher, "DAC", ReportGenerationRequestFolder);
 
@@ -98,9 +99,7 @@ namespace UIComponents.Components
                 if (selected != null) selectedFacilities.Add(selected);
             }
             bool doContinue = true; string message = string.Empty;
-            // pendingReports is only ever appended to, never cleared. Each click rescans the
-            // folder and adds every request file again, so entries repeat and stay after their
-            // file is gone.
+            // Each click rescans the folder, so pendingReports holds the request files there now.
             this.GetPendingFacilitiesToReport();
             if (this.pendingReports.Count() > 0)
             {
@@ -190,7 +189,7 @@ namespace UIComponents.Components
             }
         }
 
-        private void addFacilityTokens(List<FacilityTELBEZO2Token> facilities)
+        internal void addFacilityTokens(List<FacilityTELBEZO2Token> facilities)
         {
             string publisher = Publisher;
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);

@@ -83,6 +83,8 @@ namespace UIComponents.HelperClasses
         private string filename;
         private bool ascendingOrder;
         private string criteria;
+        private bool clearLocalQueriesOnFailure;
+        private bool useForce;
 
         static AnalyticsFileManager()
         {
@@ -103,6 +105,17 @@ namespace UIComponents.HelperClasses
             this.ascendingOrder = ascendingOrder;
             this.criteria = criteria;
             this.PrepareTargetFilename(deleteExisting);
+        }
+
+        /// <summary>
+        /// For Update(): with clearLocalQueriesOnFailure a failed refresh removes the local
+        /// workbook (the next read starts again from the embedded one); with useForeCe the refresh
+        /// runs even while another instance is refreshing.
+        /// </summary>
+        public AnalyticsFileManager(string remoteServer, string targetPlatform, bool clearLocalQueriesOnFailure, bool useForeCe) : this(remoteServer, targetPlatform)
+        {
+            this.clearLocalQueriesOnFailure = clearLocalQueriesOnFailure;
+            this.useForce = useForeCe;
         }
 
         private void PrepareTargetFilename(bool deleteExisting = false)
@@ -183,7 +196,7 @@ namespace UIComponents.HelperClasses
             // _isUpdating is static, so while one refresh runs, Update() on every other instance
             // returns at once and does nothing. No exception leaves this method: the catch below
             // discards it, and the finally always clears the flag.
-            if (_isUpdating) return;
+            if (_isUpdating && !useForce) return;
             try
             {
                 _isUpdating = true;
@@ -211,6 +224,12 @@ namespace UIComponents.HelperClasses
             }
             catch
             {
+                if (clearLocalQueriesOnFailure)
+                {
+                    excelPackage?.Dispose();
+                    excelPackage = null;
+                    File.Delete(filename);
+                }
             }
             finally
             {
@@ -232,9 +251,8 @@ namespace UIComponents.HelperClasses
                 excelPackage = null;
             }
 
-            ReadQueryCategoriesFromFile();
             ReadQueriesFromFile();
-            ReadQueryParametersFromFile();
+            ReadQueryCategoriesFromFile();
             ReadQueryParameterDisplayOptionsFromFile();
             ReadGeneralSettingsFromFile();
             ReadMSDSuppliesFromFile();
@@ -254,7 +272,7 @@ namespace UIComponents.HelperClasses
         {
             get
             {
-                var version = Assembly.GetEntryAssembly().GetName().Version;
+                var version = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
                 var _version = string.Format("{0}.{1}.{2}.{3}", version.Major, version.Minor, version.Build, version.Revision);
                 return _version;
             }
@@ -789,7 +807,7 @@ namespace UIComponents.HelperClasses
                         Id = id,
                         Name = worksheet.Cells[_row, nameRow].Value as string,
                         Description = worksheet.Cells[_row, descriptionRow].Value as string,
-                        Definition = worksheet.Cells[_row, definitionRow].Value as string,
+                        Definition_SHA512 = worksheet.Cells[_row, definitionRow].Value as string,
                         LinkageName = worksheet.Cells[_row, linkageRow].Value as string,
                         HasAssociatedQuery = worksheet.Cells[_row, hasAssociatedQueryRow].Value != null && bool.Parse(worksheet.Cells[_row, hasAssociatedQueryRow].Value.ToString()),
                         QueryGroupId = worksheet.Cells[_row, queryGroupIdRow].Value == null ? (Nullable<int>)null : int.Parse(worksheet.Cells[_row, queryGroupIdRow].Value.ToString()),
@@ -1497,7 +1515,7 @@ namespace UIComponents.HelperClasses
                     queryWorksheet.Cells[i + 2, 1].Value = query.Id;
                     queryWorksheet.Cells[i + 2, 2].Value = query.Name;
                     queryWorksheet.Cells[i + 2, 3].Value = query.Description;
-                    queryWorksheet.Cells[i + 2, 4].Value = query.Definition;
+                    queryWorksheet.Cells[i + 2, 4].Value = query.Definition_SHA512;
                     queryWorksheet.Cells[i + 2, 5].Value = query.LinkageName;
                     queryWorksheet.Cells[i + 2, 6].Value = query.HasAssociatedQuery;
                     queryWorksheet.Cells[i + 2, 7].Value = query.QueryGroupId;

@@ -1,3 +1,4 @@
+using CoreComponents.Models;
 using DataModels.Security;
 using System;
 using System.Collections.Generic;
@@ -21,9 +22,10 @@ namespace UIComponents.HelperClasses
         {
         }
 
-        public static void InitilizeCache()
+        public static GlobalConfigurations InitilizeCache()
         {
             dataStore = new Dictionary<string, object>();
+            return GlobalConfigurations.Default;
         }
 
         public void Insert(string key, object _value)

@@ -4,11 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using UIComponents.CoreClasses;
 using UIComponents.HelperClasses.CQI;
 using UIComponents.Properties;
 using System.Data.Entity;
-using static UIComponents.HelperClasses.CQI.CQIClass;
 using static UIComponents.Properties.Resource1;
 
 namespace UIComponents.HelperClasses

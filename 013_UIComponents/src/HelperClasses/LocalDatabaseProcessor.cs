@@ -14,6 +14,7 @@ using DataModels.Databases;
 using DataModels.Models.Reporting;
 using DataSeeding.Migrations;
 using Newtonsoft.Json;
+using QuickCQIData = DataModels.Models.Reporting.QuickCQIData;
 
 namespace UIComponents.HelperClasses
 {

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Data;
 using UIComponents.Models;
 using System.ComponentModel;
-using DataModels.Util;
 
 namespace UIComponents.HelperClasses
 {

@@ -273,11 +273,8 @@ namespace UIComponents.HelperClasses
             var dbConnection = GetLocalDatabaseConnectionString(dataset);
             using (var db = new DACDbContext(dbConnection))
             {
-                // Looked up once and then cached on this instance for all later runs and datasets.
-                if (targetFacility == null)
-                {
-                    targetFacility = GenericTools.GetFacility(db, dataset);
-                }
+                // Looked up for each dataset: every dataset has its own facility.
+                targetFacility = GenericTools.GetFacility(db, dataset);
                 var pendingDatas = db.MonthlyExtractedDatas
                     .Where(r => r.Uploaded == false && r.HFRCode == targetFacility.FacilityNumber)
                     .OrderByDescending(r => r.Period.EndDate)
@@ -349,10 +346,7 @@ namespace UIComponents.HelperClasses
             string dbConnection = GetLocalDatabaseConnectionString(dataset);
             using (var db = new DACDbContext(dbConnection))
             {
-                if (targetFacility == null)
-                {
-                    targetFacility = GenericTools.GetFacility(db, dataset);
-                }
+                targetFacility = GenericTools.GetFacility(db, dataset);
                 if (targetPeriodType == null)
                 {
                     targetPeriodType = GenericTools.GetPeriodType(db, "MONTHLY");
@@ -429,6 +423,7 @@ namespace UIComponents.HelperClasses
             report.TX_NEW_M = facilityMonthlyData.TX_NEW_M;
             report.TX_NEW_F = facilityMonthlyData.TX_NEW_F;
             report.TX_NEW_PEDS = facilityMonthlyData.TX_NEW_PEDS;
+            report.REFILL = facilityMonthlyData.REFILL;
         }
         public byte[] GenerateMonthlyReport()
         {
@@ -756,7 +751,7 @@ namespace UIComponents.HelperClasses
             if (automationSection.LinkageCaseManagementInformation)
             {
                 int currentIndex = LINKAGE_CASE_MANAGEMENT_SECTION_INDEX;
-                excelSheet.Cells[rowIndex, currentIndex++].Value = targetData.LCM_A;
+                excelSheet.Cells[rowIndex, currentIndex++].Value = targetData.REFILL;
             }
             if (automationSection.ViralLoadInformation)
             {

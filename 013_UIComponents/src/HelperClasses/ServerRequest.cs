@@ -12,7 +12,6 @@ using Newtonsoft.Json;
 using DataModels;
 using DataModels.Models.Reporting;
 using UIComponents.Models;
-using UIComponents.Controls;
 using System.Windows;
 using UIComponents.HelperClasses;
 using System.Linq;
@@ -21,9 +20,7 @@ using DataModels.Models.Configurations;
 using System.ComponentModel;
 using System.Threading;
 using System.Data;
-using CoreComponents.Security;
 using DataModels.Models.Users;
-using DataModels.Models.Security;
 using DataModels.Models.Sync;
 using DataModels.Models.Users.AspNetMembership;
 

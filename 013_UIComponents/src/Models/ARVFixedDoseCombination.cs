@@ -1,5 +1,3 @@
-using CoreComponents.Database;
-
 namespace UIComponents.Models
 {
     /// <summary>

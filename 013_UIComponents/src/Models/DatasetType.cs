@@ -6,6 +6,7 @@ namespace UIComponents.Models
     public enum DatasetType
     {
         EXPORT_FOR_ANALYSIS_FOR_SQL_SERVER,
-        FACILITY_RAW_LINKED_DATASET_FROM_SQL_SERVER
+        FACILITY_RAW_LINKED_DATASET_FROM_SQL_SERVER,
+        NonFacilityMode
     }
 }

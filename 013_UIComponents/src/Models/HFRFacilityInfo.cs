@@ -48,12 +48,6 @@ namespace UIComponents.Models
         private static List<OperationStatus> operationStatuses = new List<OperationStatus>();
         private static List<Ownership> ownerships = new List<Ownership>();
         private static List<RegistrationStatus> registrationStatuses = new List<RegistrationStatus>();
-        static HFRFacilityInfo()
-        {
-            // EPPlus requires a license context to be set before any package is opened. The static
-            // constructor does this before the first member of this class is used.
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
-        }
 
         public string FacilityNumber { get; private set; }
 
@@ -124,6 +118,11 @@ namespace UIComponents.Models
                 return _Facilities;
             }
         }
+
+        /// <summary>
+        /// The facility list in use, including the facilities added to the working copy.
+        /// </summary>
+        public List<HFRFacilityInfo> UpdatedFacilityList { get { return Facilities; } }
 
         public static List<HFRFacilityInfo> SerializableFacilities
         {

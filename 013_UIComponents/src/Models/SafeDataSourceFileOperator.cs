@@ -102,9 +102,9 @@ namespace UIComponents.Models
                         {
                             throw new TimeoutException("Could not acquire process-level file lock.");
                         }
-                        // FileMode.Truncate requires the file to exist already, so this never
-                        // creates it. FileShare.None blocks other handles while it writes.
-                        using (var writeStream = new FileStream(filename, FileMode.Truncate, FileAccess.Write, FileShare.None))
+                        // FileMode.Create empties an existing file and creates a missing one.
+                        // FileShare.None blocks other handles while it writes.
+                        using (var writeStream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             using (StreamWriter streamWriter = new StreamWriter(writeStream))
                             {

@@ -3,8 +3,6 @@ namespace Analytics.Service.HelperClasses.Reports
     using CoreComponents.Logging;
     using DataModels.Databases;
     using DataModels.Models.Reporting;
-    using DataModels.Models.Reporting.PEPFAR;
-    using DataModels.Validation;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -1,4 +1,3 @@
-using DataModels.Validation;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -9,6 +9,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using UIComponents.HelperClasses.Migration;
 using UIComponents.Models;
 using UIComponents.Properties;
@@ -35,19 +36,28 @@ namespace UIComponents.HelperClasses.Analytics
         private bool _databasesDropped = false;
         private int _noOfFilesToConvert;
         private IHostWindow _hostWindow = null;
+        private Dispatcher _dispatcher = null;
         private static AnalyticsLocalDbConverterManager converterManager;
         private List<FacilityConverterRequest> _filesToConvert = new List<FacilityConverterRequest>();
         private List<FacilityConverterRequest> _filesConverted = new List<FacilityConverterRequest>();
+
+        /// <summary>
+        /// The requests still waiting for conversion, shown by the conversion progress list.
+        /// </summary>
+        public List<FacilityConverterRequest> FilesToConvertStatic => _filesToConvert;
+
+        public DataSetConversionModel DataSetConversionModel { get; } = new DataSetConversionModel();
 
         private void OnFilesProcessed()
         {
             FilesProcessed?.Invoke(this, EventArgs.Empty);
         }
 
-        private AnalyticsLocalDbConverterManager(IHostWindow hostWindow)
+        private AnalyticsLocalDbConverterManager(IHostWindow hostWindow, Dispatcher dispatcher = null)
         {
             logger = new Logger("AnalyticsLocalDbConverterManager");
             _hostWindow = hostWindow;
+            _dispatcher = dispatcher;
             backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += BackgroundWorker_DoWork;
             backgroundWorker.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
@@ -74,7 +84,7 @@ namespace UIComponents.HelperClasses.Analytics
                 FacilityConverterRequest facilityrequest = _filesToConvert.Where(a => a.FileLocation == fileCovnerted.FileLocation).First();
                 _filesToConvert.Remove(facilityrequest);
                 _filesConverted.Add(facilityrequest);
-                _hostWindow.UpdateDataBaseConversionStatus($"Converting Dataset.... {_filesConverted.Count} of {_noOfFilesToConvert} Converted");                
+                OnHostWindow(() => _hostWindow.UpdateDataBaseConversionStatus($"Converting Dataset.... {_filesConverted.Count} of {_noOfFilesToConvert} Converted"));                
                 // All files are done only when the converted count reaches the number queued;
                 // until then the next request starts, so only one conversion runs at a time.
                 if (_filesConverted.Count == _noOfFilesToConvert)
@@ -82,7 +92,7 @@ namespace UIComponents.HelperClasses.Analytics
                     // Runs on the completion handler's thread, so the caller waits 30 seconds
                     // before the finish status and event are raised.
                     Thread.Sleep(30000);
-                    _hostWindow.DataBaseConversionFinishedStatus();
+                    OnHostWindow(() => _hostWindow.DataBaseConversionFinishedStatus());
                     OnFilesProcessed();
                 }
                 else if(_filesToConvert.Count > 0)  //Do the next in the list
@@ -144,6 +154,41 @@ namespace UIComponents.HelperClasses.Analytics
         public static AnalyticsLocalDbConverterManager GetInstance()
         {            
             return converterManager;
+        }
+
+        /// <summary>
+        /// As GetInstance(hostWindow); the window is then updated through its dispatcher, since
+        /// the conversion reports from worker threads.
+        /// </summary>
+        public static AnalyticsLocalDbConverterManager GetInstance(IHostWindow hostWindow, Dispatcher dispatcher)
+        {
+            if (converterManager == null)
+            {
+                converterManager = new AnalyticsLocalDbConverterManager(hostWindow, dispatcher);
+            }
+            return converterManager;
+        }
+
+        private void OnHostWindow(Action action)
+        {
+            if (_dispatcher != null)
+                _dispatcher.Invoke(action);
+            else
+                action();
+        }
+
+        /// <summary>
+        /// Drops every request still waiting: their request files are deleted, so they are not
+        /// picked up again. The conversion under way finishes.
+        /// </summary>
+        public void CancelFileConversionOperation()
+        {
+            foreach (var request in _filesToConvert.Skip(1).ToList())
+            {
+                File.Delete(request.PhysicalFilePath);
+                _filesToConvert.Remove(request);
+            }
+            _noOfFilesToConvert = _filesConverted.Count + _filesToConvert.Count;
         }
 
         public void ProcessExistingRequests()
@@ -250,7 +295,7 @@ namespace UIComponents.HelperClasses.Analytics
             // meanwhile; status is refreshed every 5 seconds.
             while (!_databasesDropped)
             {
-                _hostWindow.UpdateDataBaseConversionStatus("Clearing databases");
+                OnHostWindow(() => _hostWindow.UpdateDataBaseConversionStatus("Clearing databases"));
                 Thread.Sleep(5000);
             }
         }
@@ -270,7 +315,7 @@ namespace UIComponents.HelperClasses.Analytics
                 // The total is fixed here and used as the target for the converted count in the
                 // progress message.
                 _noOfFilesToConvert = _filesToConvert.Count;
-                _hostWindow.UpdateDataBaseConversionStatus($"Converting {_noOfFilesToConvert} files");
+                OnHostWindow(() => _hostWindow.UpdateDataBaseConversionStatus($"Converting {_noOfFilesToConvert} files"));
                 if (_filesToConvert.Count > 0) //Do the next in the list
                     _databaseConverterBackGroundWorker.RunWorkerAsync(_filesToConvert[0]);
             }

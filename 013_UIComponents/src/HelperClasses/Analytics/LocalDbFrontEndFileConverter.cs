@@ -49,6 +49,7 @@ namespace UIComponents.HelperClasses.Analytics
                 FileConverted fileConverted = new FileConverted
                 {
                     MSAccessFilePath = request.FileLocation,
+                    FacilityName = request.FacilityName,
                     SQL_Server_ConnectionString = accessToLocalDBSqlServerDataBaseConverter.DestinationConnectionString
                 };
                 var responses = JsonConvert.SerializeObject(fileConverted);

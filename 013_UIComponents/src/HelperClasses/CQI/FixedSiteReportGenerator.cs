@@ -41,8 +41,7 @@ namespace UIComponents.HelperClasses.CQI
             var prePreviousResult = GenerateSitePerformanceReport(period.Id, hfrCode, -2);
 
             var report = new SitePerformanceReport(
-                itemsPerPage: 1, currentPeriodData: currentResult, previousPeriodData: previousResult,
-                previousPeriodData2: prePreviousResult, maxPages: 2
+                SitePerformanceReport.TYPE_SITE_REPORT, currentResult, previousResult, prePreviousResult
             );
 
             var contents = report.CreateSitePerformanceContents();

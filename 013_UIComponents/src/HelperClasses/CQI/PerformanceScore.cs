@@ -6,10 +6,10 @@ namespace UIComponents.HelperClasses.CQI
 {
     public class PerformanceScore
     {
-        public static readonly BaseColor RED = BaseColor.RED;
-        public static readonly BaseColor YELLOW = BaseColor.YELLOW;
-        public static readonly BaseColor GREEN = BaseColor.GREEN;
-        public static readonly BaseColor GRAY = BaseColor.LIGHT_GRAY;
+        public static readonly BaseColor RED = BaseColor.Red;
+        public static readonly BaseColor YELLOW = BaseColor.Yellow;
+        public static readonly BaseColor GREEN = BaseColor.Green;
+        public static readonly BaseColor GRAY = BaseColor.LightGray;
         private const int MIN_SCORE = 0;
         public const int MAX_SCORE_VISIT_DATA_QUALITY = 4;
         private const int MAX_SCORE_TX_CURR_DATA_QUALITY = 4;
@@ -45,7 +45,7 @@ namespace UIComponents.HelperClasses.CQI
             get
             {
                 BaseColor color = BackgroundColor ?? RED;
-                return Color.FromArgb(color.A, color.R, color.G, color.B);
+                return Color.FromArgb(color.ToArgb());
             }
         }
         public double? Ratio { get; private set; }
@@ -62,6 +62,7 @@ namespace UIComponents.HelperClasses.CQI
             this.Num = num;
             this.Denom = denom;
             this.PerformingArea = performingArea;
+            this.isApplicable = isApplicable;
             PreparePerformanceScore(isApplicable);
         }
 

@@ -107,7 +107,7 @@ namespace UIComponents.HelperClasses.CQI
             TaskResultsCQIData datum1,
             TaskResultsCQIData datum2,
             int spacing = 2,
-            float valueFontSize = TABLE_CONTENTS_FONT_SIZE) : this(reportType, null, null, null, spacing, valueFontSize)
+            float valueFontSize = TABLE_CONTENTS_FONT_SIZE) : this(reportType, (List<TaskResultsCQIData>)null, null, null, spacing, valueFontSize)
         {
             // The lists are wrapped by hand because the chained constructor saw nulls and left
             // them unset. The Excel methods read data0.
@@ -222,7 +222,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerValueFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
 
             Font versionTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            versionTextFont.Color = BaseColor.RED;
+            versionTextFont.Color = BaseColor.Red;
 
             // The version banner spans both columns with no border, so it reads as a title above
             // the grid.
@@ -351,7 +351,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerValueFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
 
             Font versionTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            versionTextFont.Color = BaseColor.RED;
+            versionTextFont.Color = BaseColor.Red;
 
             Phrase phrase = new Phrase("VERSION " + version, versionTextFont);
             PdfPCell cell = new PdfPCell(phrase)
@@ -439,7 +439,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerValueFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
 
             Font versionTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            versionTextFont.Color = BaseColor.RED;
+            versionTextFont.Color = BaseColor.Red;
 
             // Tier 5 counts, and tiers above 5, still go into total even though only tiers 1 to 4
             // get their own row. So "Facilities Reporting" can have a larger denominator than the
@@ -581,7 +581,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerValueFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
 
             Font versionTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            versionTextFont.Color = BaseColor.RED;
+            versionTextFont.Color = BaseColor.Red;
 
             int tier1 = 0, tier2 = 0, tier3 = 0, tier4 = 0, tier5 = 0, total = 0;
 
@@ -705,7 +705,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerValueFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
 
             Font versionTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            versionTextFont.Color = BaseColor.RED;
+            versionTextFont.Color = BaseColor.Red;
 
             int tier1 = 0, tier2 = 0, tier3 = 0, tier4 = 0, tier5 = 0, total = 0;
 
@@ -846,7 +846,7 @@ namespace UIComponents.HelperClasses.CQI
             Font headerLabelFont = FontFactory.GetFont(FontFactory.HELVETICA);
 
             Font valueTextFont = FontFactory.GetFont(FontFactory.HELVETICA_BOLD);
-            valueTextFont.Color = BaseColor.RED;
+            valueTextFont.Color = BaseColor.Red;
 
             Phrase phrase = new Phrase(string.Format("Overall Score: {0:P0} ({1}/{2})",
                 data.Score, data.ScoreNum, data.ScoreDenom),
@@ -1251,7 +1251,7 @@ namespace UIComponents.HelperClasses.CQI
                     if (performanceScoring.Ratio.HasValue)
                     {
                         phrase.Add(new Chunk(string.Format("{0:P1}", performanceScoring.Ratio), valueFont));
-                        phrase.Add(Chunk.NEWLINE);
+                        phrase.Add(Chunk.Newline);
                         // A 4-point newline chunk adds a small gap between the percentage and the
                         // fraction, smaller than a full line.
                         Chunk spaceChunk = new Chunk(Environment.NewLine);
@@ -1306,7 +1306,7 @@ namespace UIComponents.HelperClasses.CQI
                     cell.VerticalAlignment = Element.ALIGN_MIDDLE;
                     if (!ps.isApplicable)
                     {
-                        cell.BackgroundColor = BaseColor.LIGHT_GRAY;
+                        cell.BackgroundColor = BaseColor.LightGray;
                     }
                     else
                     {
@@ -1328,7 +1328,7 @@ namespace UIComponents.HelperClasses.CQI
                     cell.SetLeading(detailsTable.DefaultCell.Leading, 1f);
                     cell.HorizontalAlignment = Element.ALIGN_CENTER;
                     cell.VerticalAlignment = Element.ALIGN_MIDDLE;
-                    cell.BackgroundColor = BaseColor.LIGHT_GRAY;
+                    cell.BackgroundColor = BaseColor.LightGray;
                     detailsTable.AddCell(cell);
                 }
             }

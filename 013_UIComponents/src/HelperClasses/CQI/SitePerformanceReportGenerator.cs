@@ -45,7 +45,7 @@ namespace UIComponents.HelperClasses.CQI
         public SitePerformanceReportGenerator(ReportType reportType, QuickCQIData datum0,
             QuickCQIData datum1, QuickCQIData datum2,
             int spacing = 2, float valueFontSize = 10)
-            : this(reportType, null, null, null, spacing, valueFontSize)
+            : this(reportType, (List<QuickCQIData>)null, null, null, spacing, valueFontSize)
         {
             dataQualityCalculator = new DataQualityCalculator();
             data0 = new List<QuickCQIData> { datum0 };
@@ -222,7 +222,7 @@ namespace UIComponents.HelperClasses.CQI
             var regularFont = FontFactory.GetFont("Helvetica");
             var largeFont = FontFactory.GetFont("Helvetica-Bold");
             var redBoldLabelFont = FontFactory.GetFont("Helvetica-Bold");
-            redBoldLabelFont.Color = BaseColor.RED;
+            redBoldLabelFont.Color = BaseColor.Red;
 
             Phrase phrase;
             PdfPCell cell;
@@ -340,7 +340,7 @@ namespace UIComponents.HelperClasses.CQI
             var regularFont = FontFactory.GetFont("Helvetica");
             var largeFont = FontFactory.GetFont("Helvetica-Bold");
             var redBoldLabelFont = FontFactory.GetFont("Helvetica-Bold");
-            redBoldLabelFont.Color = BaseColor.RED;
+            redBoldLabelFont.Color = BaseColor.Red;
 
             var uidTier1 = 0;
             var uidTier2 = 0;
@@ -472,7 +472,7 @@ namespace UIComponents.HelperClasses.CQI
             var regularFont = FontFactory.GetFont("Helvetica");
             var largeFont = FontFactory.GetFont("Helvetica-Bold");
             var redBoldLabelFont = FontFactory.GetFont("Helvetica-Bold");
-            redBoldLabelFont.Color = BaseColor.RED;
+            redBoldLabelFont.Color = BaseColor.Red;
 
             var uidTier1 = 0;
             var uidTier2 = 0;
@@ -602,7 +602,7 @@ namespace UIComponents.HelperClasses.CQI
             var regularFont = FontFactory.GetFont("Helvetica");
             var largeFont = FontFactory.GetFont("Helvetica-Bold");
             var redBoldLabelFont = FontFactory.GetFont("Helvetica-Bold");
-            redBoldLabelFont.Color = BaseColor.RED;
+            redBoldLabelFont.Color = BaseColor.Red;
 
             var uidTier1 = 0;
             var uidTier2 = 0;
@@ -726,7 +726,7 @@ namespace UIComponents.HelperClasses.CQI
 
             var regularFont = FontFactory.GetFont("Helvetica");
             var redLargeFont = FontFactory.GetFont("Helvetica-Bold");
-            redLargeFont.Color = BaseColor.RED;
+            redLargeFont.Color = BaseColor.Red;
 
             Phrase phrase;
             PdfPCell cell;
@@ -1089,7 +1089,7 @@ namespace UIComponents.HelperClasses.CQI
                     if (score.Ratio.HasValue)
                     {
                         phrase.Add(new Chunk(string.Format("{0:P1}", score.Ratio), valueFont));
-                        phrase.Add(Chunk.NEWLINE);
+                        phrase.Add(Chunk.Newline);
 
                         var pad = new Chunk(Environment.NewLine);
                         pad.Font.Size = 4;
@@ -1137,7 +1137,7 @@ namespace UIComponents.HelperClasses.CQI
 
                     if (!score.isApplicable)
                     {
-                        cell.BackgroundColor = BaseColor.LIGHT_GRAY;
+                        cell.BackgroundColor = BaseColor.LightGray;
                     }
                     else
                     {
@@ -1160,7 +1160,7 @@ namespace UIComponents.HelperClasses.CQI
                         VerticalAlignment = Element.ALIGN_MIDDLE
                     };
                     cell.SetLeading(table.DefaultCell.Leading, 1);
-                    cell.BackgroundColor = BaseColor.LIGHT_GRAY;
+                    cell.BackgroundColor = BaseColor.LightGray;
 
                     table.AddCell(cell);
                 }
@@ -2188,7 +2188,7 @@ namespace UIComponents.HelperClasses.CQI
 
             if (backgroundColor != null)
             {
-                if(backgroundColor.Value.ToArgb() == BaseColor.LIGHT_GRAY.RGB)
+                if(backgroundColor.Value.ToArgb() == BaseColor.LightGray.ToArgb())
                 {
                     cell.Value = "N/A";
                     cell.Style.Numberformat.Format = "";

@@ -1,4 +1,3 @@
-using CoreComponents.Abstract;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Dynamic;
@@ -12,7 +11,6 @@ using System.Management;
 
 using System.Data.SqlTypes;
 using System.Windows.Controls;
-using UIComponents.Tools;
 using System.Windows.Forms;
 using LorlaZo.Models;
 using UIComponents.HelperClasses.Migration;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.Net.Configuration;
-using UIComponents.HelperClasses.UI_DACService_Interaction;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -55,7 +54,7 @@ namespace UIComponents.HelperClasses.DataClient
             ConnectionString = connectionString;
             telbeZo_A_SqlCommand = new TELBEZO_A_SqlCommand(this);
         }
-        public static TELBEZO_A_DataConnection CreateConnection(string connectionString)
+        public static IDbConnection CreateConnection(string connectionString)
         {
             // Any connection string containing "mdb" is treated as Access, anywhere in the string,
             // not only the extension.

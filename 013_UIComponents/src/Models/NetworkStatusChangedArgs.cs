@@ -1,0 +1,11 @@
+using System;
+
+namespace UIComponents.Models
+{
+    /// <summary>
+    /// Event data of NetworkStatusChangedHandler.
+    /// </summary>
+    public class NetworkStatusChangedArgs : EventArgs
+    {
+    }
+}
