@@ -70,6 +70,7 @@ namespace CompanionApp
             globalConfigurationsFolder = GetApplicationDirectory(CONFIG_FOLDER, DEFAULT_APPLICATION_NAME, DEFAULT_PUBLISHER_NAME);
             logsFolder = GetApplicationDirectory(LOGS_FOLDER, DEFAULT_APPLICATION_NAME, DEFAULT_PUBLISHER_NAME);
             dataFolder = GetApplicationDirectory(DATA_FOLDER, DEFAULT_APPLICATION_NAME, DEFAULT_PUBLISHER_NAME);
+            initializationFilename = Path.Combine(logsFolder, INITIALIZATION_FILENAME);
 
             DeletePreviousTempFiles();
             tmpFiles = new List<string>();
@@ -470,7 +471,7 @@ namespace CompanionApp
                 }
                 else
                 {
-                    File.WriteAllText(initializationFilename, string.Empty);
+                    File.WriteAllText(initializationFilename, details);
                     Exception ex;
                     MakeFileAccessibleToEveryone(initializationFilename, out ex);
                 }

@@ -11,8 +11,6 @@ namespace JalvaLin
     /// </summary>
     public class WebAppService : ServiceBase
     {
-        private Thread processingThread;
-
         public WebAppService()
         {
             this.ServiceName = "JalvaLin";
@@ -20,16 +18,20 @@ namespace JalvaLin
 
         protected override void OnStart(string[] args)
         {
-            processingThread = new Thread(new FileProcessor().ProcessFiles);
-            processingThread.IsBackground = true;
+            Thread processingThread = new Thread(new FileProcessor().ProcessFiles) { IsBackground = true };
             processingThread.Start();
         }
 
         protected override void OnStop()
         {
             // ProcessFiles catches every exception, a thread abort as well, and starts over, so
-            // its thread can't be ended from here; ending the process ends it.
-            Environment.Exit(0);
+            // its thread never ends. Once the service host has returned from here, this
+            // foreground thread ends the process.
+            new Thread(() =>
+            {
+                Thread.Sleep(1000);
+                Environment.Exit(0);
+            }).Start();
         }
     }
 }

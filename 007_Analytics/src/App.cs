@@ -1,5 +1,4 @@
 using CoreComponents.Models;
-using CoreComponents.Tools;
 using DataModels.Security;
 using Newtonsoft.Json;
 using System;
@@ -52,6 +51,7 @@ namespace Analytics
 
             readDbConversionWorker = new BackgroundWorker();
             readDbConversionWorker.DoWork += ReadDbConversionWorker_DoWork;
+            readDbConversionWorker.RunWorkerCompleted += ReadDbConversionWorker_RunWorkerCompleted;
 
 
             logger = new CoreComponents.Logging.Logger("App");
@@ -87,6 +87,15 @@ namespace Analytics
             }
         }
 
+        /// <summary>
+        /// Runs on the UI thread once the files found at start-up are in the data source, as the
+        /// watcher reads them after each file.
+        /// </summary>
+        private void ReadDbConversionWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            ReadDataSources();
+        }
+
         private void ProcessConvertedFile(string filepath)
         {
             try
@@ -115,10 +124,10 @@ namespace Analytics
                     source = new DataSource();
                 }
 
-                // Stored connection strings are encrypted, so the new one is encrypted before
-                // comparing; a duplicate connection string is not added again, but the file is
-                // still written and deleted.
-                if (!source.Files.Where(c => c.SQL_Sever_ConnectionString == DataTransformation.Encrypt(convertedFile.SQL_Server_ConnectionString)).Any())
+                // Stored connection strings are encrypted (with a fresh IV each time), so they are
+                // decrypted for comparing; a duplicate connection string is not added again, but the
+                // file is still written and deleted.
+                if (!source.Files.Where(c => DataTransformation.Decrypt(c.SQL_Sever_ConnectionString) == convertedFile.SQL_Server_ConnectionString).Any())
                 {
                     source.Files.Add(new DataSourceFile
                     {
@@ -202,8 +211,9 @@ namespace Analytics
 
         private bool HasDbConvertFile()
         {
-            // A conversion is pending when the request folder holds at least one .req file.
-            return new DirectoryInfo(GenericTools.GetAppFacilitiesFileConverterRequestFolder()).GetFiles("*.req").Count() > 0;
+            // A conversion is pending when a session folder of the request folder holds at least
+            // one .req file.
+            return new DirectoryInfo(GenericTools.GetAppFacilitiesFileConverterRequestFolder()).GetFiles("*.req", SearchOption.AllDirectories).Count() > 0;
         }
 
         private void UpdateDataSets()
@@ -264,13 +274,9 @@ namespace Analytics
                 ReadDataSources();
                 ObservableCollection<Dataset> datasets = GetFacilityModeDatasets(configurations);
                 _initialDatasetsLoaded = true;
-                // The facility-mode result above is discarded here, so startup always falls
-                // through to the non-facility path; the call still runs, so any side effect of
-                // building the facility dataset still happens.
-                datasets = new ObservableCollection<Dataset>();
-                // Pending conversion requests are processed in the background so the dashboard can
-                // open while conversion files arrive.
-                if (HasDbConvertFile())
+                // Converted files left in the converted folder are taken in the background so the
+                // dashboard can open while they are added.
+                if (Directory.GetFiles(GenericTools.GetAppFacilitiesFileConvertedFolder()).Length > 0)
                 {
                     readDbConversionWorker.RunWorkerAsync();
                 }
@@ -499,7 +505,7 @@ namespace Analytics
                 var datasourceFileConfiguration = new DatasourceFileConfiguration
                 {
                     ConnectionString = DataTransformation.Encrypt(source.SQL_Server_ConnectionString),
-                    MS_AccessFilePath = DataTransformation.Encrypt(source.MSAccess_Server_ConnectionString)
+                    MS_AccessFilePath = source.MSAccess_Server_ConnectionString
                 };
                 datasourceFileConfigurations.Add(datasourceFileConfiguration);
             }

@@ -1,4 +1,3 @@
-using Analytics.View;
 using UIComponents;
 using UIComponents.HelperClasses;
 using UIComponents.Models;

@@ -1,4 +1,3 @@
-using DataModels.Models.Master;
 using DataModels.Models.Reporting;
 using DataModels.Security;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DataModels.Models.Reporting;
 using UIComponents.Models;
-using UIComponents.Reporting.Services;
 
 namespace Analytics.Models
 {

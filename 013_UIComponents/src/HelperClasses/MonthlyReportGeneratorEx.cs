@@ -199,7 +199,7 @@ namespace UIComponents.HelperClasses
                         sb.AppendLine("Failed to Get and Send Pending Reports");
                         sb.AppendLine(details);
                         var message = sb.ToString();
-                        GenericTools.Log(message, appLogsFolder);
+                        GenericTools.Log(message, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
                     }
                     try
                     {
@@ -212,14 +212,14 @@ namespace UIComponents.HelperClasses
                         sb.AppendLine("Failed to Create and Archieve Next Report");
                         sb.AppendLine(details);
                         var message = sb.ToString();
-                        GenericTools.Log(message, appLogsFolder);
+                        GenericTools.Log(message, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
                     }
                 }
             }
             catch(Exception ex)
             {
                 var details = GenericTools.ExceptionDetails(ex, true);
-                GenericTools.Log(details, appLogsFolder);
+                GenericTools.Log(details, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
             }
             // Restarted after every run, including failed ones. AutoReset is false, so without
             // this the automation stops after the first tick, and runs never overlap.

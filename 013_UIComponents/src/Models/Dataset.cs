@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Net;
 using DataModels.Models.Reporting;
 using DataModels.Security;
 using Newtonsoft.Json;
+using UIComponents.Components;
 using UIComponents.HelperClasses;
 using UIComponents.Models.Configurations;
 
@@ -22,10 +24,6 @@ namespace UIComponents.Models
     public class Dataset : DataModels.ModelBase, IDataset
     {
         private const string CONFIG_TABLE_NAME = "tblConfig";
-        /// <summary>
-        /// The secured workgroup file that takes the place of {1} in secured connection templates.
-        /// </summary>
-        private const string SECURED_MDW_FILENAME = "Secured.mdw";
 
         private string _Name;
         private string _FacilityName;
@@ -124,7 +122,14 @@ namespace UIComponents.Models
             get
             {
                 if (_DbConnection == null)
-                    _DbConnection = ConnectionFactory.CreateConnection(GetConnectionString());
+                {
+                    // Access connection strings name their OLE DB provider; the rest are SQL Server's.
+                    string connectionString = GetConnectionString();
+                    if (connectionString.IndexOf("Provider", StringComparison.OrdinalIgnoreCase) >= 0)
+                        _DbConnection = new OleDbConnection(connectionString);
+                    else
+                        _DbConnection = new SqlConnection(connectionString);
+                }
                 return _DbConnection;
             }
         }
@@ -209,14 +214,14 @@ namespace UIComponents.Models
         }
 
         /// <summary>
-        /// The data source file entry of this dataset; entries keep the connection string encrypted.
+        /// The data source file entry of this dataset; entries keep the connection string encrypted
+        /// (with a fresh IV each time, so they are compared decrypted).
         /// </summary>
         private DataSourceFile FindDataSourceFile(DataSource dataSource)
         {
             if (dataSource == null || string.IsNullOrWhiteSpace(SQL_Server_ConnectionString))
                 return null;
-            string encrypted = DataTransformation.Encrypt(SQL_Server_ConnectionString);
-            return dataSource.Files.FirstOrDefault(f => f.SQL_Sever_ConnectionString == encrypted);
+            return dataSource.Files.FirstOrDefault(f => f.SQL_Sever_ConnectionString != null && DataTransformation.Decrypt(f.SQL_Sever_ConnectionString) == SQL_Server_ConnectionString);
         }
 
         public override string ToString()
@@ -276,7 +281,7 @@ namespace UIComponents.Models
                 {
                     Name = fileLocation,
                     ConnectionStringTemplate = template,
-                    MSAccess_Server_ConnectionString = string.Format(template, fileLocation, SECURED_MDW_FILENAME),
+                    MSAccess_Server_ConnectionString = string.Format(template, fileLocation, LinkingTELBEZO2Datasets.SECURED_MDW_FILENAME),
                     LinkageType = LinkageType.QUICK_LINKAGE
                 };
                 if (dataset.FacilityLocationInfo != null)

@@ -16,7 +16,7 @@ namespace DAC.Tests.JalvaLin
         [Fact]
         public void FailedFileIsMovedToFailureFolderUnderFreeName()
         {
-            string failureFolder = Path.GetFullPath(ConfigurationManager.AppSettings["reportFailureProcessingFolder"]);
+            string failureFolder = ConfigurationManager.AppSettings["reportFailureProcessingFolder"];
             string uploadFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string baseName = Guid.NewGuid().ToString();
             Directory.CreateDirectory(failureFolder);

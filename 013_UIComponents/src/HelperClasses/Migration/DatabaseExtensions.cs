@@ -54,7 +54,7 @@ namespace UIComponents.HelperClasses.Migration
         {
             if (this.TranslateDataType() == "bit")
                 return String.Empty;
-            if (this.Length == 0 || (this.TranslateDataType().Contains("char") && this.Length == -1))
+            if (this.Length == 0 || (this.TranslateDataType().Contains("char") && (this.Length == -1 || this.Length == null)))
                 return "(MAX)";
             else if (this.Length != null)
                 return string.Format("({0})", this.Length);
