@@ -32,8 +32,8 @@ namespace UIComponents.HelperClasses
 		}
 
 		/// <summary>
-		/// Opening the connection is outside the try, so a connection failure does reach the
-		/// caller; only a failure of the procedure itself is ignored.
+		/// Any failure, the connection's included, is ignored: the caller is the service's
+		/// cleaner thread, where an exception would end the service.
 		/// </summary>
 		private void ExecuteDatabaseMissingPhysicalFileCleanerStoredProcedure()
 		{
@@ -41,12 +41,12 @@ namespace UIComponents.HelperClasses
 			sqlConnectionStringBuilder.InitialCatalog = "master";
 			using (var connection = new SqlConnection(sqlConnectionStringBuilder.ToString()))
 			{
-				connection.Open();
 				var command = connection.CreateCommand();
 				command.CommandText = "usp_DropDatabasesWithMissingMdf";
 				command.CommandType = System.Data.CommandType.StoredProcedure;
 				try
 				{
+					connection.Open();
 					command.ExecuteNonQuery();
 				}
 				catch (Exception) { /* we don't care if this stored procedure fails */ }
