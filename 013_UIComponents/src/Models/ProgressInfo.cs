@@ -37,7 +37,7 @@ namespace UIComponents.Models
 
         public void ReportProgress(BackgroundWorker backgroundWorker)
         {
-            backgroundWorker.ReportProgress(-1, this);
+            if (backgroundWorker != null) backgroundWorker.ReportProgress(-1, this);
         }
 
         /// <summary>

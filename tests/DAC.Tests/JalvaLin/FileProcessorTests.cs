@@ -17,6 +17,7 @@ namespace DAC.Tests.JalvaLin
         public void FailedFileIsMovedToFailureFolderUnderFreeName()
         {
             string failureFolder = ConfigurationManager.AppSettings["reportFailureProcessingFolder"];
+            if (failureFolder == null) throw new Exception("DIAG cfg=" + AppDomain.CurrentDomain.SetupInformation.ConfigurationFile + " entry=" + System.Reflection.Assembly.GetEntryAssembly() + " cwd=" + Environment.CurrentDirectory + " keys=" + ConfigurationManager.AppSettings.Count + " domain=" + AppDomain.CurrentDomain.FriendlyName);
             string uploadFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string baseName = Guid.NewGuid().ToString();
             Directory.CreateDirectory(failureFolder);

@@ -8,8 +8,8 @@ using System.Runtime.Serialization;
 namespace DataModels.Models.Reporting
 {
     /// <summary>
-    /// The CQI indicators a routine task produced for one facility and period, with the same
-    /// indicator set as QuickCQIData.
+    /// The CQI indicators a routine task produced for one facility and period: those of QuickCQIData
+    /// that its table holds or the site performance reports read.
     /// </summary>
     [DataContract]
     public class TaskResultsCQIData : PeriodicTaskResults
@@ -41,57 +41,34 @@ namespace DataModels.Models.Reporting
         [DataMember]
         public int? Tier { get; set; }
 
-        [DataMember] public int? TX_CURR_90 { get; set; }
-        [DataMember] public int? TX_CURR_90_Peds { get; set; }
         [DataMember] public int? TX_CURR_30 { get; set; }
-        [DataMember] public int? TX_CURR_30_Peds { get; set; }
         [DataMember] public int? TX_NEW { get; set; }
-        [DataMember] public int? TX_NEW_Peds { get; set; }
         [DataMember] public int? VisitDataQuality_Num { get; set; }
         [DataMember] public double? VisitDataQuality_Denom { get; set; }
         [DataMember] public int? TX_CURR_DataQuality_Num { get; set; }
         [DataMember] public int? TX_CURR_DataQuality_Denom { get; set; }
         [DataMember] public int? SDI_Num { get; set; }
-        [DataMember] public int? SDI_Num_Peds { get; set; }
         [DataMember] public int? SDI_Denom { get; set; }
-        [DataMember] public int? SDI_Denom_Peds { get; set; }
         [DataMember] public int? _3MMD_Num { get; set; }
-        [DataMember] public int? _3MMD_Num_Peds { get; set; }
         [DataMember] public int? _3MMD_Denom { get; set; }
-        [DataMember] public int? _3MMD_Denom_Peds { get; set; }
         [DataMember] public int? _6MMD_Num { get; set; }
-        [DataMember] public int? _6MMD_Num_Peds { get; set; }
         [DataMember] public int? _6MMD_Denom { get; set; }
-        [DataMember] public int? _6MMD_Denom_Peds { get; set; }
         [DataMember] public int? AppointmentAdherence_Num { get; set; }
-        [DataMember] public int? AppointmentAdherence_Num_Peds { get; set; }
         [DataMember] public int? AppointmentAdherence_Denom { get; set; }
-        [DataMember] public int? AppointmentAdherence_Denom_Peds { get; set; }
         [DataMember] public int? RecentRetention_Num { get; set; }
-        [DataMember] public int? RecentRetention_Num_Peds { get; set; }
         [DataMember] public int? RecentRetention_Denom { get; set; }
-        [DataMember] public int? RecentRetention_Denom_Peds { get; set; }
         [DataMember] public int? DTGUptake_Num { get; set; }
-        [DataMember] public int? DTGUptake_Num_Peds { get; set; }
         [DataMember] public int? DTGUptake_Denom { get; set; }
-        [DataMember] public int? DTGUptake_Denom_Peds { get; set; }
         [DataMember] public int? PediatricART_Num { get; set; }
         [DataMember] public int? PediatricART_Denom { get; set; }
         [DataMember] public int? IPT_Num { get; set; }
-        [DataMember] public int? IPT_Num_Peds { get; set; }
         [DataMember] public int? IPT_Denom { get; set; }
-        [DataMember] public int? IPT_Denom_Peds { get; set; }
         [DataMember] public int? VLCoverage_Num { get; set; }
-        [DataMember] public int? VLCoverage_Num_Peds { get; set; }
         [DataMember] public int? VLCoverage_Denom { get; set; }
-        [DataMember] public int? VLCoverage_Denom_Peds { get; set; }
         [DataMember] public int? VLSuppression_Num { get; set; }
-        [DataMember] public int? VLSuppression_Num_Peds { get; set; }
         [DataMember] public int? VLSuppression_Denom { get; set; }
-        [DataMember] public int? VLSuppression_Denom_Peds { get; set; }
         [DataMember] public int? VLLessThan50 { get; set; }
         [DataMember] public int? VLUndetected { get; set; }
-        [DataMember] public int? EAC_Initiation_Rate_Num { get; set; }
         [DataMember] public int? EAC_Initiation_Rate_Denom_50 { get; set; }
         [DataMember] public int? EAC_Initiation_Rate_Denom_1000 { get; set; }
         [DataMember] public int? EarlyRetention_Num { get; set; }
