@@ -71,7 +71,7 @@ namespace UIComponents.HelperClasses
 
         public static string GetExportForAnalysisUrl(string ip)
         {
-         return GlobalConfigurations.Default.GetTELBEZO2_Web_Api_Address(ip) + "ExportForAnalysis";
+         return GlobalConfigurations.Default.GetTELBEZO2_Web_Api_Address(ip) + "/ExportForAnalysis";
         }
         
         public static List<QueryCategory> GetQueryCategories(string remoteServer, string identifier, string targetPlatform)
