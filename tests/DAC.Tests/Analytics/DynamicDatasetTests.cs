@@ -21,14 +21,31 @@ namespace DAC.Tests.Analytics
                 return Tuple.Create(200, "hfr_105213_local");
             }))
             {
-                var configurations = new GlobalConfigurations { TELBEZO2WebApiAddress = "http://{0}/api", TELBEZO2WebApiHost = new Uri(server.Address).Authority };
+                // A domain of its own: on Mono, System.Web's HttpUtility (ServerRequest, tested elsewhere)
+                // swaps the test domain's configuration, where DefaultConnection is read, for an empty one.
+                var domain = AppDomain.CreateDomain("DynamicDataset", null, AppDomain.CurrentDomain.SetupInformation);
+                try
+                {
+                    domain.SetData("host", new Uri(server.Address).Authority);
+                    domain.DoCallBack(CreateFacilityModeDataset);
 
-                var dataset = DynamicDataset.Create("facility-key", "105213", configurations.GetTELBEZO2_Web_Api_Address(String.Empty) + "/ExportForAnalysis", null, "hfr_105213_local");
-
-                Assert.StartsWith("/api/ExportForAnalysis?", query);
-                Assert.Contains("Token=facility-key&FacilityId=105213&CurrentConnectedDatabase=hfr_105213_local", query);
-                Assert.Equal("hfr_105213_local", new SqlConnectionStringBuilder(dataset.SQL_Server_ConnectionString).InitialCatalog);
+                    Assert.StartsWith("/api/ExportForAnalysis?", query);
+                    Assert.Contains("Token=facility-key&FacilityId=105213&CurrentConnectedDatabase=hfr_105213_local", query);
+                    Assert.Equal("hfr_105213_local", new SqlConnectionStringBuilder((string)domain.GetData("connectionString")).InitialCatalog);
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
             }
+        }
+
+        private static void CreateFacilityModeDataset()
+        {
+            var domain = AppDomain.CurrentDomain;
+            var configurations = new GlobalConfigurations { TELBEZO2WebApiAddress = "http://{0}/api", TELBEZO2WebApiHost = (string)domain.GetData("host") };
+            var dataset = DynamicDataset.Create("facility-key", "105213", configurations.GetTELBEZO2_Web_Api_Address(String.Empty) + "/ExportForAnalysis", null, "hfr_105213_local");
+            domain.SetData("connectionString", dataset.SQL_Server_ConnectionString);
         }
 
         // A key the service refuses gives no dataset, and App goes on with the non-facility datasets.
