@@ -110,42 +110,7 @@ namespace UIComponents.HelperClasses.CQI
         {
             QuickCqiData = data;
             if (data != null)
-            {
-                TX_NEW = data.TX_NEW;
-                TX_CURR_30 = data.TX_CURR_30;
-                VisitDataQuality_Num = data.VisitDataQuality_Num;
-                VisitDataQuality_Denom = data.VisitDataQuality_Denom;
-                TX_CURR_DataQuality_Num = data.TX_CURR_DataQuality_Num;
-                TX_CURR_DataQuality_Denom = data.TX_CURR_DataQuality_Denom;
-                SDI_Num = data.SDI_Num;
-                SDI_Denom = data.SDI_Denom;
-                EarlyRetention_Num = data.EarlyRetention_Num;
-                EarlyRetention_Denom = data.EarlyRetention_Denom;
-                AppointmentAdherence_Num = data.AppointmentAdherence_Num;
-                AppointmentAdherence_Denom = data.AppointmentAdherence_Denom;
-                RecentRetention_Num = data.RecentRetention_Num;
-                RecentRetention_Denom = data.RecentRetention_Denom;
-                _12moRet_Num = data._12moRet_Num;
-                _12moRet_Denom = data._12moRet_Denom;
-                DTGUptake_Num = data.DTGUptake_Num;
-                DTGUptake_Denom = data.DTGUptake_Denom;
-                PediatricART_Num = data.PediatricART_Num;
-                PediatricART_Denom = data.PediatricART_Denom;
-                _3MMD_Num = data._3MMD_Num;
-                _3MMD_Denom = data._3MMD_Denom;
-                _6MMD_Num = data._6MMD_Num;
-                _6MMD_Denom = data._6MMD_Denom;
-                EID2Months_Num = data.EID2Months_Num;
-                EID2Months_Denom = data.EID2Months_Denom;
-                EID12Months_Num = data.EID12Months_Num;
-                EID12Months_Denom = data.EID12Months_Denom;
-                IPT_Num = data.IPT_Num;
-                IPT_Denom = data.IPT_Denom;
-                VLCoverage_Num = data.VLCoverage_Num;
-                VLCoverage_Denom = data.VLCoverage_Denom;
-                VLSuppression_Num = data.VLSuppression_Num;
-                VLSuppression_Denom = data.VLSuppression_Denom;
-            }
+                CopyIndicators(data);
             Evaluate();
         }
 
@@ -153,43 +118,49 @@ namespace UIComponents.HelperClasses.CQI
         {
             CqiData = data;
             if (data != null)
-            {
-                TX_NEW = data.TX_NEW;
-                TX_CURR_30 = data.TX_CURR_30;
-                VisitDataQuality_Num = data.VisitDataQuality_Num;
-                VisitDataQuality_Denom = data.VisitDataQuality_Denom;
-                TX_CURR_DataQuality_Num = data.TX_CURR_DataQuality_Num;
-                TX_CURR_DataQuality_Denom = data.TX_CURR_DataQuality_Denom;
-                SDI_Num = data.SDI_Num;
-                SDI_Denom = data.SDI_Denom;
-                EarlyRetention_Num = data.EarlyRetention_Num;
-                EarlyRetention_Denom = data.EarlyRetention_Denom;
-                AppointmentAdherence_Num = data.AppointmentAdherence_Num;
-                AppointmentAdherence_Denom = data.AppointmentAdherence_Denom;
-                RecentRetention_Num = data.RecentRetention_Num;
-                RecentRetention_Denom = data.RecentRetention_Denom;
-                _12moRet_Num = data._12moRet_Num;
-                _12moRet_Denom = data._12moRet_Denom;
-                DTGUptake_Num = data.DTGUptake_Num;
-                DTGUptake_Denom = data.DTGUptake_Denom;
-                PediatricART_Num = data.PediatricART_Num;
-                PediatricART_Denom = data.PediatricART_Denom;
-                _3MMD_Num = data._3MMD_Num;
-                _3MMD_Denom = data._3MMD_Denom;
-                _6MMD_Num = data._6MMD_Num;
-                _6MMD_Denom = data._6MMD_Denom;
-                EID2Months_Num = data.EID2Months_Num;
-                EID2Months_Denom = data.EID2Months_Denom;
-                EID12Months_Num = data.EID12Months_Num;
-                EID12Months_Denom = data.EID12Months_Denom;
-                IPT_Num = data.IPT_Num;
-                IPT_Denom = data.IPT_Denom;
-                VLCoverage_Num = data.VLCoverage_Num;
-                VLCoverage_Denom = data.VLCoverage_Denom;
-                VLSuppression_Num = data.VLSuppression_Num;
-                VLSuppression_Denom = data.VLSuppression_Denom;
-            }
+                CopyIndicators(data);
             Evaluate();
+        }
+
+        /// <summary>
+        /// QuickCQIData and TaskResultsCQIData name their indicators alike.
+        /// </summary>
+        private void CopyIndicators(dynamic data)
+        {
+            TX_NEW = data.TX_NEW;
+            TX_CURR_30 = data.TX_CURR_30;
+            VisitDataQuality_Num = data.VisitDataQuality_Num;
+            VisitDataQuality_Denom = data.VisitDataQuality_Denom;
+            TX_CURR_DataQuality_Num = data.TX_CURR_DataQuality_Num;
+            TX_CURR_DataQuality_Denom = data.TX_CURR_DataQuality_Denom;
+            SDI_Num = data.SDI_Num;
+            SDI_Denom = data.SDI_Denom;
+            EarlyRetention_Num = data.EarlyRetention_Num;
+            EarlyRetention_Denom = data.EarlyRetention_Denom;
+            AppointmentAdherence_Num = data.AppointmentAdherence_Num;
+            AppointmentAdherence_Denom = data.AppointmentAdherence_Denom;
+            RecentRetention_Num = data.RecentRetention_Num;
+            RecentRetention_Denom = data.RecentRetention_Denom;
+            _12moRet_Num = data._12moRet_Num;
+            _12moRet_Denom = data._12moRet_Denom;
+            DTGUptake_Num = data.DTGUptake_Num;
+            DTGUptake_Denom = data.DTGUptake_Denom;
+            PediatricART_Num = data.PediatricART_Num;
+            PediatricART_Denom = data.PediatricART_Denom;
+            _3MMD_Num = data._3MMD_Num;
+            _3MMD_Denom = data._3MMD_Denom;
+            _6MMD_Num = data._6MMD_Num;
+            _6MMD_Denom = data._6MMD_Denom;
+            EID2Months_Num = data.EID2Months_Num;
+            EID2Months_Denom = data.EID2Months_Denom;
+            EID12Months_Num = data.EID12Months_Num;
+            EID12Months_Denom = data.EID12Months_Denom;
+            IPT_Num = data.IPT_Num;
+            IPT_Denom = data.IPT_Denom;
+            VLCoverage_Num = data.VLCoverage_Num;
+            VLCoverage_Denom = data.VLCoverage_Denom;
+            VLSuppression_Num = data.VLSuppression_Num;
+            VLSuppression_Denom = data.VLSuppression_Denom;
         }
 
         /// <summary>
