@@ -53,6 +53,9 @@ namespace CoreComponents.Models
         /// <summary>Host of the TELBEZO2 web API when none is given.</summary>
         public string TELBEZO2WebApiHost { get; set; }
 
+        /// <summary>Address asked before report generation: a 2xx answer means this machine is online.</summary>
+        public string InternetCheckAddress { get; set; }
+
         public int ConcurrentConnectionLimit { get; set; } = 2;
 
         public string ActiveUserAgent { get; set; }

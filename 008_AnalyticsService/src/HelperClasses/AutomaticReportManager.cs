@@ -111,7 +111,7 @@ namespace Analytics.Service.HelperClasses
                     client.Timeout = TimeSpan.FromSeconds(30); // Set a timeout for the request
 
                     // Blocks the calling thread until the request ends or times out.
-                    var response = client.GetAsync("https://www.google.com").Result;
+                    var response = client.GetAsync(_globalConfigurations.InternetCheckAddress).Result;
 
                     return response.IsSuccessStatusCode;
                 }
