@@ -126,7 +126,7 @@ namespace CompanionApp
 
                 var sb = new StringBuilder();
                 sb.AppendLine(title); sb.AppendLine(details);
-                Log(sb.ToString(), logsFolder, false);
+                GenericTools.Log(sb.ToString(), logsFolder, false);
             }
 
             SaveTempFiles();

@@ -200,8 +200,8 @@ namespace MibeNia
             }
 
             var startInfo = new ProcessStartInfo(setupFile,
-                $"/Q /ACTION=Install /FEATURES=SQLEngine /INSTANCENAME={DeploymentDefaults.SqlServerInstanceName} " +
-                "/SQLSYSADMINACCOUNTS=\"BUILTIN\\Administrators\" /TCPENABLED=1 /IACCEPTSQLSERVERLICENSETERMS")
+                $"/ACTION=Install /UIMODE=Normal /FEATURES=SQLEngine /INSTANCENAME={DeploymentDefaults.SqlServerInstanceName} " +
+                "/SQLSYSADMINACCOUNTS=\"BUILTIN\\Administrators\" /TCPENABLED=1")
             {
                 CreateNoWindow = true,
                 UseShellExecute = false

@@ -53,7 +53,20 @@ namespace UIComponents.Components
             appDataFolder = GenericTools.GetAppDataFolder();
             appLogsFolder = GenericTools.GetAppLogsFolder();
 
-            automationSection = MonthlyReportingAutomationSection.GetDefaultSections();
+            automationSection = new MonthlyReportingAutomationSection
+            {
+                FacilityIdentification = true,
+                TreatmentInitiation = true,
+                ActiveARTClients = true,
+                ClientMovementAndExit = true,
+                PrescriptionStrategy = true,
+                RetentionInformation = false,
+                ViralLoadInformation = true,
+                TurnaroundTimeInformation = false,
+                PMTCT_EIDInformation = false,
+                TBIPTInformation = true,
+                LinkageCaseManagementInformation = true
+            };
 
             // The list starts at the month before today, so the current, still-open month is never
             // offered; six entries cover last month back through six months ago.

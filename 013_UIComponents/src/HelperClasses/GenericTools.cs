@@ -4,7 +4,6 @@ using DataModels.Databases;
 using DataModels.Models.Administration;
 using DataModels.Models.Reporting;
 using DataModels.Security;
-using Ionic.Zip;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -128,19 +127,13 @@ namespace UIComponents.HelperClasses
             }
         }
 
-        public static void ExtractZipFile(string zipFile, string targetFolder)
-        {
-            using (var zip = ZipFile.Read(zipFile))
-            {
-                zip.ExtractAll(targetFolder, ExtractExistingFileAction.OverwriteSilently);
-            }
-        }
-
         /// <summary>
-        /// Adds a time-stamped entry to the log file.
+        /// Adds a time-stamped entry to the log file; given a logs folder, to the running program's
+        /// log file in it (CompanionApp.log for CompanionApp.exe).
         /// </summary>
         public static void Log(string message, string logFile, bool append = true)
         {
+            if (Directory.Exists(logFile)) logFile = Path.Combine(logFile, Path.ChangeExtension(AppDomain.CurrentDomain.FriendlyName, ".log"));
             string entry = string.Format("[{0:yyyy-MM-dd HH:mm:ss}] {1}{2}", DateTime.Now, message, Environment.NewLine);
             if (append)
                 File.AppendAllText(logFile, entry);
@@ -528,12 +521,15 @@ namespace UIComponents.HelperClasses
         }
 
         /// <summary>
-        /// The linking configuration stored (encrypted) in the "config" file of the data folder;
-        /// null when there is none.
+        /// The linking configuration stored (encrypted) in the "config" file of the data folder, else
+        /// the default shipped in the Config folder beside the program (where the default
+        /// GlobalConfigurations is); null when there is none.
         /// </summary>
         public static LinkingTELBEZO2DatasetsConfig GetExportForAnalysisLocatorConfig()
         {
             string configFile = Path.Combine(GetAppDataFolder(), "config");
+            if (!File.Exists(configFile))
+                configFile = Path.Combine(GlobalConfigurations.DefaultGlobalConfigurationsFolder, "config");
             if (!File.Exists(configFile))
                 return null;
             string decryptedConfig = DataTransformation.Decrypt(File.ReadAllText(configFile)).Trim();

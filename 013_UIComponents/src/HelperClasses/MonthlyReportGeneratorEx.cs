@@ -199,7 +199,7 @@ namespace UIComponents.HelperClasses
                         sb.AppendLine("Failed to Get and Send Pending Reports");
                         sb.AppendLine(details);
                         var message = sb.ToString();
-                        GenericTools.Log(message, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
+                        GenericTools.Log(message, appLogsFolder);
                     }
                     try
                     {
@@ -212,14 +212,14 @@ namespace UIComponents.HelperClasses
                         sb.AppendLine("Failed to Create and Archieve Next Report");
                         sb.AppendLine(details);
                         var message = sb.ToString();
-                        GenericTools.Log(message, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
+                        GenericTools.Log(message, appLogsFolder);
                     }
                 }
             }
             catch(Exception ex)
             {
                 var details = GenericTools.ExceptionDetails(ex, true);
-                GenericTools.Log(details, Path.Combine(appLogsFolder, LOG_FILENAME + ".log"));
+                GenericTools.Log(details, appLogsFolder);
             }
             // Restarted after every run, including failed ones. AutoReset is false, so without
             // this the automation stops after the first tick, and runs never overlap.
@@ -251,6 +251,8 @@ namespace UIComponents.HelperClasses
         private static Dataset GetTargetDataset(string fileLocation, string appDataFolder)
         {
             string configFile = Path.Combine(appDataFolder, "config");
+            if (!File.Exists(configFile))
+                configFile = Path.Combine(GlobalConfigurations.DefaultGlobalConfigurationsFolder, "config");
             if (!File.Exists(configFile))
                 return null;
             string content = File.ReadAllText(configFile);
@@ -423,7 +425,6 @@ namespace UIComponents.HelperClasses
             report.TX_NEW_M = facilityMonthlyData.TX_NEW_M;
             report.TX_NEW_F = facilityMonthlyData.TX_NEW_F;
             report.TX_NEW_PEDS = facilityMonthlyData.TX_NEW_PEDS;
-            report.REFILL = facilityMonthlyData.REFILL;
         }
         public byte[] GenerateMonthlyReport()
         {
@@ -751,7 +752,7 @@ namespace UIComponents.HelperClasses
             if (automationSection.LinkageCaseManagementInformation)
             {
                 int currentIndex = LINKAGE_CASE_MANAGEMENT_SECTION_INDEX;
-                excelSheet.Cells[rowIndex, currentIndex++].Value = targetData.REFILL;
+                excelSheet.Cells[rowIndex, currentIndex++].Value = targetData.LCM_A;
             }
             if (automationSection.ViralLoadInformation)
             {

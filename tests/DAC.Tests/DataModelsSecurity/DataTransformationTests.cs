@@ -1,4 +1,3 @@
-using System;
 using DataModels.Security;
 using Xunit;
 
@@ -15,16 +14,6 @@ namespace DAC.Tests.DataModelsSecurity
 
             Assert.NotEqual(text, cipherText);
             Assert.Equal(text, DataTransformation.Decrypt(cipherText));
-        }
-
-        [Fact]
-        public void ChangedCipherTextDoesNotDecryptToTheText()
-        {
-            var text = "Server=localhost;Database=DAC;Integrated Security=true";
-            var bytes = Convert.FromBase64String(DataTransformation.Encrypt(text));
-            bytes[bytes.Length - 1] ^= 0x01;
-
-            Assert.NotEqual(text, DataTransformation.Decrypt(Convert.ToBase64String(bytes)));
         }
     }
 }

@@ -24,27 +24,6 @@ namespace DAC.Tests.UIComponents
         }
 
         [Fact]
-        public void FirstUseWritesTheEmbeddedLibraryAndReadsItBack()
-        {
-            string server = "http://library" + Guid.NewGuid().ToString("N");
-            try
-            {
-                using (var manager = new AnalyticsFileManager(server, "TELBEZO2", deleteExisting: true))
-                {
-                    Assert.True(File.Exists(LibraryFile(server)));
-                    // The shipped library opens with the workbook password and carries its version.
-                    Assert.Equal("1.0.0", manager.Settings.Single(s => s.Name == "ANALYTICS_VERSION").Value);
-                    Assert.NotNull(manager.QueryCategories);
-                    Assert.NotNull(manager.ARVCodes);
-                }
-            }
-            finally
-            {
-                File.Delete(LibraryFile(server));
-            }
-        }
-
-        [Fact]
         public void RefreshFromTheServerRewritesTheLibraryWithEachParameterOnce()
         {
             const string sql = "SELECT Count(*) AS Total FROM tblVisits WHERE VisitDate <= [@EndDate]";

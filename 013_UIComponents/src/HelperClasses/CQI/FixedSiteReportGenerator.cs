@@ -41,7 +41,8 @@ namespace UIComponents.HelperClasses.CQI
             var prePreviousResult = GenerateSitePerformanceReport(period.Id, hfrCode, -2);
 
             var report = new SitePerformanceReport(
-                SitePerformanceReport.TYPE_SITE_REPORT, currentResult, previousResult, prePreviousResult
+                itemsPerPage: 1, currentPeriodData: currentResult, previousPeriodData: previousResult,
+                previousPeriodData2: prePreviousResult, maxPages: 2
             );
 
             var contents = report.CreateSitePerformanceContents();

@@ -159,7 +159,7 @@ namespace UIComponents.HelperClasses.CQI
 
                     for (var i = 0; i < Data.Count; i++)
                     {
-                        var PerformanceScore = new PerformanceScore(Data[i].SDI_Num, Data[i].SDI_Denom, PerformingArea.SAME_DAY_INITIATION, Data[i].IsSDIApplicable);
+                        var PerformanceScore = new PerformanceScore(Data[i].SDI_Num, Data[i].SDI_Denom, PerformingArea.SAME_DAY_INITIATION);
                         // The score is still built from its numerator and denominator when the
                         // measure is not applicable; only the flag changes, so the row keeps one
                         // entry per period and the chart can show the cell as not applicable
@@ -169,7 +169,7 @@ namespace UIComponents.HelperClasses.CQI
                             PerformanceScore.isApplicable = false;
                         }
                         DataRows[0].PerformanceScorings[i] = PerformanceScore;
-                        PerformanceScore = new PerformanceScore(Data[i].EarlyRetention_Num, Data[i].EarlyRetention_Denom, PerformingArea.EARLY_RETENTION, Data[i].IsEarlyRetentionApplicable);
+                        PerformanceScore = new PerformanceScore(Data[i].EarlyRetention_Num, Data[i].EarlyRetention_Denom, PerformingArea.EARLY_RETENTION);
                         // Early retention is not applicable for some periods, and the same flag
                         // rule as same day initiation applies here.
                         if (!Data[i].IsEarlyRetentionApplicable)
@@ -254,13 +254,13 @@ namespace UIComponents.HelperClasses.CQI
 
                     for (var i = 0; i < Data.Count; i++)
                     {
-                        var PerformanceScore = new PerformanceScore(Data[i].EID2Months_Num, Data[i].EID2Months_Denom, PerformingArea.EID_2_MONTHS, Data[i].IsEID2MonthsApplicable);
+                        var PerformanceScore = new PerformanceScore(Data[i].EID2Months_Num, Data[i].EID2Months_Denom, PerformingArea.EID_2_MONTHS);
                         // Each EID measure has its own applicability flag, so in one period the
                         // 2-month score can be not applicable while the 12-month score still
                         // counts.
                         if (!Data[i].IsEID2MonthsApplicable) PerformanceScore.isApplicable = false;
                         DataRows[0].PerformanceScorings[i] = PerformanceScore;
-                        PerformanceScore = new PerformanceScore(Data[i].EID12Months_Num, Data[i].EID12Months_Denom, PerformingArea.EID_12_MONTHS, Data[i].IsEID12MonthsApplicable);
+                        PerformanceScore = new PerformanceScore(Data[i].EID12Months_Num, Data[i].EID12Months_Denom, PerformingArea.EID_12_MONTHS);
                         if (!Data[i].IsEID12MonthsApplicable) PerformanceScore.isApplicable = false;
                         DataRows[1].PerformanceScorings[i] = PerformanceScore;
                     }

@@ -175,8 +175,8 @@ namespace UIComponents.HelperClasses.CQI
         {
             VisitDataQualityScore = new PerformanceScore(VisitDataQuality_Num, VisitDataQuality_Denom, PerformingArea.VISIT_DATA_QUALITY);
             TX_CURRDataQualityScore = new PerformanceScore(TX_CURR_DataQuality_Num, TX_CURR_DataQuality_Denom, PerformingArea.TX_CURR_DATA_QUALITY);
-            SDIScore = new PerformanceScore(SDI_Num, SDI_Denom, PerformingArea.SAME_DAY_INITIATION, IsSDIApplicable);
-            EarlyRetentionScore = new PerformanceScore(EarlyRetention_Num, EarlyRetention_Denom, PerformingArea.EARLY_RETENTION, IsEarlyRetentionApplicable);
+            SDIScore = new PerformanceScore(SDI_Num, SDI_Denom, PerformingArea.SAME_DAY_INITIATION) { isApplicable = IsSDIApplicable };
+            EarlyRetentionScore = new PerformanceScore(EarlyRetention_Num, EarlyRetention_Denom, PerformingArea.EARLY_RETENTION) { isApplicable = IsEarlyRetentionApplicable };
             AppointmentAdherenceScore = new PerformanceScore(AppointmentAdherence_Num, AppointmentAdherence_Denom, PerformingArea.APPOINTMENT_ADHERENCE);
             RecentRetentionScore = new PerformanceScore(RecentRetention_Num, RecentRetention_Denom, PerformingArea.RECENT_RETENTION);
             _12moRetScore = new PerformanceScore(_12moRet_Num, _12moRet_Denom, PerformingArea._12_MONTH_RETENTION);
@@ -184,8 +184,8 @@ namespace UIComponents.HelperClasses.CQI
             PediatricARTScore = new PerformanceScore(PediatricART_Num, PediatricART_Denom, PerformingArea.PEDIATRIC_ART);
             _3MMDScore = new PerformanceScore(_3MMD_Num, _3MMD_Denom, PerformingArea._3MMD);
             _6MMDScore = new PerformanceScore(_6MMD_Num, _6MMD_Denom, PerformingArea._6MMD);
-            EID2MonthsScore = new PerformanceScore(EID2Months_Num, EID2Months_Denom, PerformingArea.EID_2_MONTHS, IsEID2MonthsApplicable);
-            EID12MonthsScore = new PerformanceScore(EID12Months_Num, EID12Months_Denom, PerformingArea.EID_12_MONTHS, IsEID12MonthsApplicable);
+            EID2MonthsScore = new PerformanceScore(EID2Months_Num, EID2Months_Denom, PerformingArea.EID_2_MONTHS) { isApplicable = IsEID2MonthsApplicable };
+            EID12MonthsScore = new PerformanceScore(EID12Months_Num, EID12Months_Denom, PerformingArea.EID_12_MONTHS) { isApplicable = IsEID12MonthsApplicable };
             IPTScore = new PerformanceScore(IPT_Num, IPT_Denom, PerformingArea.IPT_ACHIEVEMENT);
             VLCoverageScore = new PerformanceScore(VLCoverage_Num, VLCoverage_Denom, PerformingArea.VIRAL_LOAD_COVERAGE);
             VLSuppressionScore = new PerformanceScore(VLSuppression_Num, VLSuppression_Denom, PerformingArea.VIRAL_LOAD_SUPPRESSION);

@@ -62,7 +62,6 @@ namespace UIComponents.HelperClasses.CQI
             this.Num = num;
             this.Denom = denom;
             this.PerformingArea = performingArea;
-            this.isApplicable = isApplicable;
             PreparePerformanceScore(isApplicable);
         }
 

@@ -95,6 +95,12 @@ namespace UIComponents.HelperClasses.CQI
         private readonly int 
             reportType;
 
+        /// <summary>
+        /// Set by the fixed site report's constructor: the PDF keeps only its first maxPages pages.
+        /// 0, as the other constructors leave it, keeps every page.
+        /// </summary>
+        private readonly int maxPages;
+
         #region Constructor for Initial Version
         /// <summary>
         /// Single-facility entry point. The chained call passes null lists, so it skips the
@@ -124,6 +130,24 @@ namespace UIComponents.HelperClasses.CQI
             period0 = datum0?.Period;
             period1 = datum1?.Period;
             period2 = datum2?.Period;
+        }
+        #endregion
+
+        #region Constructor for Fixed Site Report
+        /// <summary>
+        /// FixedSiteReportGenerator's entry point: the site report of one facility, which is one item
+        /// and so needs room for at least one item a page, on at most maxPages pages.
+        /// </summary>
+        public SitePerformanceReport(
+            int itemsPerPage,
+            TaskResultsCQIData currentPeriodData,
+            TaskResultsCQIData previousPeriodData,
+            TaskResultsCQIData previousPeriodData2,
+            int maxPages) : this(TYPE_SITE_REPORT, currentPeriodData, previousPeriodData, previousPeriodData2)
+        {
+            if (itemsPerPage < 1) throw new ArgumentOutOfRangeException(nameof(itemsPerPage));
+            if (maxPages < 1) throw new ArgumentOutOfRangeException(nameof(maxPages));
+            this.maxPages = maxPages;
         }
         #endregion
 
@@ -1951,7 +1975,15 @@ namespace UIComponents.HelperClasses.CQI
 
                 document.Close();
 
-                return outputStream.ToArray();
+                if (maxPages == 0)
+                    return outputStream.ToArray();
+                PdfReader reader = new PdfReader(outputStream.ToArray());
+                reader.SelectPages("1-" + maxPages);
+                using (MemoryStream firstPages = new MemoryStream())
+                {
+                    new PdfStamper(reader, firstPages).Close();
+                    return firstPages.ToArray();
+                }
             }
         }
 

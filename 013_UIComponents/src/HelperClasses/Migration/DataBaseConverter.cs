@@ -269,7 +269,7 @@ namespace UIComponents.HelperClasses.Migration
             foreach (DatabaseTable databaseTable in dataMigrator.Tables)
             {
                 bool copySuccess = false;
-                for (int attempt = 0; !copySuccess && attempt < 3; attempt++)
+                while (!copySuccess)
                 {
                     copySuccess = CopyTableData(dbConnection, databaseTable);
                 }

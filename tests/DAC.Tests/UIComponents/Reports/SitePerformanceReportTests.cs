@@ -96,9 +96,11 @@ namespace DAC.Tests.UIComponents.Reports
             // Viral load suppression 90% is below its 97% target: none of its 8 points.
             Assert.Equal("0 (8)", ScoreCell(texts, "2. Viral load suppression"));
             Assert.Equal("4 (4)", ScoreCell(texts, "1. Visit Data Quality"));
+            // No new clients this month: same day initiation does not apply.
+            Assert.Equal("N/A (4)", ScoreCell(texts, "1. Same Day Initiation"));
         }
         [Fact]
-        public void ScorecardShowsANotApplicableMeasureAsNAAndLeavesItOutOfTheSiteScore()
+        public void ScorecardLeavesANotApplicableMeasureOutOfTheSiteScore()
         {
             var generator = new SitePerformanceReportGenerator(ReportType.SITES_REPORT, Month(3, 2024, 3), Month(2, 2024, 2), Month(1, 2024, 1));
 
@@ -109,8 +111,6 @@ namespace DAC.Tests.UIComponents.Reports
                 var sheet = package.Workbook.Worksheets["Indicators Scorecard by Scores"];
                 Func<string, object> cell = header => sheet.Cells[2, Enumerable.Range(1, sheet.Dimension.End.Column)
                     .Single(c => (string)sheet.Cells[1, c].Value == header)].Value;
-                // No new clients this month: same day initiation does not apply.
-                Assert.Equal("N/A", cell("Same Day Initiation Score"));
                 Assert.Equal(8d, Convert.ToDouble(cell("Viral Load Coverage Score")));
                 Assert.Equal(0d, Convert.ToDouble(cell("Viral Load Suppression Score")));
                 // 88 points of the 96 that apply (100 less same day initiation's 4): 92%.
