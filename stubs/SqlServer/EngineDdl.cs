@@ -152,8 +152,8 @@ public sealed partial class Session
                 }
                 return;
             case "ALTER DATABASE":
-                if (!t[i - 1].Is("CURRENT") && !Engine.DatabaseExists(t[i - 1].Text) && !t[i].IsSym("."))
-                    throw new SqlError(5011, $"User does not have permission to alter database '{t[i - 1].Text}', the database does not exist, or the database is not in a state that allows access checks.", 14);
+                if (!t[i].Is("CURRENT") && !Engine.DatabaseExists(t[i].Text))
+                    throw new SqlError(5011, $"User does not have permission to alter database '{t[i].Text}', the database does not exist, or the database is not in a state that allows access checks.", 14);
                 return;
         }
         throw new SqlError(102, $"Incorrect syntax near '{what}': {verb} {what} is not run by this stand-in.", 15);
@@ -385,7 +385,7 @@ public sealed partial class Session
             if (keys.Count == 1 && keys[0] == c && c.Type == "INTEGER") { sb.Append(Translator.Q(c.Name)).Append(" INTEGER PRIMARY KEY").Append(autoincrement ? " AUTOINCREMENT" : ""); continue; }
             sb.Append(Translator.Q(c.Name)).Append(' ').Append(c.Type);
             if (c.NotNull) sb.Append(" NOT NULL");
-            if (c.Default != null) sb.Append(" DEFAULT ").Append(c.Default);
+            if (c.Default != null) sb.Append(" DEFAULT (").Append(c.Default).Append(')');
             var type = Types.FromDecl(c.Type);
             if (type != null && type.IsString) sb.Append(" COLLATE NOCASE");
         }

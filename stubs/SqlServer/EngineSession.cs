@@ -91,10 +91,13 @@ public sealed partial class Session : ISession
 
     // ---------------------------------------------------------------- requests
 
+    static readonly bool Trace = Environment.GetEnvironmentVariable("SQL_STANDIN_TRACE") == "1";
+
     public void ExecuteBatch(string sql, IResultSink sink)
     {
         lock (Engine.Lock)
         {
+            if (Trace) Console.Error.WriteLine($"[{Spid} {Database}] batch: {sql}");
             this.sink = sink;
             var saved = scope;
             scope = new Scope();
@@ -108,6 +111,7 @@ public sealed partial class Session : ISession
     {
         lock (Engine.Lock)
         {
+            if (Trace) Console.Error.WriteLine($"[{Spid} {Database}] rpc {procName}: {string.Join(", ", parameters.Select(p => p.Name + "=" + (p.TableRows != null ? p.TableRows.Count + " rows" : p.Value)))}");
             this.sink = sink;
             var saved = scope;
             scope = new Scope();
@@ -141,6 +145,7 @@ public sealed partial class Session : ISession
     void Report(SqlError e)
     {
         lastError = e;
+        if (Trace) Console.Error.WriteLine($"[{Spid} {Database}] error {e.Number}: {e.Message}");
         sink.Error(e.Number, e.Severity, e.Message);
     }
 
@@ -370,7 +375,7 @@ public sealed partial class Session : ISession
         string arg(string prefix)
         {
             int i = m.IndexOf(prefix, StringComparison.Ordinal);
-            return i < 0 ? "" : m.Substring(i + prefix.Length).Trim().TrimEnd('.').Trim('"');
+            return i < 0 ? "" : m.Substring(i + prefix.Length).Trim().TrimEnd('.').Trim('"', '\'');
         }
         if (m.Contains("no such table:")) return new SqlError(208, $"Invalid object name '{arg("no such table:").Replace("main.", "")}'.");
         if (m.Contains("no such column:")) return new SqlError(207, $"Invalid column name '{arg("no such column:")}'.");
