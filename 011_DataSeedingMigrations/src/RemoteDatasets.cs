@@ -51,7 +51,7 @@ namespace DataSeeding.Migrations
                         Id = c.Int(nullable: false, identity: true),
                         Name = c.String(nullable: false, maxLength: 128),
                         Description = c.String(maxLength: 3000),
-                        FileUrlBase = c.String(maxLength: 250),
+                        FileUrlBase = c.String(nullable: false, maxLength: 250),
                     })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.Name, unique: true);

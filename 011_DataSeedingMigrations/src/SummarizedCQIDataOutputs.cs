@@ -132,7 +132,7 @@ namespace DataSeeding.Migrations
                         Name = c.String(nullable: false, maxLength: 2000),
                         BaseAPIUrl = c.String(maxLength: 2000),
                         Description = c.String(maxLength: 3000),
-                        Code = c.String(maxLength: 250),
+                        Code = c.String(nullable: false, maxLength: 250),
                     })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.Name, unique: true);

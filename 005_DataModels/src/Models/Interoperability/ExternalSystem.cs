@@ -19,7 +19,7 @@ namespace DataModels.Models.Interoperability
         [DataMember, StringLength(ModelBase.STRING_LENGTH_PARAGRAPH)]
         public string Description { get; set; }
 
-        [DataMember, StringLength(ModelBase.STRING_LENGTH_MODERATE)]
-        public string Code { get; set; }
+        [DataMember, Required(AllowEmptyStrings = true), StringLength(ModelBase.STRING_LENGTH_MODERATE)]
+        public string Code { get; set; } = string.Empty;
     }
 }

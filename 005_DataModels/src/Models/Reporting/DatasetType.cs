@@ -16,7 +16,7 @@ namespace DataModels.Models.Reporting
         [DataMember, StringLength(ModelBase.STRING_LENGTH_PARAGRAPH)]
         public string Description { get; set; }
 
-        [DataMember, StringLength(ModelBase.STRING_LENGTH_MODERATE)]
-        public string FileUrlBase { get; set; }
+        [DataMember, Required(AllowEmptyStrings = true), StringLength(ModelBase.STRING_LENGTH_MODERATE)]
+        public string FileUrlBase { get; set; } = string.Empty;
     }
 }
