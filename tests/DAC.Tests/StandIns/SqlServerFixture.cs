@@ -1,14 +1,15 @@
 using System;
-using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace DAC.Tests.StandIns
 {
     /// <summary>
-    /// The SQL Server stand-in (stubs/SqlServer) on the port of the tests' DefaultConnection, with a data
+    /// The SQL Server stand-in (stubs/SqlServer) on the server of the tests' DefaultConnection, with a data
     /// folder of its own, for the tests of the collection below; they make their databases through it.
     /// </summary>
     public sealed class SqlServerFixture : IDisposable
@@ -16,10 +17,15 @@ namespace DAC.Tests.StandIns
         private readonly Process server;
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "sqlserver-" + Guid.NewGuid().ToString("N"));
 
+        // Read from the file: on Mono, once System.Web's HttpUtility has been used in the test domain
+        // (ServerRequest, tested elsewhere), ConfigurationManager there reads an empty configuration.
+        public static readonly string DefaultConnection = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+            .Descendants("add").First(e => (string)e.Attribute("name") == "DefaultConnection").Attribute("connectionString").Value;
+
         public SqlServerFixture()
         {
-            var builder = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString);
-            string port = builder.DataSource.Contains(",") ? builder.DataSource.Split(',')[1] : "1433";
+            string dataSource = new SqlConnectionStringBuilder(DefaultConnection).DataSource;
+            string port = dataSource.Contains(",") ? dataSource.Split(',')[1] : "1433";
             string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..");
             server = Process.Start(new ProcessStartInfo("dotnet",
                 $"\"{Path.Combine(root, "stubs", "SqlServer", "bin", "Debug", "SqlServerStandIn.dll")}\" --data \"{DataFolder}\" --port {port}")
@@ -27,8 +33,7 @@ namespace DAC.Tests.StandIns
             server.StandardOutput.ReadLine(); // "... listening on 127.0.0.1:<port>"
         }
 
-        public static string ConnectionString(string database) =>
-            new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString) { InitialCatalog = database }.ToString();
+        public static string ConnectionString(string database) => new SqlConnectionStringBuilder(DefaultConnection) { InitialCatalog = database }.ToString();
 
         /// <summary>Runs a batch on a database of the stand-in.</summary>
         public void Execute(string database, string sql)
@@ -39,6 +44,17 @@ namespace DAC.Tests.StandIns
                 connection.Open();
                 command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// Runs a job's steps in an AppDomain of its own, where the programs' configuration is read as they
+        /// read it (see DefaultConnection above); the caller reads what the steps SetData, then unloads it.
+        /// </summary>
+        public static AppDomain Run(string name, CrossAppDomainDelegate steps)
+        {
+            var domain = AppDomain.CreateDomain(name, null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(steps);
+            return domain;
         }
 
         public void Dispose()

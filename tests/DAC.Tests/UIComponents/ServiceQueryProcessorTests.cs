@@ -16,77 +16,82 @@ namespace DAC.Tests.UIComponents
     [Collection("SQL Server stand-in")]
     public class ServiceQueryProcessorTests
     {
-        private static readonly Lazy<bool> started = new Lazy<bool>(() =>
-        {
-            new Thread(() => ServiceQueryProcessor.Instance.Run()) { IsBackground = true }.Start();
-            Thread.Sleep(1000);
-            return true;
-        });
-
-        private readonly SqlServerFixture sql;
-
         public ServiceQueryProcessorTests(SqlServerFixture sql)
         {
-            this.sql = sql;
-            if (!File.Exists(Path.Combine(sql.DataFolder, "telbezo_a_source.db")))
+            if (File.Exists(Path.Combine(sql.DataFolder, "telbezo_a_source.db"))) return;
+            sql.Execute("master", "CREATE DATABASE telbezo_a_source");
+            sql.Execute("telbezo_a_source", @"CREATE TABLE tblConfig (HFRCode nvarchar(50), DBVersion int)
+                INSERT INTO tblConfig (HFRCode, DBVersion) VALUES (N'100000-1', 9)
+                CREATE TABLE tblVisits (VisitId int IDENTITY(1,1) PRIMARY KEY, PatientId int NOT NULL, VisitDate datetime NOT NULL, VisitType nvarchar(20))
+                INSERT INTO tblVisits (PatientId, VisitDate, VisitType) VALUES (1, '2024-01-05', 'Refill'), (2, '2024-01-09', 'New'), (3, '2024-01-22', 'Refill'), (1, '2024-02-03', 'Refill')");
+        }
+
+        /// <summary>Starts the bridge as the service does, then drops each request of "requests" (name, JSON) as the
+        /// desktop does, whole, and keeps the answer file's text (or null) and whether the request was taken away.</summary>
+        private static void Bridge()
+        {
+            var domain = AppDomain.CurrentDomain;
+            new Thread(() => ServiceQueryProcessor.Instance.Run()) { IsBackground = true }.Start();
+            Thread.Sleep(1000);
+            foreach (var request in (string[][])domain.GetData("requests"))
             {
-                sql.Execute("master", "CREATE DATABASE telbezo_a_source");
-                sql.Execute("telbezo_a_source", @"CREATE TABLE tblConfig (HFRCode nvarchar(50), DBVersion int)
-                    INSERT INTO tblConfig (HFRCode, DBVersion) VALUES (N'100000-1', 9)
-                    CREATE TABLE tblVisits (VisitId int IDENTITY(1,1) PRIMARY KEY, PatientId int NOT NULL, VisitDate datetime NOT NULL, VisitType nvarchar(20))
-                    INSERT INTO tblVisits (PatientId, VisitDate, VisitType) VALUES (1, '2024-01-05', 'Refill'), (2, '2024-01-09', 'New'), (3, '2024-01-22', 'Refill'), (1, '2024-02-03', 'Refill')");
+                string folder = GenericTools.GetAppWeeklyReportFolder();
+                string file = Path.Combine(folder, request[0] + ".json"), written = Path.GetTempFileName();
+                File.WriteAllText(written, request[1]);
+                File.Move(written, file);
+                for (int i = 0; i < 100 && File.Exists(file); i++) Thread.Sleep(200);
+                string answer = Path.Combine(folder, request[0] + ".xml");
+                domain.SetData(request[0] + ".taken", !File.Exists(file));
+                domain.SetData(request[0], File.Exists(answer) ? File.ReadAllText(answer) : null);
             }
-            _ = started.Value;
         }
 
-        /// <summary>Drops a request as the desktop does (the whole file at once) and waits for the request to be gone.</summary>
-        private static string Request(string name, object request)
+        private static string[] VisitsRequest(string queryName, string table) => new[]
         {
-            string folder = GenericTools.GetAppWeeklyReportFolder();
-            string file = Path.Combine(folder, name + ".json");
-            string written = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            File.WriteAllText(written, JsonConvert.SerializeObject(request));
-            File.Move(written, file);
-            for (int i = 0; i < 100 && File.Exists(file); i++) Thread.Sleep(200);
-            Assert.False(File.Exists(file));
-            return Path.Combine(folder, name + ".xml");
-        }
-
-        private static object VisitsRequest(string queryName, string table) => new
-        {
-            QueryName = queryName,
-            Requests = new[]
+            queryName,
+            JsonConvert.SerializeObject(new
             {
-                new
+                QueryName = queryName,
+                Requests = new[]
                 {
-                    ConnectionString = SqlServerFixture.ConnectionString("telbezo_a_source"),
-                    CommandText = $"SELECT VisitType, COUNT(*) AS Total, COUNT(DISTINCT PatientId) AS Patients FROM {table} WHERE VisitDate >= @start AND VisitDate < @end GROUP BY VisitType ORDER BY VisitType",
-                    CommandName = "Visits",
-                    Parameters = new[] { new { ParameterName = "@start", Value = new DateTime(2024, 1, 1) }, new { ParameterName = "@end", Value = new DateTime(2024, 2, 1) } }
+                    new
+                    {
+                        ConnectionString = SqlServerFixture.ConnectionString("telbezo_a_source"),
+                        CommandText = $"SELECT VisitType, COUNT(*) AS Total, COUNT(DISTINCT PatientId) AS Patients FROM {table} WHERE VisitDate >= @start AND VisitDate < @end GROUP BY VisitType ORDER BY VisitType",
+                        CommandName = "Visits",
+                        Parameters = new[] { new { ParameterName = "@start", Value = new DateTime(2024, 1, 1) }, new { ParameterName = "@end", Value = new DateTime(2024, 2, 1) } }
+                    }
                 }
-            }
+            })
         };
 
         [Fact]
-        public void ParameterizedQueryIsAnsweredWithTheRowsOfTheFacilityDatabase()
+        public void RequestsAreAnsweredFromTheFacilityDatabaseAndAFailedOneLeavesNoAnswer()
         {
-            string result = Request("VisitsByType", VisitsRequest("VisitsByType", "tblVisits"));
+            string[][] requests = { VisitsRequest("VisitsByType", "tblVisits"), VisitsRequest("MissingTable", "tblNoSuchVisits"), new[] { "facilityName", "{}" } };
+            AppDomain domain = null;
+            try
+            {
+                domain = AppDomain.CreateDomain("QueryBridge", null, AppDomain.CurrentDomain.SetupInformation);
+                domain.SetData("requests", requests);
+                domain.DoCallBack(Bridge);
 
-            var answer = new DataSet();
-            answer.ReadXml(result);
-            var rows = answer.Tables["Visits"].Rows.Cast<DataRow>().Select(r => $"{r["VisitType"]}:{r["Total"]}:{r["Patients"]}");
-            Assert.Equal(new[] { "New:1:1", "Refill:2:2" }, rows);
+                var answer = new DataSet();
+                answer.ReadXml(new StringReader((string)domain.GetData("VisitsByType")));
+                var rows = answer.Tables["Visits"].Rows.Cast<DataRow>().Select(r => $"{r["VisitType"]}:{r["Total"]}:{r["Patients"]}");
+                Assert.Equal(new[] { "New:1:1", "Refill:2:2" }, rows);
 
-            // the facility's name from tblConfig of the converted source database (the HFR code when the master list has no row)
-            Assert.Equal("100000-1", File.ReadAllText(Request("facilityName", new { })));
-        }
+                // a table the database lacks: the error goes to the log, and no answer is written
+                Assert.Null(domain.GetData("MissingTable"));
 
-        [Fact]
-        public void RequestOnAMissingTableLeavesNoAnswer()
-        {
-            string result = Request("MissingTable", VisitsRequest("MissingTable", "tblNoSuchVisits"));
-
-            Assert.False(File.Exists(result));
+                // the facility's name from tblConfig of the converted source database (its HFR code when the master list has no row)
+                Assert.Equal("100000-1", domain.GetData("facilityName"));
+                Assert.All(requests, r => Assert.True((bool)domain.GetData(r[0] + ".taken")));
+            }
+            finally
+            {
+                if (domain != null) AppDomain.Unload(domain);
+            }
         }
     }
 }
