@@ -8,7 +8,6 @@ public sealed class SqlEngine : IEngine
 {
     public readonly string DataFolder;
     public readonly object Lock = new();
-    public int CatalogVersion;
     readonly List<Session> sessions = new();
 
     public SqlEngine(string dataFolder)

@@ -22,7 +22,7 @@ sealed class ColumnInfo
 
 sealed class CatalogSnapshot
 {
-    public int Version;
+    public string Version;
     public string Database;
     public List<ObjInfo> Objects = new();
     public Dictionary<ObjInfo, List<ColumnInfo>> Columns = new();
@@ -37,8 +37,13 @@ public sealed partial class Session
 
     internal void RefreshCatalog()
     {
-        if (catalog != null && catalog.Version == Engine.CatalogVersion && catalog.Database == Database) return;
+        // SQLite's schema versions (of the file and of temp) and the object table tell when the catalog changed,
+        // also when another process (the script option) changed the file.
+        string version = Convert.ToString(Scalar("SELECT (SELECT schema_version FROM pragma_schema_version) || '.' || (SELECT schema_version FROM temp.pragma_schema_version)"
+            + " || '.' || (SELECT count(*) || '.' || ifnull(max(rowid), 0) FROM __tsql_objects)"));
+        if (catalog != null && catalog.Version == version && catalog.Database == Database) return;
         catalog = Catalog.Build(this, Conn, Database, true);
+        catalog.Version = version;
     }
 }
 
@@ -60,7 +65,7 @@ static class Catalog
 
     public static CatalogSnapshot Build(Session s, SqliteConnection conn, string database, bool withTemp)
     {
-        var cat = new CatalogSnapshot { Version = s.Engine.CatalogVersion, Database = database };
+        var cat = new CatalogSnapshot { Database = database };
         List<object[]> rows(string sql)
         {
             using var cmd = conn.CreateCommand();

@@ -52,7 +52,6 @@ public sealed partial class Session
 
     internal void InvalidateCatalog()
     {
-        Interlocked.Increment(ref Engine.CatalogVersion);
         schemas = null;
         functions.Clear();
     }
