@@ -274,6 +274,7 @@ public sealed partial class Session
         if (d.NotNull && (!adding || dflt != null)) sb.Append(" NOT NULL");
         if (dflt != null) sb.Append(" DEFAULT ").Append(dflt);
         if (d.Type.IsString) sb.Append(" COLLATE NOCASE");
+        if (d.Type.IsDate) sb.Append(" COLLATE TSQLDATE");
         if (d.Unique) sb.Append(" UNIQUE");
         return sb.ToString();
     }
@@ -387,6 +388,7 @@ public sealed partial class Session
             if (c.Default != null) sb.Append(" DEFAULT (").Append(c.Default).Append(')');
             var type = Types.FromDecl(c.Type);
             if (type != null && type.IsString) sb.Append(" COLLATE NOCASE");
+            if (type != null && type.IsDate) sb.Append(" COLLATE TSQLDATE");
         }
         if (keys.Count > 1 || (keys.Count == 1 && keys[0].Type != "INTEGER")) sb.Append(", PRIMARY KEY (").Append(string.Join(", ", keys.Select(c => Translator.Q(c.Name)))).Append(')');
         string common = string.Join(", ", cols.Where(c => before.Contains(c.Name, StringComparer.OrdinalIgnoreCase)).Select(c => Translator.Q(c.Name)));

@@ -121,9 +121,17 @@ static class Functions
         126 or 127 => d.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", Inv), _ => d.ToString("MMM d yyyy h:mmtt", Inv)
     };
 
+    /// <summary>Date columns compare as dates, so that '2024-01-01' meets the stored '2024-01-01 00:00:00.000' as on SQL Server.</summary>
+    static int CompareDates(string x, string y)
+    {
+        if (x.Length == 23 && y.Length == 23) return string.CompareOrdinal(x, y);
+        return Types.TryDate(x, out var a) && Types.TryDate(y, out var b) ? DateTime.Compare(a, b) : string.CompareOrdinal(x, y);
+    }
+
     public static void Register(SqliteConnection c, Session s)
     {
         current = s;
+        c.CreateCollation("TSQLDATE", CompareDates);
         F(c, "tsql_add", a => Add(a[0], a[1]));
         F(c, "tsql_sub", a => Sub(a[0], a[1]));
         F(c, "tsql_len", a => a[0] == null ? null : (object)(long)S(a[0]).TrimEnd(' ').Length);

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
@@ -36,13 +37,27 @@ namespace DAC.Tests.StandIns
         public static string ConnectionString(string database) => new SqlConnectionStringBuilder(DefaultConnection) { InitialCatalog = database }.ToString();
 
         /// <summary>Runs a batch on a database of the stand-in.</summary>
-        public void Execute(string database, string sql)
+        public static void Execute(string database, string sql)
         {
             using (var connection = new SqlConnection(ConnectionString(database)))
             using (var command = new SqlCommand(sql, connection))
             {
                 connection.Open();
                 command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Runs a script file on a database of the stand-in, batch by batch (batches end at lines that are only GO).</summary>
+        public static void ExecuteScript(string database, string file)
+        {
+            using (var connection = new SqlConnection(ConnectionString(database)))
+            {
+                connection.Open();
+                foreach (string batch in Regex.Split(File.ReadAllText(file), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                {
+                    if (batch.Trim().Length == 0) continue;
+                    using (var command = new SqlCommand(batch, connection)) command.ExecuteNonQuery();
+                }
             }
         }
 

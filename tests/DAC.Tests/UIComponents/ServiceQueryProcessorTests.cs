@@ -19,8 +19,8 @@ namespace DAC.Tests.UIComponents
         public ServiceQueryProcessorTests(SqlServerFixture sql)
         {
             if (File.Exists(Path.Combine(sql.DataFolder, "telbezo_a_source.db"))) return;
-            sql.Execute("master", "CREATE DATABASE telbezo_a_source");
-            sql.Execute("telbezo_a_source", @"CREATE TABLE tblConfig (HFRCode nvarchar(50), DBVersion int)
+            SqlServerFixture.Execute("master", "CREATE DATABASE telbezo_a_source");
+            SqlServerFixture.Execute("telbezo_a_source", @"CREATE TABLE tblConfig (HFRCode nvarchar(50), DBVersion int)
                 INSERT INTO tblConfig (HFRCode, DBVersion) VALUES (N'100000-1', 9)
                 CREATE TABLE tblVisits (VisitId int IDENTITY(1,1) PRIMARY KEY, PatientId int NOT NULL, VisitDate datetime NOT NULL, VisitType nvarchar(20))
                 INSERT INTO tblVisits (PatientId, VisitDate, VisitType) VALUES (1, '2024-01-05', 'Refill'), (2, '2024-01-09', 'New'), (3, '2024-01-22', 'Refill'), (1, '2024-02-03', 'Refill')");
