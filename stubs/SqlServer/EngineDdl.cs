@@ -273,7 +273,7 @@ public sealed partial class Session
         string dflt = d.Default == null ? null : DefaultSql(d, adding);
         if (d.NotNull && (!adding || dflt != null)) sb.Append(" NOT NULL");
         if (dflt != null) sb.Append(" DEFAULT ").Append(dflt);
-        if (d.Type.IsString) sb.Append(" COLLATE NOCASE");
+        if (d.Type.IsString || d.Type.Kind == SqlKind.UniqueIdentifier) sb.Append(" COLLATE NOCASE");
         if (d.Type.IsDate) sb.Append(" COLLATE TSQLDATE");
         if (d.Unique) sb.Append(" UNIQUE");
         return sb.ToString();
@@ -387,7 +387,7 @@ public sealed partial class Session
             if (c.NotNull) sb.Append(" NOT NULL");
             if (c.Default != null) sb.Append(" DEFAULT (").Append(c.Default).Append(')');
             var type = Types.FromDecl(c.Type);
-            if (type != null && type.IsString) sb.Append(" COLLATE NOCASE");
+            if (type != null && (type.IsString || type.Kind == SqlKind.UniqueIdentifier)) sb.Append(" COLLATE NOCASE");
             if (type != null && type.IsDate) sb.Append(" COLLATE TSQLDATE");
         }
         if (keys.Count > 1 || (keys.Count == 1 && keys[0].Type != "INTEGER")) sb.Append(", PRIMARY KEY (").Append(string.Join(", ", keys.Select(c => Translator.Q(c.Name)))).Append(')');

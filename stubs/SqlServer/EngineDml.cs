@@ -270,8 +270,8 @@ public sealed partial class Session
         return "INSERT INTO " + table + " " + tr.Range(t, i, t.Count);
     }
 
-    /// <summary>INSERT (cols) VALUES (...): string literals going into date columns in the stored form, as SQL Server
-    /// would convert them (so that they compare with dates from parameters and functions).</summary>
+    /// <summary>INSERT (cols) VALUES (...): string literals going into date and uniqueidentifier columns in the stored form,
+    /// as SQL Server would convert them (so that they compare with values from parameters and functions).</summary>
     List<Token> DateLiterals(List<Token> t, TableName n, int open)
     {
         if (t[open + 1].Kind == TokKind.Variable) return t;
@@ -288,7 +288,7 @@ public sealed partial class Session
             for (int j = 0; j < values.Count && j < names.Count; j++)
             {
                 var (s, e) = values[j];
-                if (e - s == 1 && t[s].Kind == TokKind.String && types.TryGetValue(names[j], out var type) && type != null && (type.IsDate || type.Kind == SqlKind.Time))
+                if (e - s == 1 && t[s].Kind == TokKind.String && types.TryGetValue(names[j], out var type) && type != null && (type.IsDate || type.Kind is SqlKind.Time or SqlKind.UniqueIdentifier))
                     t[s] = new Token { Kind = TokKind.String, Text = (string)Types.Coerce(t[s].Text, type), Pos = t[s].Pos, End = t[s].End };
             }
             k = end;

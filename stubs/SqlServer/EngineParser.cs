@@ -334,6 +334,7 @@ public sealed class Parser
             if (!Starters.Contains(w)) continue;
             if (prev.Is("ON") || prev.Is("FOR") || (prev.Is("DELETE") && w == "SET") || (prev.Is("UPDATE") && w == "SET" && kind != "UPDATE")) continue;
             if ((w == "FETCH" && (prev.Is("ROWS") || prev.Is("ROW"))) || (w == "ROLLBACK" && prev.Is("WITH"))) continue;
+            if (w == "IF" && kind == "DROP") continue;                 // DROP TABLE IF EXISTS ...
             switch (w)
             {
                 case "SELECT":

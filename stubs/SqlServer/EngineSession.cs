@@ -173,6 +173,7 @@ public sealed partial class Session : ISession
         {
             var inner = PendingFunctionError;
             PendingFunctionError = null;
+            if (Trace && s is not BlockStmt) Console.Error.WriteLine($"  in: {string.Join(" ", s.Src.Select(x => x.ToString()))}\n  as: {lastSql}");
             throw inner ?? Map(e);
         }
     }
@@ -330,17 +331,19 @@ public sealed partial class Session : ISession
         if (tr.UsesCatalog || tr.CatalogViews.Count > 0) RefreshCatalog();
         foreach (var view in tr.CatalogViews) Catalog.Fill(this, view);
         var cmd = Conn.CreateCommand();
-        cmd.CommandText = sql;
+        cmd.CommandText = lastSql = sql;
         cmd.CommandTimeout = 0;
         foreach (var v in tr.Vars)
             cmd.Parameters.AddWithValue(Translator.ParamName(v), VariableValue(v) ?? DBNull.Value);
         return cmd;
     }
 
+    string lastSql;
+
     internal void Run(string sql)
     {
         using var cmd = Conn.CreateCommand();
-        cmd.CommandText = sql;
+        cmd.CommandText = lastSql = sql;
         cmd.ExecuteNonQuery();
     }
 

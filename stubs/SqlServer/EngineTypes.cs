@@ -266,7 +266,7 @@ public static class Types
                 case string s:
                     anyText = true;
                     maxLen = Math.Max(maxLen, s.Length);
-                    if (allDates && !(s.Length >= 10 && s.Length <= 27 && s[4] == '-' && s[7] == '-' && TryDate(s, out _))) allDates = false;
+                    if (allDates && !(s.Length == 23 && s[4] == '-' && s[7] == '-' && s[10] == ' ' && s[13] == ':' && s[19] == '.' && TryDate(s, out _))) allDates = false;
                     break;
             }
         }
