@@ -180,18 +180,33 @@ public sealed partial class Session
         for (int i = 0; i < n; i++)
         {
             string name = r.GetName(i);
-            names[i] = name.IndexOfAny(new[] { '(', '\'', '"', ' ' }) >= 0 && !IsAliased(sql, name) || double.TryParse(name, out _) ? "" : name;
+            names[i] = name.IndexOfAny(new[] { '(', '\'', '"', ' ' }) >= 0 && !IsAliased(sql, name) || double.TryParse(name, out _) || name.StartsWith("@") ? "" : name;
             try { decls[i] = r.GetDataTypeName(i); } catch (InvalidOperationException) { } catch (SqliteException) { }
         }
         var rows = new List<object[]>();
-        if (!fmtOnly)
+        if (fmtOnly)
         {
-            while (r.Read())
+            // metadata only (SqlBulkCopy asks for it): the full declared types of the table's columns and its identity
+            var schema = r.GetSchemaTable();
+            var columns = new List<Column>();
+            for (int i = 0; i < n; i++)
             {
-                var row = new object[n];
-                for (int i = 0; i < n; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
-                rows.Add(row);
+                var row = schema.Rows[i];
+                string table = row["BaseTableName"] as string, column = row["BaseColumnName"] as string, db = row["BaseSchemaName"] as string ?? "main";
+                var info = table == null ? null : Rows($"SELECT type, pk FROM pragma_table_info(@t, @s) WHERE name = @c", ("@t", table), ("@s", db), ("@c", column)).FirstOrDefault();
+                var type = info == null ? ResultType(decls[i], rows.Select(x => x[i])) : Types.FromDecl((string)info[0]) ?? ResultType(decls[i], rows.Select(x => x[i]));
+                columns.Add(new Column(names[i], type) { Identity = info != null && (string)info[0] == "INTEGER" && (long)info[1] == 1 });
             }
+            sink.BeginResult(columns);
+            sink.EndResult(0);
+            rowCount = 0;
+            return;
+        }
+        while (r.Read())
+        {
+            var row = new object[n];
+            for (int i = 0; i < n; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
+            rows.Add(row);
         }
         SendRows(names, decls, rows);
     }

@@ -332,7 +332,7 @@ public sealed class Parser
             if (w == "ELSE") break;
             if (w == "VALUES") seenValues = true;
             if (!Starters.Contains(w)) continue;
-            if (prev.Is("ON") || prev.Is("FOR") || (prev.Is("DELETE") && w == "SET") || (prev.Is("UPDATE") && w == "SET" && kind != "UPDATE")) continue;
+            if (((prev.Is("ON") || prev.Is("FOR")) && w is "DELETE" or "UPDATE") || (prev.Is("DELETE") && w == "SET") || (prev.Is("UPDATE") && w == "SET" && kind != "UPDATE")) continue;
             if ((w == "FETCH" && (prev.Is("ROWS") || prev.Is("ROW"))) || (w == "ROLLBACK" && prev.Is("WITH"))) continue;
             if (w == "IF" && kind == "DROP") continue;                 // DROP TABLE IF EXISTS ...
             switch (w)
