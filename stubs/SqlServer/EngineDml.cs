@@ -2,6 +2,7 @@
 // (with CROSS APPLY), DELETE ... FROM, insert bulk, SET options, USE, PRINT/RAISERROR/THROW and transactions.
 using System.Globalization;
 using Microsoft.Data.Sqlite;
+using System.Threading;
 
 namespace SqlServerStandIn;
 
@@ -56,7 +57,17 @@ public sealed partial class Session
                     throw new SqlError((int)Convert.ToInt64(Eval(t.GetRange(parts[0].s, parts[0].e - parts[0].s))),
                         Convert.ToString(Eval(t.GetRange(parts[1].s, parts[1].e - parts[1].s)), CultureInfo.InvariantCulture), 16);
                 }
-            case "KILL": case "DBCC": case "GRANT": case "DENY": case "REVOKE": case "WAITFOR": case "GOTO":
+            case "WAITFOR":
+            {
+                // the engine is free for the other connections while this one waits, as on SQL Server
+                var at = TimeSpan.Parse(Convert.ToString(Eval(t.GetRange(2, t.Count - 2)), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                var wait = t[1].Is("TIME") ? (DateTime.Today + at > DateTime.Now ? DateTime.Today + at : DateTime.Today.AddDays(1) + at) - DateTime.Now : at;
+                Monitor.Exit(Engine.Lock);
+                try { Thread.Sleep(wait); }
+                finally { Monitor.Enter(Engine.Lock); }
+                return;
+            }
+            case "KILL": case "DBCC": case "GRANT": case "DENY": case "REVOKE": case "GOTO":
                 return;
         }
         throw new SqlError(102, $"Incorrect syntax near '{t[0]}'.", 15);
@@ -125,6 +136,7 @@ public sealed partial class Session
         rowCount = n;
     }
 
+    /// <summary>SELECT ... INTO T: a table with the types of the query's columns (as SQL Server gives them), then its rows.</summary>
     void SelectInto(List<Token> t, int into)
     {
         int nameEnd = NameEnd(t, into + 1);
@@ -132,9 +144,24 @@ public sealed partial class Session
         string table = tr.TableTokens(t, into + 1, nameEnd);
         var rest = t.GetRange(0, into);
         rest.AddRange(t.GetRange(nameEnd, t.Count - nameEnd));
-        string sql = $"CREATE TABLE {table} AS {tr.Range(rest)}";
-        using (var cmd = Command(sql, tr)) cmd.ExecuteNonQuery();
-        rowCount = Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM {table}"));
+        var (cols, rows) = Read(tr.Range(rest), tr, true);
+        if (cols.Any(c => c.Name == "")) throw new SqlError(1038, "An object or column name is missing or empty. For SELECT INTO statements, verify each column has a name.");
+        var defs = cols.Select(c => new ColumnDef { Name = c.Name, Type = c.Type, NotNull = !c.Nullable });
+        Run($"CREATE TABLE {table} ({string.Join(", ", defs.Select(d => ColumnSql(d, false, false)))})");
+        using var cmd = Conn.CreateCommand();
+        cmd.CommandText = $"INSERT INTO {table} VALUES ({string.Join(", ", cols.Select((c, k) => "@p" + k))})";
+        var ps = cols.Select((c, k) => cmd.Parameters.Add("@p" + k, SqliteType.Text)).ToList();
+        foreach (var row in rows)
+        {
+            for (int k = 0; k < cols.Count; k++)
+            {
+                object v = Types.ToStore(row[k]);
+                ps[k].SqliteType = v switch { long => SqliteType.Integer, double => SqliteType.Real, byte[] => SqliteType.Blob, _ => SqliteType.Text };
+                ps[k].Value = v ?? DBNull.Value;
+            }
+            cmd.ExecuteNonQuery();
+        }
+        rowCount = rows.Count;
         sink.Done(noCount ? -1 : rowCount);
         InvalidateCatalog();
     }
@@ -172,6 +199,22 @@ public sealed partial class Session
     /// <summary>Runs a query and sends its rows with the T-SQL types of its columns.</summary>
     internal void Query(string sql, Translator tr)
     {
+        var (cols, rows) = Read(sql, tr, !fmtOnly);
+        // rows go out with every column nullable (Mono's client reads a column marked otherwise as fixed-length);
+        // the metadata alone (SqlBulkCopy) tells the identity column
+        if (!fmtOnly) foreach (var c in cols) { c.Nullable = true; c.Identity = false; }
+        sink.BeginResult(cols);
+        foreach (var row in rows) sink.Row(row);
+        sink.EndResult(rows.Count);
+        rowCount = rows.Count;
+    }
+
+    /// <summary>
+    /// The columns of a query with their T-SQL types (a table's column keeps its declared type, an expression takes
+    /// the type of its values) and its rows in the .NET types of those; without rows, the metadata only (FMTONLY).
+    /// </summary>
+    (List<Column> Columns, List<object[]> Rows) Read(string sql, Translator tr, bool withRows)
+    {
         using var cmd = Command(sql, tr);
         using var r = cmd.ExecuteReader();
         int n = r.FieldCount;
@@ -184,46 +227,33 @@ public sealed partial class Session
             try { decls[i] = r.GetDataTypeName(i); } catch (InvalidOperationException) { } catch (SqliteException) { }
         }
         var rows = new List<object[]>();
-        if (fmtOnly)
+        var schema = r.GetSchemaTable();
+        if (withRows)
         {
-            // metadata only (SqlBulkCopy asks for it): the full declared types of the table's columns and its identity
-            var schema = r.GetSchemaTable();
-            var columns = new List<Column>();
-            for (int i = 0; i < n; i++)
+            while (r.Read())
             {
-                var row = schema.Rows[i];
-                string table = row["BaseTableName"] as string, column = row["BaseColumnName"] as string, db = row["BaseSchemaName"] as string ?? "main";
-                var info = table == null ? null : Rows($"SELECT type, pk FROM pragma_table_info(@t, @s) WHERE name = @c", ("@t", table), ("@s", db), ("@c", column)).FirstOrDefault();
-                var type = info == null ? ResultType(decls[i], rows.Select(x => x[i])) : Types.FromDecl((string)info[0]) ?? ResultType(decls[i], rows.Select(x => x[i]));
-                columns.Add(new Column(names[i], type) { Identity = info != null && (string)info[0] == "INTEGER" && (long)info[1] == 1 });
+                var row = new object[n];
+                for (int i = 0; i < n; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
+                rows.Add(row);
             }
-            sink.BeginResult(columns);
-            sink.EndResult(0);
-            rowCount = 0;
-            return;
         }
-        while (r.Read())
-        {
-            var row = new object[n];
-            for (int i = 0; i < n; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
-            rows.Add(row);
-        }
-        SendRows(names, decls, rows);
-    }
-
-    static bool IsAliased(string sql, string name) => sql.Contains("AS " + Translator.Q(name), StringComparison.OrdinalIgnoreCase) || sql.Contains("AS '" + name + "'", StringComparison.OrdinalIgnoreCase);
-
-    void SendRows(string[] names, string[] decls, List<object[]> rows)
-    {
-        int n = names.Length;
         var cols = new List<Column>();
         for (int i = 0; i < n; i++)
         {
             int c = i;
-            cols.Add(new Column(names[i], ResultType(decls[i], rows.Select(r => r[c]))));
+            var values = rows.Select(x => x[c]);
+            var info = schema.Rows[i];
+            string table = info["BaseTableName"] as string, column = info["BaseColumnName"] as string, db = info["BaseSchemaName"] as string ?? "main";
+            var declared = table == null ? null
+                : Rows("SELECT type, pk, \"notnull\" FROM pragma_table_info(@t, @s) WHERE name = @c", ("@t", table), ("@s", db), ("@c", column)).FirstOrDefault();
+            var type = declared != null && Types.FromDecl((string)declared[0]) is SqlType full ? full : ResultType(decls[i], values);
+            cols.Add(new Column(names[i], type)
+            {
+                Identity = declared != null && (string)declared[0] == "INTEGER" && (long)declared[1] == 1,
+                Nullable = declared == null || ((long)declared[1] == 0 && (long)declared[2] == 0)
+            });
         }
-        var wire = new List<object[]>(rows.Count);
-        foreach (var row in rows) wire.Add(new object[n]);
+        var wire = rows.Select(_ => new object[n]).ToList();
         for (int c = 0; c < n; c++)
         {
             try
@@ -236,11 +266,10 @@ public sealed partial class Session
                 for (int k = 0; k < rows.Count; k++) wire[k][c] = Types.ToWire(rows[k][c], cols[c].Type);
             }
         }
-        sink.BeginResult(cols);
-        foreach (var row in wire) sink.Row(row);
-        sink.EndResult(rows.Count);
-        rowCount = rows.Count;
+        return (cols, wire);
     }
+
+    static bool IsAliased(string sql, string name) => sql.Contains("AS " + Translator.Q(name), StringComparison.OrdinalIgnoreCase) || sql.Contains("AS '" + name + "'", StringComparison.OrdinalIgnoreCase);
 
     static SqlType ResultType(string decl, IEnumerable<object> values)
     {
@@ -285,8 +314,8 @@ public sealed partial class Session
         return "INSERT INTO " + table + " " + tr.Range(t, i, t.Count);
     }
 
-    /// <summary>INSERT (cols) VALUES (...): string literals going into date and uniqueidentifier columns in the stored form,
-    /// as SQL Server would convert them (so that they compare with values from parameters and functions).</summary>
+    /// <summary>INSERT (cols) VALUES (...): literals going into date, uniqueidentifier, decimal and integer columns converted
+    /// as SQL Server converts them (dates in the stored form, so that they compare with values from parameters and functions).</summary>
     List<Token> DateLiterals(List<Token> t, TableName n, int open)
     {
         if (t[open + 1].Kind == TokKind.Variable) return t;
@@ -303,8 +332,11 @@ public sealed partial class Session
             for (int j = 0; j < values.Count && j < names.Count; j++)
             {
                 var (s, e) = values[j];
-                if (e - s == 1 && t[s].Kind == TokKind.String && types.TryGetValue(names[j], out var type) && type != null && (type.IsDate || type.Kind is SqlKind.Time or SqlKind.UniqueIdentifier))
+                if (e - s != 1 || !types.TryGetValue(names[j], out var type) || type == null) continue;
+                if (t[s].Kind == TokKind.String && (type.IsDate || type.Kind is SqlKind.Time or SqlKind.UniqueIdentifier))
                     t[s] = new Token { Kind = TokKind.String, Text = (string)Types.Coerce(t[s].Text, type), Pos = t[s].Pos, End = t[s].End };
+                else if (t[s].Kind == TokKind.Number && t[s].Text.Contains('.') && type.Kind is SqlKind.Decimal or SqlKind.Int or SqlKind.BigInt or SqlKind.SmallInt or SqlKind.TinyInt)
+                    t[s] = new Token { Kind = TokKind.Number, Text = Literal(Types.Coerce(double.Parse(t[s].Text, CultureInfo.InvariantCulture), type)), Pos = t[s].Pos, End = t[s].End };
             }
             k = end;
         }

@@ -486,10 +486,10 @@ public sealed partial class Session : ISession
         var system = SystemProcedure(name, args);
         if (system.HasValue) return system.Value;
         var def = Objects("P", schema, name) ?? throw new SqlError(2812, $"Could not find stored procedure '{name}'.");
-        return RunProcedure(def, args);
+        return RunProcedure(name, def, args);
     }
 
-    int RunProcedure(string text, List<Arg> args)
+    int RunProcedure(string name, string text, List<Arg> args)
     {
         var t = Lexer.Tokenize(text);
         int i = NameEnd(t, t.FindIndex(x => x.Is("PROC") || x.Is("PROCEDURE")) + 1);
@@ -522,6 +522,10 @@ public sealed partial class Session : ISession
         while (i < t.Count && !t[i].Is("AS")) i++;
         if (i >= t.Count) throw new SqlError(102, "Incorrect syntax near the procedure definition.", 15);
         string body = text.Substring(t[i].End);
+        if (declared.Count == 0 && args.Count > 0) throw new SqlError(8146, $"Procedure {name} has no parameters and arguments were supplied.");
+        if (args.Count > declared.Count) throw new SqlError(8144, $"Procedure or function {name} has too many arguments specified.");
+        var unknown = args.FirstOrDefault(a => a.Name != null && !declared.Any(d => d.Name.Equals(a.Name, StringComparison.OrdinalIgnoreCase)));
+        if (unknown != null) throw new SqlError(8145, $"{unknown.Name} is not a parameter for procedure {name}.");
 
         var saved = scope;
         var callScope = new Scope();

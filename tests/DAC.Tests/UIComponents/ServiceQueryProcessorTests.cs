@@ -21,7 +21,7 @@ namespace DAC.Tests.UIComponents
             if (File.Exists(Path.Combine(sql.DataFolder, "telbezo_a_source.db"))) return;
             SqlServerFixture.Execute("master", "CREATE DATABASE telbezo_a_source");
             SqlServerFixture.Execute("telbezo_a_source", @"CREATE TABLE tblConfig (HFRCode nvarchar(50), DBVersion int)
-                INSERT INTO tblConfig (HFRCode, DBVersion) VALUES (N'100000-1', 9)
+                INSERT INTO tblConfig (HFRCode, DBVersion) VALUES (N'104321-7', 9)
                 CREATE TABLE tblVisits (VisitId int IDENTITY(1,1) PRIMARY KEY, PatientId int NOT NULL, VisitDate datetime NOT NULL, VisitType nvarchar(20))
                 INSERT INTO tblVisits (PatientId, VisitDate, VisitType) VALUES (1, '2024-01-05', 'Refill'), (2, '2024-01-09', 'New'), (3, '2024-01-22', 'Refill'), (1, '2024-02-03', 'Refill')");
         }
@@ -85,7 +85,7 @@ namespace DAC.Tests.UIComponents
                 Assert.Null(domain.GetData("MissingTable"));
 
                 // the facility's name from tblConfig of the converted source database (its HFR code when the master list has no row)
-                Assert.Equal("100000-1", domain.GetData("facilityName"));
+                Assert.Equal("104321-7", domain.GetData("facilityName"));
                 Assert.All(requests, r => Assert.True((bool)domain.GetData(r[0] + ".taken")));
             }
             finally
