@@ -91,7 +91,7 @@ namespace DAC.Tests.JalvaLin
         /// and gives back their "status|error message".</summary>
         internal static string[] Process(params string[][] submissions)
         {
-            while (Rows("DAC", "SELECT Id FROM ReportSubmissions") == null) Thread.Sleep(500);
+            for (int i = 0; i < 600 && Rows("DAC", "SELECT Id FROM ReportSubmissions") == null; i++) Thread.Sleep(500);
             var ids = new List<long>();
             foreach (var s in submissions)
             {
