@@ -11,6 +11,7 @@ using Xunit;
 
 namespace DAC.Tests.AnalyticsService
 {
+    [Collection("SQL Server stand-in")]
     public class ReportUploaderTests
     {
         // A zipped report and its header go to the DAC server stand-in (stubs/DacServer), which keeps
