@@ -200,9 +200,9 @@ public sealed partial class Session
     internal void Query(string sql, Translator tr)
     {
         var (cols, rows) = Read(sql, tr, !fmtOnly);
-        // rows go out with every column nullable (Mono's client reads a column marked otherwise as fixed-length);
-        // the metadata alone (SqlBulkCopy) tells the identity column
-        if (!fmtOnly) foreach (var c in cols) { c.Nullable = true; c.Identity = false; }
+        // every column goes out nullable (Mono's client reads a column marked otherwise as fixed-length, and bulk copies
+        // into one in fixed-length types); the metadata alone (SqlBulkCopy's) tells the identity column
+        foreach (var c in cols) { c.Nullable = true; c.Identity &= fmtOnly; }
         sink.BeginResult(cols);
         foreach (var row in rows) sink.Row(row);
         sink.EndResult(rows.Count);
