@@ -75,7 +75,6 @@ public sealed class SqlEngine : IEngine
         if (canonical.Equals("master", StringComparison.OrdinalIgnoreCase) || canonical == "tempdb")
             throw new SqlError(3708, $"Cannot drop the database '{canonical}' because it is a system database.");
         foreach (var s in sessions) s.DatabaseDropped(canonical);
-        SqliteConnection.ClearAllPools();
         foreach (var suffix in new[] { "", "-wal", "-shm", "-journal" })
             File.Delete(Path.Combine(DataFolder, canonical + ".db" + suffix));
     }

@@ -152,7 +152,7 @@ static class Catalog
         var o = Find(cat, schema, name, temp);
         if (o == null) return null;
         type = type?.Trim().ToUpperInvariant();
-        if (string.IsNullOrEmpty(type) || type == o.Type || (type is "IF" or "TF" && o.Type == "FN") || (type == "SO" && false)) return o.Id;
+        if (string.IsNullOrEmpty(type) || type == o.Type || (type is "IF" or "TF" && o.Type == "FN")) return o.Id;
         return null;
     }
 
@@ -169,7 +169,12 @@ static class Catalog
     public static long? ColLength(Session s, string table, string column)
     {
         var c = ColumnsOf(s, table)?.FirstOrDefault(x => x.Name.Equals(column, StringComparison.OrdinalIgnoreCase));
-        if (c == null) return null;
+        return c == null ? null : MaxLength(c);
+    }
+
+    /// <summary>A column's length in bytes, as COL_LENGTH and sys.columns give it (-1 for max).</summary>
+    static long MaxLength(ColumnInfo c)
+    {
         var type = c.Type;
         return type.Kind switch
         {
@@ -278,7 +283,7 @@ static class Catalog
             "sys.tables" => cat.Objects.Where(o => !o.Temp && o.Type == "U").Select(o => new object[] { o.Name, o.Id, SchemaId(o.Schema), "U", "USER_TABLE", created }),
             "sys.views" => cat.Objects.Where(o => o.Type == "V").Select(o => new object[] { o.Name, o.Id, SchemaId(o.Schema), "V", "VIEW" }),
             "sys.procedures" => cat.Objects.Where(o => o.Type == "P").Select(o => new object[] { o.Name, o.Id, SchemaId(o.Schema), "P", "SQL_STORED_PROCEDURE" }),
-            "sys.columns" => cat.Columns.Where(kv => !kv.Key.Temp).SelectMany(kv => kv.Value.Select(c => new object[] { kv.Key.Id, c.Name, (long)c.Ordinal, ColLengthOf(c), Precision(c.Type) ?? 0L, (long)c.Type.Scale, c.NotNull ? 0L : 1L, c.Identity ? 1L : 0L })),
+            "sys.columns" => cat.Columns.Where(kv => !kv.Key.Temp).SelectMany(kv => kv.Value.Select(c => new object[] { kv.Key.Id, c.Name, (long)c.Ordinal, MaxLength(c), Precision(c.Type) ?? 0L, (long)c.Type.Scale, c.NotNull ? 0L : 1L, c.Identity ? 1L : 0L })),
             "sys.indexes" => cat.Indexes.Select(i => new object[] { i.Table.Id, i.Name, (long)i.Id, 2L, "NONCLUSTERED", i.Unique ? 1L : 0L, 0L }),
             "sys.schemas" => new[] { "dbo", "guest", "INFORMATION_SCHEMA", "sys" }.Concat(cat.Schemas).Select(n => new object[] { n, SchemaId(n), 1L }),
             "sys.default_constraints" => cat.Columns.Where(kv => !kv.Key.Temp).SelectMany(kv => kv.Value.Where(c => c.Default != null)
@@ -310,15 +315,6 @@ static class Catalog
             cmd.ExecuteNonQuery();
         }
     }
-
-    static long ColLengthOf(ColumnInfo c) => c.Type.Kind switch
-    {
-        SqlKind.NVarChar or SqlKind.NChar => c.Type.Length < 0 ? -1 : c.Type.Length * 2,
-        SqlKind.VarChar or SqlKind.Char or SqlKind.VarBinary or SqlKind.Binary => c.Type.Length,
-        SqlKind.BigInt or SqlKind.Float or SqlKind.DateTime => 8,
-        SqlKind.Int => 4, SqlKind.SmallInt => 2, SqlKind.TinyInt or SqlKind.Bit => 1,
-        _ => 16
-    };
 
     static string TypeDesc(string type) => type switch
     {

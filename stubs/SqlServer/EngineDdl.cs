@@ -168,7 +168,7 @@ public sealed partial class Session
         var n = ParseName(t, i, nameEnd);
         if (!t[nameEnd].IsSym("(")) throw new SqlError(102, $"Incorrect syntax near '{t[nameEnd]}'.", 15);
         int close = Lexer.Close(t, nameEnd);
-        string cols = ColumnDefinitions(t, nameEnd + 1, close, null, out _);
+        string cols = ColumnDefinitions(t, nameEnd + 1, close, out _);
         Run($"CREATE TABLE {Ref(n)} ({cols})");
     }
 
@@ -183,7 +183,7 @@ public sealed partial class Session
 
     /// <summary>SQLite column definitions for T-SQL ones: types kept as declared, IDENTITY keys as INTEGER PRIMARY KEY
     /// AUTOINCREMENT, text compared without case; foreign keys and checks are left out.</summary>
-    string ColumnDefinitions(List<Token> t, int s, int e, string unused, out List<(string Name, SqlType Type)> columns)
+    string ColumnDefinitions(List<Token> t, int s, int e, out List<(string Name, SqlType Type)> columns)
     {
         var defs = new List<ColumnDef>();
         List<string> primaryKey = null;
@@ -489,16 +489,11 @@ public sealed partial class Session
         if (name is null) return false;
         if (name.Equals("dbo", StringComparison.OrdinalIgnoreCase) || name.Equals("sys", StringComparison.OrdinalIgnoreCase)
             || name.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase) || name.Equals("guest", StringComparison.OrdinalIgnoreCase)) return true;
-        schemas ??= new HashSet<string>(Rows("SELECT name FROM __tsql_objects WHERE type = 'SCHEMA'").Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
-        return schemas.Contains(name);
+        return UserSchemas().Contains(name);
     }
 
-    internal IEnumerable<string> UserSchemas()
-    {
-        IsSchema("dbo");
+    internal HashSet<string> UserSchemas() =>
         schemas ??= new HashSet<string>(Rows("SELECT name FROM __tsql_objects WHERE type = 'SCHEMA'").Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
-        return schemas;
-    }
 
     SqlType AliasType(string name)
     {

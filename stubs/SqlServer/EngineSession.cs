@@ -117,7 +117,6 @@ public sealed partial class Session : ISession
             scope = new Scope();
             try
             {
-                string name = procName.Split('.').Last().Trim('[', ']');
                 var args = parameters.Select(p => new Arg
                 {
                     Name = string.IsNullOrEmpty(p.Name) ? null : p.Name.ToLowerInvariant(),
@@ -285,7 +284,7 @@ public sealed partial class Session : ISession
     void DeclareTable(string name, List<Token> t, int open)
     {
         int close = Lexer.Close(t, open);
-        string cols = ColumnDefinitions(t, open + 1, close, null, out _);
+        string cols = ColumnDefinitions(t, open + 1, close, out _);
         Run($"DROP TABLE IF EXISTS temp.{Translator.Q(name)}; CREATE TABLE temp.{Translator.Q(name)} ({cols})");
         scope.TableVars.Add(name);
     }
@@ -458,7 +457,7 @@ public sealed partial class Session : ISession
             return;
         }
         var nameParts = new List<string>();
-        foreach (var tok in e.ProcName) if (!tok.IsSym(".")) nameParts.Add(tok.Kind == TokKind.String ? tok.Text : tok.Text);
+        foreach (var tok in e.ProcName) if (!tok.IsSym(".")) nameParts.Add(tok.Text);
         var args = new List<Arg>();
         foreach (var (name, value, output) in e.Args)
         {
@@ -578,7 +577,7 @@ public sealed partial class Session : ISession
     {
         string def = Objects("TT", "dbo", typeName);
         var t = Lexer.Tokenize(def);
-        string cols = ColumnDefinitions(t, 0, t.Count, null, out var columns);
+        string cols = ColumnDefinitions(t, 0, t.Count, out var columns);
         Run($"DROP TABLE IF EXISTS temp.{Translator.Q(name)}; CREATE TABLE temp.{Translator.Q(name)} ({cols})");
         scope.TableVars.Add(name);
         if (arg?.TableVariable != null)

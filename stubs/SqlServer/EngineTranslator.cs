@@ -328,8 +328,6 @@ public sealed class Translator
         return Table(null, parts[0].Text, parts[1].Text);
     }
 
-    static string PartName(Token tok) => tok.Kind == TokKind.String ? tok.Text : tok.Text;
-
     string Function(List<Token> parts, List<Token> t, int open, int close)
     {
         string name = parts[^1].Text;
@@ -359,7 +357,7 @@ public sealed class Translator
                 }
                 case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME": case "DATEDIFF_BIG":
                 {
-                    var sb = new StringBuilder("tsql_" + (U == "DATEDIFF_BIG" ? "datediff" : U.ToLowerInvariant()) + "(" + Lit(PartName(t[args[0].s]).ToLowerInvariant()));
+                    var sb = new StringBuilder("tsql_" + (U == "DATEDIFF_BIG" ? "datediff" : U.ToLowerInvariant()) + "(" + Lit(t[args[0].s].Text.ToLowerInvariant()));
                     for (int a = 1; a < args.Count; a++) sb.Append(", ").Append(Range(t, args[a].s, args[a].e));
                     return sb.Append(')').ToString();
                 }
@@ -387,7 +385,7 @@ public sealed class Translator
         for (int i = s; i < e; i++)
         {
             if (t[i].IsSym(".")) { sb.Clear(); continue; }
-            sb.Append(t[i].Kind == TokKind.Quoted ? t[i].Text : t[i].Text);
+            sb.Append(t[i].Text);
         }
         return sb.ToString();
     }
