@@ -51,7 +51,6 @@ namespace Analytics
 
             readDbConversionWorker = new BackgroundWorker();
             readDbConversionWorker.DoWork += ReadDbConversionWorker_DoWork;
-            readDbConversionWorker.RunWorkerCompleted += ReadDbConversionWorker_RunWorkerCompleted;
 
 
             logger = new CoreComponents.Logging.Logger("App");
@@ -85,15 +84,6 @@ namespace Analytics
 
                 ProcessConvertedFile(filepath);
             }
-        }
-
-        /// <summary>
-        /// Runs on the UI thread once the files found at start-up are in the data source, as the
-        /// watcher reads them after each file.
-        /// </summary>
-        private void ReadDbConversionWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
-        {
-            ReadDataSources();
         }
 
         private void ProcessConvertedFile(string filepath)
@@ -274,9 +264,9 @@ namespace Analytics
                 ReadDataSources();
                 ObservableCollection<Dataset> datasets = GetFacilityModeDatasets(configurations);
                 _initialDatasetsLoaded = true;
-                // Converted files left in the converted folder are taken in the background so the
-                // dashboard can open while they are added.
-                if (Directory.GetFiles(GenericTools.GetAppFacilitiesFileConvertedFolder()).Length > 0)
+                // Pending conversion requests are processed in the background so the dashboard can
+                // open while conversion files arrive.
+                if (HasDbConvertFile())
                 {
                     readDbConversionWorker.RunWorkerAsync();
                 }
@@ -505,7 +495,7 @@ namespace Analytics
                 var datasourceFileConfiguration = new DatasourceFileConfiguration
                 {
                     ConnectionString = DataTransformation.Encrypt(source.SQL_Server_ConnectionString),
-                    MS_AccessFilePath = source.MSAccess_Server_ConnectionString
+                    MS_AccessFilePath = DataTransformation.Encrypt(source.MSAccess_Server_ConnectionString)
                 };
                 datasourceFileConfigurations.Add(datasourceFileConfiguration);
             }

@@ -272,7 +272,7 @@ namespace UIComponents.HelperClasses
         {
             get
             {
-                var version = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName().Version;
+                var version = Assembly.GetEntryAssembly().GetName().Version;
                 var _version = string.Format("{0}.{1}.{2}.{3}", version.Major, version.Minor, version.Build, version.Revision);
                 return _version;
             }

@@ -252,8 +252,6 @@ namespace UIComponents.HelperClasses
         {
             string configFile = Path.Combine(appDataFolder, "config");
             if (!File.Exists(configFile))
-                configFile = Path.Combine(GlobalConfigurations.DefaultGlobalConfigurationsFolder, "config");
-            if (!File.Exists(configFile))
                 return null;
             string content = File.ReadAllText(configFile);
             string decryptedConfig = DataTransformation.Decrypt(content);

@@ -56,8 +56,9 @@ namespace DAC.Tests.AnalyticsService
             return end;
         }
 
-        /// <summary>The DAC server's data (the user's too): the facility's export token, a library with the ETL script and
-        /// the TB cascade count (Access SQL, as the library holds it), and one monthly routine task with the non-CQI report.</summary>
+        /// <summary>The DAC server's data (the user's too): the facility's export token, a library with the ETL script,
+        /// the TB cascade count and the appointments given (Access SQL, as the library holds it), and one monthly routine
+        /// task with the non-CQI report and the appointments given as a generic report.</summary>
         private static string ServerData()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dacserver-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -67,13 +68,16 @@ namespace DAC.Tests.AnalyticsService
             File.WriteAllText(Path.Combine(library, "QueryCategories.json"), JsonConvert.SerializeObject(new[]
             {
                 new { Id = 1, Name = "ETL", Description = "ETL", Queries = new[] { Query(1, "Mamba Script") } },
-                new { Id = 2, Name = "TB", Description = "TB", Queries = new[] { Query(2, "TB Monthly Cascade Count") } }
+                new { Id = 2, Name = "TB", Description = "TB", Queries = new[] { Query(2, "TB Monthly Cascade Count"), Query(3, "Appointments Given") } }
             }));
             File.WriteAllText(Path.Combine(library, "1.sql"), "SELECT 1");
             File.WriteAllText(Path.Combine(library, "2.sql"), "PARAMETERS [@StartDate] DateTime, [@EndDate] DateTime, [@FollowUpMonths] Long;\n" +
                 "SELECT Count(*) AS CareCurr FROM tblAppointments AS a WHERE a.DateAppointmentGiven <= [@EndDate] AND a.DateOfAppointment >= [@StartDate]");
+            File.WriteAllText(Path.Combine(library, "3.sql"), "PARAMETERS [@EndDate] DateTime;\n" +
+                "SELECT a.PatientID, a.DateAppointmentGiven FROM tblAppointments AS a WHERE a.DateAppointmentGiven <= [@EndDate]");
             File.WriteAllText(Path.Combine(folder, "RoutineTasks.json"), JsonConvert.SerializeObject(new[] { new { Id = 1, Name = "Monthly CQI", MonthFactor = 1, ReportCount = 1, IsPeriodic = true } }));
-            File.WriteAllText(Path.Combine(folder, "RoutineTaskQueries.json"), JsonConvert.SerializeObject(new[] { new { Id = 1, RoutineTaskId = 1, QueryType = "NonCQIPeriodReport", Description = "Non-CQI indicators", TableName = (string)null, Param = (string)null } }));
+            File.WriteAllText(Path.Combine(folder, "RoutineTaskQueries.json"), JsonConvert.SerializeObject(new[] { new { Id = 1, RoutineTaskId = 1, QueryType = "NonCQIPeriodReport", Description = "Non-CQI indicators", TableName = (string)null, Param = (string)null },
+                new { Id = 2, RoutineTaskId = 1, QueryType = "GenericReport", Description = "Appointments Given", TableName = "AppointmentsGiven", Param = (string)null } }));
             return folder;
         }
 
@@ -161,6 +165,11 @@ namespace DAC.Tests.AnalyticsService
                 // clients in care in the month reported: appointments given by its end for a day in it or later
                 Assert.Equal(end, DateTime.Parse((string)row["PeriodEndDate"]).Date);
                 Assert.Equal("2", row["CareCurr"]);
+                // a generic report's date column goes out as a date
+                var generic = new DataTable();
+                using (var archive = ZipFile.OpenRead(zip))
+                    generic.ReadXmlSchema(archive.GetEntry(HfrCode + "_AppointmentsGiven.xml").Open());
+                Assert.Equal(typeof(DateTime), generic.Columns["DateAppointmentGiven"].DataType);
                 // the copy of the facility's database is dropped afterwards
                 for (int i = 0; i < 60 && SubmissionDatabaseExists(); i++) Thread.Sleep(500);
                 Assert.False(SubmissionDatabaseExists());

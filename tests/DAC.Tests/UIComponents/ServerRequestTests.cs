@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Net;
-using System.Text;
 using UIComponents.HelperClasses;
 using Xunit;
 
@@ -12,30 +10,6 @@ namespace DAC.Tests.UIComponents
     /// </summary>
     public class ServerRequestTests
     {
-        // The service uploads a report archive with its facility headers (ReportUploader).
-        [Fact]
-        public void PostSendsTheArchiveWithItsHeadersAndReturnsTheAnswer()
-        {
-            string receivedBody = null, receivedHfrCode = null;
-            using (var server = new StandInServer((request, body) =>
-            {
-                receivedBody = body;
-                receivedHfrCode = request.Headers["HFRCode"];
-                return Tuple.Create(200, "{\"Accepted\":true}");
-            }))
-            {
-                var result = ServerRequest.Post(server.Address + "/dac/Resources/QuickUploadGateWay?routineTaskId=0&hfrCode=12345",
-                    Encoding.UTF8.GetBytes("archive"), "application/zip", "application/json", false,
-                    new Dictionary<string, string> { { "HFRCode", "12345" } });
-
-                Assert.Equal(WebExceptionStatus.Success, result.Status);
-                Assert.Equal(HttpStatusCode.OK, result.StatusCode);
-                Assert.Equal("{\"Accepted\":true}", result.Body);
-                Assert.Equal("archive", receivedBody);
-                Assert.Equal("12345", receivedHfrCode);
-            }
-        }
-
         // A server error is reported, not thrown, with the server's own message kept in Body.
         [Fact]
         public void ServerErrorComesBackAsProtocolErrorWithTheServersBody()

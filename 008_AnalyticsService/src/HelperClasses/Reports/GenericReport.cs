@@ -34,9 +34,7 @@ namespace Analytics.Service.HelperClasses.Reports
             foreach (DataColumn column in dataTable.Columns)
             {
 
-                // SqlDataType is not set here, so the date branch below depends on its default
-                // value.
-                tableColumnInfoList.Add(new TableColumnInfo() { Name = column.ColumnName, IsNullable = column.AllowDBNull });
+                tableColumnInfoList.Add(new TableColumnInfo() { Name = column.ColumnName, SqlDataType = column.DataType == typeof(DateTime) ? "datetime" : null, IsNullable = column.AllowDBNull });
             }
 
             return tableColumnInfoList;

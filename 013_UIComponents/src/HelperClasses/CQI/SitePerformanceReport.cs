@@ -135,8 +135,8 @@ namespace UIComponents.HelperClasses.CQI
 
         #region Constructor for Fixed Site Report
         /// <summary>
-        /// FixedSiteReportGenerator's entry point: the site report of one facility, which is one item
-        /// and so needs room for at least one item a page, on at most maxPages pages.
+        /// FixedSiteReportGenerator's entry point: the site report of one facility (one item), on at
+        /// most maxPages pages.
         /// </summary>
         public SitePerformanceReport(
             int itemsPerPage,
@@ -145,8 +145,6 @@ namespace UIComponents.HelperClasses.CQI
             TaskResultsCQIData previousPeriodData2,
             int maxPages) : this(TYPE_SITE_REPORT, currentPeriodData, previousPeriodData, previousPeriodData2)
         {
-            if (itemsPerPage < 1) throw new ArgumentOutOfRangeException(nameof(itemsPerPage));
-            if (maxPages < 1) throw new ArgumentOutOfRangeException(nameof(maxPages));
             this.maxPages = maxPages;
         }
         #endregion
