@@ -300,20 +300,7 @@ static class Catalog
         };
         string table = "temp." + Translator.Q(view);
         s.Run($"CREATE TABLE IF NOT EXISTS {table} ({def}); DELETE FROM {table};");
-        int n = def.Split(',').Length;
-        using var cmd = s.Conn.CreateCommand();
-        cmd.CommandText = $"INSERT INTO {table} VALUES ({string.Join(", ", Enumerable.Range(0, n).Select(i => "@p" + i))})";
-        var ps = Enumerable.Range(0, n).Select(i => cmd.Parameters.Add("@p" + i, SqliteType.Text)).ToList();
-        foreach (var row in rows)
-        {
-            for (int i = 0; i < n; i++)
-            {
-                object v = Types.ToStore(row[i]);
-                ps[i].SqliteType = v switch { long => SqliteType.Integer, double => SqliteType.Real, _ => SqliteType.Text };
-                ps[i].Value = v ?? DBNull.Value;
-            }
-            cmd.ExecuteNonQuery();
-        }
+        s.InsertRows(table, null, def.Split(',').Length, rows, (row, i) => Types.ToStore(row[i]));
     }
 
     static string TypeDesc(string type) => type switch

@@ -273,11 +273,14 @@ public sealed partial class Session
         string dflt = d.Default == null ? null : DefaultSql(d, adding);
         if (d.NotNull && (!adding || dflt != null)) sb.Append(" NOT NULL");
         if (dflt != null) sb.Append(" DEFAULT ").Append(dflt);
-        if (d.Type.IsString || d.Type.Kind == SqlKind.UniqueIdentifier) sb.Append(" COLLATE NOCASE");
-        if (d.Type.IsDate) sb.Append(" COLLATE TSQLDATE");
+        sb.Append(Collation(d.Type));
         if (d.Unique) sb.Append(" UNIQUE");
         return sb.ToString();
     }
+
+    /// <summary>Text (and uniqueidentifiers) compared without case, dates as dates.</summary>
+    static string Collation(SqlType type) =>
+        type == null ? "" : type.IsString || type.Kind == SqlKind.UniqueIdentifier ? " COLLATE NOCASE" : type.IsDate ? " COLLATE TSQLDATE" : "";
 
     /// <summary>A default: a constant (dates in the stored form), or an expression such as GETDATE() kept as one
     /// (added columns get the value it has now, as SQLite takes only constants there).</summary>
@@ -386,9 +389,7 @@ public sealed partial class Session
             sb.Append(Translator.Q(c.Name)).Append(' ').Append(c.Type);
             if (c.NotNull) sb.Append(" NOT NULL");
             if (c.Default != null) sb.Append(" DEFAULT (").Append(c.Default).Append(')');
-            var type = Types.FromDecl(c.Type);
-            if (type != null && (type.IsString || type.Kind == SqlKind.UniqueIdentifier)) sb.Append(" COLLATE NOCASE");
-            if (type != null && type.IsDate) sb.Append(" COLLATE TSQLDATE");
+            sb.Append(Collation(Types.FromDecl(c.Type)));
         }
         if (keys.Count > 1 || (keys.Count == 1 && keys[0].Type != "INTEGER")) sb.Append(", PRIMARY KEY (").Append(string.Join(", ", keys.Select(c => Translator.Q(c.Name)))).Append(')');
         string common = string.Join(", ", cols.Where(c => before.Contains(c.Name, StringComparer.OrdinalIgnoreCase)).Select(c => Translator.Q(c.Name)));

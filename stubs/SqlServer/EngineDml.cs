@@ -148,20 +148,7 @@ public sealed partial class Session
         if (cols.Any(c => c.Name == "")) throw new SqlError(1038, "An object or column name is missing or empty. For SELECT INTO statements, verify each column has a name.");
         var defs = cols.Select(c => new ColumnDef { Name = c.Name, Type = c.Type, NotNull = !c.Nullable });
         Run($"CREATE TABLE {table} ({string.Join(", ", defs.Select(d => ColumnSql(d, false, false)))})");
-        using var cmd = Conn.CreateCommand();
-        cmd.CommandText = $"INSERT INTO {table} VALUES ({string.Join(", ", cols.Select((c, k) => "@p" + k))})";
-        var ps = cols.Select((c, k) => cmd.Parameters.Add("@p" + k, SqliteType.Text)).ToList();
-        foreach (var row in rows)
-        {
-            for (int k = 0; k < cols.Count; k++)
-            {
-                object v = Types.ToStore(row[k]);
-                ps[k].SqliteType = v switch { long => SqliteType.Integer, double => SqliteType.Real, byte[] => SqliteType.Blob, _ => SqliteType.Text };
-                ps[k].Value = v ?? DBNull.Value;
-            }
-            cmd.ExecuteNonQuery();
-        }
-        rowCount = rows.Count;
+        rowCount = InsertRows(table, null, cols.Count, rows, (row, k) => Types.ToStore(row[k]));
         sink.Done(noCount ? -1 : rowCount);
         InvalidateCatalog();
     }
@@ -554,6 +541,28 @@ public sealed partial class Session
         sink.Done(-1);
     }
 
+    /// <summary>INSERT INTO table [(names)] VALUES (...) for each row, the n values bound as SQLite stores them.</summary>
+    internal long InsertRows(string table, IReadOnlyList<string> names, int n, IEnumerable<object[]> rows, Func<object[], int, object> value)
+    {
+        using var cmd = Conn.CreateCommand();
+        string into = names == null ? table : $"{table} ({string.Join(", ", names.Select(Translator.Q))})";
+        cmd.CommandText = $"INSERT INTO {into} VALUES ({string.Join(", ", Enumerable.Range(0, n).Select(k => "@p" + k))})";
+        var ps = Enumerable.Range(0, n).Select(k => cmd.Parameters.Add("@p" + k, SqliteType.Text)).ToList();
+        long count = 0;
+        foreach (var row in rows)
+        {
+            for (int k = 0; k < n; k++)
+            {
+                object v = value(row, k);
+                ps[k].SqliteType = v switch { long => SqliteType.Integer, double => SqliteType.Real, byte[] => SqliteType.Blob, _ => SqliteType.Text };
+                ps[k].Value = v ?? DBNull.Value;
+            }
+            cmd.ExecuteNonQuery();
+            count++;
+        }
+        return count;
+    }
+
     public void BulkLoad(IReadOnlyList<Column> columns, IEnumerable<object[]> rows, IResultSink sink)
     {
         lock (Engine.Lock)
@@ -566,25 +575,12 @@ public sealed partial class Session
                 pendingBulk = null;
                 var names = declared.Count == columns.Count ? declared.Select(d => d.Name).ToList() : columns.Select(c => c.Name).ToList();
                 var types = declared.Count == columns.Count ? declared.Select(d => d.Type).ToList() : columns.Select(c => c.Type).ToList();
-                using var cmd = Conn.CreateCommand();
-                cmd.CommandText = $"INSERT INTO {table} ({string.Join(", ", names.Select(Translator.Q))}) VALUES ({string.Join(", ", names.Select((c, k) => "@p" + k))})";
-                var ps = names.Select((c, k) => cmd.Parameters.Add("@p" + k, SqliteType.Text)).ToList();
-                long n = 0;
+                long n;
                 bool own = tranCount == 0;
                 if (own) Run("BEGIN");
                 try
                 {
-                    foreach (var row in rows)
-                    {
-                        for (int k = 0; k < names.Count; k++)
-                        {
-                            object v = Types.Coerce(k < row.Length ? row[k] : null, types[k]);
-                            ps[k].SqliteType = v switch { long => SqliteType.Integer, double => SqliteType.Real, byte[] => SqliteType.Blob, _ => SqliteType.Text };
-                            ps[k].Value = v ?? DBNull.Value;
-                        }
-                        cmd.ExecuteNonQuery();
-                        n++;
-                    }
+                    n = InsertRows(table, names, names.Count, rows, (row, k) => Types.Coerce(k < row.Length ? row[k] : null, types[k]));
                     if (own) Run("COMMIT");
                 }
                 catch

@@ -5,12 +5,11 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Analytics.Service.HelperClasses;
 using CoreComponents.Models;
 using DAC.Tests.StandIns;
+using DAC.Tests.UIComponents;
 using Newtonsoft.Json;
 using UIComponents.HelperClasses;
 using Xunit;
@@ -24,15 +23,6 @@ namespace DAC.Tests.AnalyticsService
     public class ReportJobTests
     {
         private const string HfrCode = "104400-1";
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>The facility's database (the user's data): its config row and appointments around the end of the
         /// month reported, which is the last whole month.</summary>
@@ -151,7 +141,7 @@ namespace DAC.Tests.AnalyticsService
         {
             DateTime end = FacilityDatabase();
             string data = ServerData();
-            int port = FreePort();
+            int port = StandInServer.FreePort();
             var server = DacServer(data, port);
             try
             {
@@ -197,7 +187,7 @@ namespace DAC.Tests.AnalyticsService
         public void UnknownFacilityGivesNoUpload()
         {
             string data = ServerData();
-            int port = FreePort();
+            int port = StandInServer.FreePort();
             var server = DacServer(data, port);
             try
             {

@@ -19,15 +19,20 @@ namespace DAC.Tests.UIComponents
 
         public StandInServer(Func<HttpListenerRequest, string, Tuple<int, string>> handler)
         {
+            Address = "http://127.0.0.1:" + FreePort();
+            listener.Prefixes.Add(Address + "/");
+            listener.Start();
+            new Thread(() => Serve(handler)) { IsBackground = true }.Start();
+        }
+
+        /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+        internal static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-
-            Address = "http://127.0.0.1:" + port;
-            listener.Prefixes.Add(Address + "/");
-            listener.Start();
-            new Thread(() => Serve(handler)) { IsBackground = true }.Start();
+            return port;
         }
 
         private void Serve(Func<HttpListenerRequest, string, Tuple<int, string>> handler)
