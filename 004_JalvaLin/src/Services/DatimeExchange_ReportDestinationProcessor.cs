@@ -95,7 +95,8 @@ namespace JalvaLin.Services
                 facility = exchangeDbContext.Facilities.Include(a=>a.FacilityType).Where(a => a.FacilityNumber == Submission.HFRCode).FirstOrDefault();
 
                 // Caching a null facility throws, since MemoryCache does not accept null values.
-                Cache.Set(federalIDKey, facility, Policy);
+                if (facility != null)
+                    Cache.Set(federalIDKey, facility, Policy);
             }
 
             Facility = facility;
