@@ -211,7 +211,8 @@ namespace JalvaLin.Services
             if (facility == null)
             {
                 facility = exchangeDbContext.Facilities.Include(a => a.FacilityType).Where(a => a.FacilityNumber == Submission.HFRCode).FirstOrDefault();
-                Cache.Set(cacheKey, facility, Policy);
+                if (facility != null)
+                    Cache.Set(cacheKey, facility, Policy);
             }
 
             Facility = facility;
