@@ -43,11 +43,12 @@ namespace JalvaLin.Services
 
         /// <summary>
         /// Runs forever: it polls pending submissions oldest first, processes each, then sleeps.
-        /// Any exception that escapes the loop is logged and the method calls itself again, so each
-        /// such failure adds a stack frame.
+        /// Any exception that escapes the loop is logged and the loop starts again after the
+        /// configured gap between runs.
         /// </summary>
         public void ProcessFiles()
         {
+            while (true)
             try
             {
                 while (true)
@@ -134,7 +135,9 @@ namespace JalvaLin.Services
                 string error = GenericTools.ExceptionDetails(ex, true);
                 logger.Fatal(error);
 
-                this.ProcessFiles();
+                int retryDelay;
+                if (int.TryParse(ConfigurationManager.AppSettings["BetweenRunningProcessingBreak"], out retryDelay))
+                    Thread.Sleep(retryDelay * 1000 /*in seconds*/);
             }
         }
 
