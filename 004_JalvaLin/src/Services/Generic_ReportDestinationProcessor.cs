@@ -187,7 +187,7 @@ namespace JalvaLin.Services
                 .Where(a => a.FacilityNumber == Submission.HFRCode)
                 .FirstOrDefault();
 
-            Cache.Set(cacheKey, facilityInfo, Policy);
+            if (facilityInfo != null) Cache.Set(cacheKey, facilityInfo, Policy);
             Facility = facilityInfo;
         }
 
