@@ -285,7 +285,7 @@ namespace DataModels
         public string Designation { get; set; }
 
         /// <summary>
-        /// Computed only and not mapped, so it is never stored and has no setter.
+        /// Computed only and not mapped, so it is never stored; its private setter ignores the value.
         /// </summary>
         [DataMember, NotMapped, Display(Name="Full Name")]
         public string FullName
@@ -303,6 +303,7 @@ namespace DataModels
                 // suffix "Jr" give "Dr First Last, Jr", while no prefix gives " First Last".
                 return string.Format("{0} {1} {2}{3}", namePrefix, FirstName, LastName, nameSuffix);
             }
+            private set { }
         }
     }
 
