@@ -226,7 +226,7 @@ namespace DataModels
         {
             try
             {
-                var clearBytes = Encoding.ASCII.GetBytes(plainText);
+                var clearBytes = Encoding.UTF8.GetBytes(plainText);
 
                 using (var ms = new MemoryStream())
                 {
@@ -598,7 +598,9 @@ namespace DataModels
                 ms.Position = 0;
                 using (var zip = new GZipStream(ms, CompressionMode.Decompress))
                 {
-                    zip.Read(buffer, 0, buffer.Length);
+                    int offset = 0, read;
+                    while (offset < buffer.Length && (read = zip.Read(buffer, offset, buffer.Length - offset)) > 0)
+                        offset += read;
                 }
                 return Encoding.UTF8.GetString(buffer);
             }
