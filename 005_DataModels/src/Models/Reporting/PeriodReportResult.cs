@@ -278,7 +278,7 @@ namespace DataModels.Models.Reporting
                             else if (propType == typeof(int))
                                 prop.SetValue(obj, int.Parse(value.ToString()));
                             else if (propType == typeof(double))
-                                prop.SetValue(obj, double.Parse(value.ToString()));
+                                prop.SetValue(obj, double.Parse(value.ToString(), System.Globalization.CultureInfo.InvariantCulture));
                             else if (propType == typeof(bool))
                                 prop.SetValue(obj, bool.Parse(value.ToString()));
                             else if (propType == typeof(Guid))
