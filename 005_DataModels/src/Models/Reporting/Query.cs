@@ -66,7 +66,7 @@ namespace DataModels.Models.Reporting
         /// Whole-word, case-insensitive match, so a column named "INTO_DATE" does not trip it, but
         /// any identifier exactly equal to one of these words does.
         /// </summary>
-        private const string RESTRICTED_QUERY_COMMAND_PATTERN = @"\b(CREATE|INSERT|INTO|UPDATE|DELETE|DROP|FUNCTION|PROCEDURE|ALTER|TRUNCATE|GRANT|DENY|EXEC)\b";
+        private const string RESTRICTED_QUERY_COMMAND_PATTERN = @"\b(CREATE|INSERT|INTO|UPDATE|DELETE|DROP|FUNCTION|PROCEDURE|ALTER|TRUNCATE|GRANT|DENY|EXEC|EXECUTE|MERGE)\b";
         #endregion
 
         #region Properties
