@@ -70,8 +70,8 @@ namespace DataModels.Models.Reporting
         #region Methods
 
         /// <summary>
-        /// Fixed field order with "*" for blanks; TargetPlatform and QueryCategoryGroup must be
-        /// loaded or this throws.
+        /// Fixed field order with "*" for blanks; a null TargetPlatform or QueryCategoryGroup
+        /// also hashes as "*".
         /// </summary>
         public string GetHash()
         {
@@ -80,8 +80,8 @@ namespace DataModels.Models.Reporting
                     String.IsNullOrWhiteSpace(this.Guid) ? "*" : this.Guid.Trim(),
                     String.IsNullOrWhiteSpace(this.Name) ? "*" : this.Name.Trim(),
                     String.IsNullOrWhiteSpace(this.Description) ? "*" : this.Description.Trim(),
-                    String.IsNullOrWhiteSpace(this.TargetPlatform.Name) ? "*" : this.TargetPlatform.Name.Trim(),
-                    String.IsNullOrWhiteSpace(this.QueryCategoryGroup.Name) ? "*" : this.QueryCategoryGroup.Name.Trim()));
+                    this.TargetPlatform == null || String.IsNullOrWhiteSpace(this.TargetPlatform.Name) ? "*" : this.TargetPlatform.Name.Trim(),
+                    this.QueryCategoryGroup == null || String.IsNullOrWhiteSpace(this.QueryCategoryGroup.Name) ? "*" : this.QueryCategoryGroup.Name.Trim()));
         }
 
         public string GetGuid()
