@@ -141,6 +141,10 @@ namespace Analytics
                 Thread.Sleep(30000);
                 ProcessConvertedFile(filepath);
             }
+            catch (Exception)
+            {
+                // A converted file that cannot be read as valid data is left in place for the next scan.
+            }
 
         }
 
