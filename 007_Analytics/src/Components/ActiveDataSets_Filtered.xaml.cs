@@ -108,10 +108,10 @@ namespace Analytics.Components
             var control = d as ActiveDataSets_Filtered;
 
             var dataset_facility_list = e.NewValue as IList<UIComponents.Models.ActiveDataSet_Facility>;
-            control._activeDataSet_Facilities = dataset_facility_list;
-            // A null or non-IList ItemsSource makes this loop throw; every new list gets handlers
+            control._activeDataSet_Facilities = dataset_facility_list ?? new List<UIComponents.Models.ActiveDataSet_Facility>();
+            // A null or non-IList ItemsSource is treated as an empty list; every new list gets handlers
             // attached without detaching them from the previous list.
-            foreach (var item in dataset_facility_list)
+            foreach (var item in control._activeDataSet_Facilities)
             {
                 // Any property change on a facility, not only IsSelected, triggers a full
                 // refilter.
