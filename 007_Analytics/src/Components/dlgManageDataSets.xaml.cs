@@ -130,6 +130,7 @@ new PropertyChangedCallback(OnDataSetSelectedChanged)));
                 obj.Delete();
                 _activeDataSet_Facilities.Remove(obj);
                 this.TotalDataSets = _activeDataSet_Facilities.Count;
+                txtSearch_TextChanged(txtSearch, null);
 
             }
         }
@@ -233,6 +234,7 @@ new PropertyChangedCallback(OnDataSetSelectedChanged)));
                 // Removing items raises no item PropertyChanged, so button visibility must be
                 // recomputed here.
                 RefreshSelectedDatasets();
+                txtSearch_TextChanged(txtSearch, null);
             }
 
         }
