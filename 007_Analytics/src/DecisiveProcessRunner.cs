@@ -48,6 +48,7 @@ namespace Analytics
 
                 Process.ErrorDataReceived += Process_ErrorDataReceived;
                 Process.OutputDataReceived += Process_OutputDataReceived;
+                Process.Exited += (sender, e) => mre.Set();
 
                 Process.Start();
                 // Asynchronous reading keeps both pipes drained so the child never stalls on a
@@ -55,7 +56,7 @@ namespace Analytics
                 Process.BeginOutputReadLine();
                 Process.BeginErrorReadLine();
 
-                // The event is never set, so this call never returns; run it on a dedicated thread
+                // The event is set when the process exits, so this call blocks until then; run it on a dedicated thread
                 // and stop the process through Process.
                 mre.WaitOne();
             }
