@@ -28,10 +28,12 @@ namespace Analytics
             {
                 process.Start();
 
-                // Standard output is drained fully before standard error, so a process that fills
-                // the error pipe first can block until output closes.
-                string output = await process.StandardOutput.ReadToEndAsync();
-                string error = await process.StandardError.ReadToEndAsync();
+                // Standard output and standard error are drained together, so neither pipe can
+                // fill and block the process while the other is read.
+                var outputTask = process.StandardOutput.ReadToEndAsync();
+                var errorTask = process.StandardError.ReadToEndAsync();
+                string output = await outputTask;
+                string error = await errorTask;
 
                 await Task.Run(() => process.WaitForExit());
             }
