@@ -109,8 +109,11 @@ namespace Analytics
             try
             {
                 process.Start();
+                Task<string> outputTask = process.StandardOutput.ReadToEndAsync();
+                Task<string> errorTask = process.StandardError.ReadToEndAsync();
                 await Task.Run(() => process.WaitForExit());
-                string error = await process.StandardError.ReadToEndAsync();
+                await outputTask;
+                string error = await errorTask;
             }
             finally
             {
