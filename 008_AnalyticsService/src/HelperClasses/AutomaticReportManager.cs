@@ -425,7 +425,12 @@ namespace Analytics.Service.HelperClasses
         private void CompressResults(string subdirectory, PeriodReportResult result)
         {
             //compress 
-            System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(HelperClass.GenericTools.GetAppOptimizedDataFolder(), subdirectory, result.Info.HFRCode), Path.Combine(HelperClass.GenericTools.GetAppOptimizedDataFolder(), $"{result.Info.HFRCode}.zip"));
+            var zipFilePath = Path.Combine(HelperClass.GenericTools.GetAppOptimizedDataFolder(), $"{result.Info.HFRCode}.zip");
+            if (File.Exists(zipFilePath))
+            {
+                File.Delete(zipFilePath);
+            }
+            System.IO.Compression.ZipFile.CreateFromDirectory(Path.Combine(HelperClass.GenericTools.GetAppOptimizedDataFolder(), subdirectory, result.Info.HFRCode), zipFilePath);
             // Waits five seconds after zipping before the source folder is deleted recursively.
             Thread.Sleep((int)TimeSpan.FromSeconds(5).TotalMilliseconds);
             Directory.Delete(Path.Combine(HelperClass.GenericTools.GetAppOptimizedDataFolder(), subdirectory), true);
