@@ -63,7 +63,14 @@ namespace Analytics.Service.HelperClasses
         try
         {
           System.IO.File.Move(filepath, newFilePath);
-          GenericTools.MakeFileAccessibleToEveryone(newFilePath);
+          try
+          {
+            GenericTools.MakeFileAccessibleToEveryone(newFilePath);
+          }
+          catch (Exception permissionEx)
+          {
+            logger.Warning(GenericTools.ExceptionDetails(permissionEx));
+          }
           logger.Info("Moved '" + filepath + "' to '" + newFilePath + "'");
           return newFilePath;
         }
