@@ -31,6 +31,8 @@ namespace Analytics.Service.HelperClasses
 
         private Logger logger;
 
+        private readonly object filesLock = new object();
+
         protected void OnLocalDbCreated(string localdbConnectionString)
         {
             // This is called from DoWork, so handlers run on a thread-pool thread.
@@ -46,6 +48,7 @@ namespace Analytics.Service.HelperClasses
                 WorkerSupportsCancellation = false
             };
             backgroundWorker.DoWork += ProcessFileToGetLocalDb;
+            backgroundWorker.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
             FilesDetected = new Queue<string>();
             // Directory and Extension are read only once, here; later values never retarget the
             // watcher.
@@ -73,11 +76,26 @@ namespace Analytics.Service.HelperClasses
             throw new NotSupportedException();
         }
 
+        private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            lock (filesLock)
+            {
+                if (!_disposed && FilesDetected.Count > 0 && !backgroundWorker.IsBusy)
+                    backgroundWorker.RunWorkerAsync();
+            }
+        }
+
         private void ProcessFileToGetLocalDb(object sender, DoWorkEventArgs e)
         {
-            while (FilesDetected.Count > 0)
+            while (true)
             {
-                string filepath = FilesDetected.Dequeue();
+                string filepath;
+                lock (filesLock)
+                {
+                    if (FilesDetected.Count == 0)
+                        break;
+                    filepath = FilesDetected.Dequeue();
+                }
                 try
                 {
                     // Extract the connection string from the file
@@ -129,12 +147,18 @@ namespace Analytics.Service.HelperClasses
 
             // The queued path is the moved file's path, so the later delete removes that file, not
             // e.FullPath.
-            FilesDetected.Enqueue(attachedfile);
+            lock (filesLock)
+            {
+                if (_disposed)
+                    return;
 
-            // A running worker keeps dequeuing until the queue is empty, so it also picks up files
-            // added while it runs.
-            if (!backgroundWorker.IsBusy)
-                backgroundWorker.RunWorkerAsync();
+                FilesDetected.Enqueue(attachedfile);
+
+                // A running worker keeps dequeuing until the queue is empty, so it also picks up files
+                // added while it runs.
+                if (!backgroundWorker.IsBusy)
+                    backgroundWorker.RunWorkerAsync();
+            }
         }
 
         #region IDisposable Support
@@ -151,6 +175,19 @@ namespace Analytics.Service.HelperClasses
         {
             if (_disposed)
                 return;
+
+            if (disposing)
+            {
+                fileSystemWatcher.EnableRaisingEvents = false;
+                fileSystemWatcher.Created -= FileSystemWatcher_Created;
+                fileSystemWatcher.Dispose();
+                lock (filesLock)
+                {
+                    FilesDetected.Clear();
+                    _disposed = true;
+                }
+                backgroundWorker.Dispose();
+            }
 
             _disposed = true;
         }
