@@ -72,13 +72,27 @@ namespace Analytics.Service.HelperClasses
         public void UploadReports()
         {
             _timer.Stop();
-            if (TryUploadReports())
+            if (TryUploadReportsOrRestart())
             {                
                 OnReportUploaded();
             }
             else
             {
                 _timer.Start();
+            }
+        }
+
+        private bool TryUploadReportsOrRestart()
+        {
+            try
+            {
+                return TryUploadReports();
+            }
+            catch (Exception ex)
+            {
+                logger.Warning($"{_hfrCode}: Failed to submit reports: {ex.Message}");
+                _timer.Start();
+                throw;
             }
         }
 
@@ -89,7 +103,7 @@ namespace Analytics.Service.HelperClasses
             String ProgressFile = Path.Combine(GenericTools.GetSessionFolder(), "progress");
             AutomaticReportManager.ReportGenerationProgress progress = new AutomaticReportManager.ReportGenerationProgress { taskIndex = 1, totalTasks = 2, progressMessage = "Submitting reports. Please wait..." };
             ProgressFileReader.WriteFile(ProgressFile, JsonConvert.SerializeObject(progress));
-            // The archive must exist; a missing file throws here and no retry is scheduled.
+            // The archive must exist; a missing file throws here and the attempt is retried.
             using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(_reportPath)))
             {
                 byte[] archiveBytes = stream.ToArray();
