@@ -1128,7 +1128,7 @@ namespace Analytics.Service.HelperClasses.Reports
                 // The dataset connections are closed whether the run succeeds or throws.
                 dataset.TryCloseConnections();
             }
-            return true;
+            return false;
         }
     }
 }
