@@ -27,18 +27,18 @@ namespace Analytics.Service.HelperClasses.Reports
         {
             // Each call passes this container's queries, dataset and connection settings. They
             // have to be set on this object before Run, or every sub-report fails.
-            DBSCollection12MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
-            DBSCollection2MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
-            DBSSampleCollectionToResultsReturnPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            bool allSucceeded = DBSCollection12MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            allSucceeded &= DBSCollection2MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            allSucceeded &= DBSSampleCollectionToResultsReturnPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
             // The other five catch their own exceptions and return false, but this one has no
             // catch. A failure here throws out of Run, and the two calls below never run.
-            FinalOutcomesHEI24MonthsAfterBirthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
-            DBSCollection24MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
-            WomenDeliveredToHEIRegistrationPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            allSucceeded &= FinalOutcomesHEI24MonthsAfterBirthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            allSucceeded &= DBSCollection24MonthPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
+            allSucceeded &= WomenDeliveredToHEIRegistrationPeriodicReport.Run(mostRecentStartingPeriod, queries, dataset, TELBEZO2Connection, ConnectionString, MonthFactor, RoutineTaskQueryId);
 
-            // Returns true even when a sub-report returned false, so a caller cannot tell from
+            // Returns false when any sub-report returned false, so a caller can tell from
             // this value whether every part succeeded.
-            return true;
+            return allSucceeded;
         }
     }
 }
