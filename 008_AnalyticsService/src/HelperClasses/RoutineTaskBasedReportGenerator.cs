@@ -37,6 +37,8 @@ namespace Analytics.Service.HelperClasses
 
     private object _periodLocker = new object();
 
+    private object _resultLocker = new object();
+
     private AutomaticReportManager _automaticReportManager;
 
     private List<ReportContainer> reportContainers = new List<ReportContainer>();
@@ -202,7 +204,7 @@ namespace Analytics.Service.HelperClasses
       startDate = endDate.AddMonths(-1 * monthFactor);
 
       // Find the closest startDate and endDate pair with a month factor of "monthFactor" just before the current date
-      while (endDate >= currentDate)
+      while (new DateTime(endDate.Year, endDate.Month, DateTime.DaysInMonth(endDate.Year, endDate.Month)).AddDays(1) > currentDate)
       {
         endDate = endDate.AddMonths(-1 * monthFactor);
         startDate = startDate.AddMonths(-1 * monthFactor);
@@ -330,10 +332,12 @@ namespace Analytics.Service.HelperClasses
     }
 
     /// <summary>
-    /// Raised from worker threads. The Result lists are updated here without any lock.
+    /// Raised from worker threads. The Result lists are updated here under a lock.
     /// </summary>
     private void ReportContainer_ThreadFinished(object sender, ThreadFinishedEventArgs e)
     {
+      lock (_resultLocker)
+      {
       foreach (var kvp in e.Reports)
       {
         if (kvp.Key == typeof(NonCQIPeriodReport))
@@ -357,6 +361,7 @@ namespace Analytics.Service.HelperClasses
             Result.FinalOutcomesHEI24MonthsAfterBirths.Add(pMTCT_EIDReport.FinalOutcomesHEI24MonthsAfterBirthPeriodicReport.Report);
           }
         }
+      }
       }
     }
   }
