@@ -100,7 +100,7 @@ namespace Analytics.Service.Models
         {
             get
             {
-                if (this._Config == null)
+                if (this._Config == null && this._Connection == null)
                 {
                         this.GetDbConnection();
                 }
@@ -404,6 +404,21 @@ namespace Analytics.Service.Models
             return table;
         }
 
+        private static int IndexOfParameterName(string sql, string name)
+        {
+            int index = sql.IndexOf(name);
+            while (index >= 0)
+            {
+                int end = index + name.Length;
+                if (name.Length == 0 || end >= sql.Length || !(char.IsLetterOrDigit(sql[end]) || sql[end] == '_'))
+                {
+                    return index;
+                }
+                index = sql.IndexOf(name, index + 1);
+            }
+            return -1;
+        }
+
         private static Dictionary<string, object> GetOrderedParameterValues(Query query, Dictionary<QueryParameter, object> values)
         {
             Dictionary<int, QueryParameter> indexesOfQParams = new Dictionary<int, QueryParameter>();
@@ -412,9 +427,9 @@ namespace Analytics.Service.Models
 
             foreach (KeyValuePair<QueryParameter, object> kvp in values)
             {
-                // Position is the first occurrence of the name anywhere in the text, including
-                // inside a longer name, e.g. "@id" inside "@idx".
-                int indexInSql = querysql.IndexOf(kvp.Key.InternalName);
+                // Position is the first occurrence of the name as a whole name, so "@id" is not
+                // matched inside "@idx".
+                int indexInSql = IndexOfParameterName(querysql, kvp.Key.InternalName);
                 if (indexInSql < 0)
                 {
                     // A supplied value whose name does not appear in the SQL aborts the whole
@@ -479,12 +494,15 @@ namespace Analytics.Service.Models
         {
             #region connection state manipulation
 
-            // The database is switched only when this call opens the connection; an already-open
-            // connection stays on its current database.
+            // The database is switched only when this call opens the connection and a target is
+            // set; an already-open connection stays on its current database.
             if (dbConnection.State != ConnectionState.Open)
             {
                 dbConnection.Open();
-                dbConnection.ChangeDatabase(targetDatabase);
+                if (!string.IsNullOrEmpty(targetDatabase))
+                {
+                    dbConnection.ChangeDatabase(targetDatabase);
+                }
             }
 
             #endregion
