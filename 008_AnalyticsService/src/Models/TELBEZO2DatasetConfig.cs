@@ -63,7 +63,7 @@ namespace Analytics.Service.Models
         {
             // The "g" format turns 3.2 into "3.2", which gives Version 3.2. A whole number such as
             // 3 gives "3", which Version.TryParse rejects, so the result is null.
-            if(Version.TryParse($"{fVersion:g}", out Version version))
+            if(Version.TryParse(fVersion.ToString("g", System.Globalization.CultureInfo.InvariantCulture), out Version version))
             {
                 return version;
             }else
