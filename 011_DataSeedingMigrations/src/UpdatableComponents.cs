@@ -43,7 +43,7 @@ namespace DataSeeding.Migrations
                     {
                         Id = c.Int(nullable: false, identity: true),
                         ComponentUpdateId = c.Int(nullable: false),
-                        Url = c.String(nullable: false, maxLength: 50),
+                        Url = c.String(nullable: false, maxLength: 250),
                         SecondaryUrl = c.String(maxLength: 250),
                         ExtractPath = c.String(nullable: false, maxLength: 250),
                         Checksum = c.String(maxLength: 250),
