@@ -31,7 +31,8 @@ namespace DataSeeding.Migrations
         public override void Down()
         {
             AddColumn("dbo.ImplementingPartners", "IsFundingAgency", c => c.Boolean());
-            AddColumn("dbo.ImplementingPartners", "FundingAgencyId", c => c.Int(nullable: true));
+            RenameIndex(table: "dbo.ImplementingPartners", name: "IX_FundingAgency_Id", newName: "IX_FundingAgencyId");
+            RenameColumn(table: "dbo.ImplementingPartners", name: "FundingAgency_Id", newName: "FundingAgencyId");
             DropForeignKey("dbo.OrganizationUnitPrioritizations", "FundingAgencyId", "dbo.FundingAgencies");
             DropIndex("dbo.OrganizationUnitPrioritizations", new[] { "OrganizationUnitId", "PeriodId", "ImplementingPartnerId", "FundingAgencyId" });
             DropColumn("dbo.OrganizationUnitPrioritizations", "FundingAgencyId");
