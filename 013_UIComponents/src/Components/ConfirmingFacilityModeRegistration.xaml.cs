@@ -79,6 +79,7 @@ namespace UIComponents.Components
             {                
                 // Polls the local service's message store; the timer is stopped while a tick runs
                 // and restarted in finally unless waiting is over.
+                dispatcherTimer.Stop();
                 if (Message.RetrieveMessages(Message.Destination.FACILITY_MODE_CONFIRMATION) is List<UIComponents.Models.Synchronization.Message> messages && messages.Count > 0)
                 {
                     // The window may be hidden or not yet shown; it appears on the first message
@@ -233,6 +234,7 @@ namespace UIComponents.Components
             if (confirmResult == MessageBoxResult.Yes)
             {
                 btnCancel.IsEnabled = false;
+                dispatcherTimer.Stop();
                 // Throws if the worker is already busy posting a completion.
                 backgroundWorker.RunWorkerAsync(false);
             }
