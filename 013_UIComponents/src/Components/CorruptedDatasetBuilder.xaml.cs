@@ -79,9 +79,10 @@ namespace UIComponents.Components {
 				LinkingTELBEZO2Datasets.CopySelectedTableData(linkingTELBEZO2DatasetsConfig, dataset, emptyFacilityDatabase, backgroundWorker, MINIMUM_ENTRIES_BEFORE_POSSIBLE_CANCELLATION);
 				e.Result = dataset.AlternateFileLocation;
 			} catch (OperationCanceledException cancelEx) {
-				// Cancelled is set only when the token really requested cancellation; any other
-				// OperationCanceledException ends as a completion with no result and no error.
-				e.Cancel = cancelEx.CancellationToken.IsCancellationRequested;
+				// Cancelled is set when the token requested cancellation or the worker has a pending
+				// cancellation; any other OperationCanceledException ends as a completion with no
+				// result and no error.
+				e.Cancel = cancelEx.CancellationToken.IsCancellationRequested || backgroundWorker.CancellationPending;
 			}
 		}
 
