@@ -220,11 +220,13 @@ namespace UIComponents.Components
                         dataset.PharmacyModuleConnectionStringTemplate = linkingTELBEZO2DatasetsConfig.PHARMACY_DATASET_CONNECTION_STRING_TEMPLATE;
                         dataset.PharmacyModuleConnectionType = typeof(OleDbConnection);
 
-                        var connStrings = BuildConnectionStrings(linkingTELBEZO2DatasetsConfig, new List<string> { filename });
+                        var connStrings = BuildConnectionStrings(linkingTELBEZO2DatasetsConfig, this.datasets
+                            .Where(p => !string.IsNullOrWhiteSpace(p.PharmacyModuleFileLocation))
+                            .Select(p => p.PharmacyModuleFileLocation).ToList());
                         this.LinkageSettings[PHARMACY_MODULE_CONNECTION_STRINGS] = connStrings;
                         // An empty folder setting marks per-file linking, which Window_Loaded uses
-                        // to choose the radio button on the next open. Only this one file is
-                        // written into the connection strings, replacing whatever was stored
+                        // to choose the radio button on the next open. Every dataset's linked file
+                        // is written into the connection strings, replacing whatever was stored
                         // before.
                         this.LinkageSettings[PHARMACY_MODULE_LINKED_FOLDER_OF_FILE] = string.Empty;
                     }
@@ -239,8 +241,8 @@ namespace UIComponents.Components
 
         /// <summary>
         /// Opens the file with the configured template and reads its facility details from the
-        /// config table. Any exception while opening or reading, including those thrown inside this
-        /// block, ends in false.
+        /// config table. A duplicate facility is thrown to the caller; any other exception while
+        /// opening or reading ends in false.
         /// </summary>
         private bool IsValidPharmacyDataset(string filename, string targetHFRCode)
         {
@@ -272,7 +274,7 @@ namespace UIComponents.Components
                                 string message = filename + " and " + existingFilename + " contains datasets of the same facility." + 
                                                  Environment.NewLine + "Linking the same facility using multiple datasets is not allowed." +
                                                  Environment.NewLine + "Remove one from the search folder in order to continue.";
-                                throw new Exception(message);
+                                throw new DuplicateNameException(message);
                             }
 
                             // A file is matched only to a dataset that has no pharmacy file yet
@@ -309,6 +311,9 @@ namespace UIComponents.Components
                         MessageBox.Show(this, message, "Failed to identify dataset", MessageBoxButton.OK, MessageBoxImage.Error);
                         return false;
                     }
+                }
+                catch(DuplicateNameException) {
+                    throw;
                 }
                 catch(Exception) {
                     return false;
@@ -395,7 +400,7 @@ namespace UIComponents.Components
 
         /// <summary>
         /// Each file adds three lines in order: the file name, the raw template, and the filled-in
-        /// connection string. For two files that gives six lines. The result is trimmed so there is
+        /// connection string. For two files that gives six lines. The end of the result is trimmed so there is
         /// no trailing newline, then encrypted, so the stored setting is never plain text.
         /// </summary>
         private static string BuildConnectionStrings(LinkingTELBEZO2DatasetsConfig config, List<string> filenames){
@@ -408,7 +413,7 @@ namespace UIComponents.Components
                 textLines.AppendLine(conn);
             }
 
-            string resultPlain = textLines.ToString().Trim();
+            string resultPlain = textLines.ToString().TrimEnd();
             string resultEncoded = DataTransformation.Encrypt(resultPlain);
             return resultEncoded;
         }
