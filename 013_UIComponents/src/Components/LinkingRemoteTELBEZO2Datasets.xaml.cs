@@ -404,7 +404,15 @@ namespace UIComponents.Components
 
                     // Json.NET gives null for an empty body, and then the raw body is printed. A
                     // missing property on the parsed object reads as null, not an exception.
-                    dynamic result = JsonConvert.DeserializeObject(requestResponse.Body);
+                    dynamic result = null;
+                    try
+                    {
+                        result = JsonConvert.DeserializeObject(requestResponse.Body);
+                    }
+                    catch (JsonException)
+                    {
+                        result = null;
+                    }
                     if (result == null)
                         msg.AppendLine(requestResponse.Body);
                     else
