@@ -126,8 +126,9 @@ namespace UIComponents.Components
                         this.listBox.ItemsSource = logs;
                     }
 
-                    // Clearing the box raises TextChanged, which resets the search filter on the
-                    // new view, so the visible list and the empty box agree.
+                    // The search filter on the new view is reset and the box is cleared, so the
+                    // visible list and the empty box agree.
+                    CollectionViewSource.GetDefaultView(this.listBox.ItemsSource).Filter = null;
                     this.txtSearch.Clear();
                 }
             }
