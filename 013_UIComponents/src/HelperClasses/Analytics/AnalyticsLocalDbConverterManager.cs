@@ -77,6 +77,17 @@ namespace UIComponents.HelperClasses.Analytics
             if (e.Error != null) {                
                 string errorMessage = GenericTools.ExceptionDetails(e.Error, true);
                 logger.Error(errorMessage);
+                // The failed request is always the first pending one; drop it and carry on.
+                _filesToConvert.RemoveAt(0);
+                _noOfFilesToConvert--;
+                if (_filesConverted.Count == _noOfFilesToConvert)
+                {
+                    Thread.Sleep(30000);
+                    OnHostWindow(() => _hostWindow.DataBaseConversionFinishedStatus());
+                    OnFilesProcessed();
+                }
+                else if (_filesToConvert.Count > 0)
+                    _databaseConverterBackGroundWorker.RunWorkerAsync(_filesToConvert[0]);
             } else {
                 FacilityConverterRequest fileCovnerted = e.Result as FacilityConverterRequest;
                 // Matched by file location because the result passed back from the worker may not
@@ -135,8 +146,15 @@ namespace UIComponents.HelperClasses.Analytics
 
         private void DropDatabaseBackgroundWorke_DoWork(object sender, DoWorkEventArgs e)
         {
-            DropAllDatabases(e.Argument.ToString());
-            DeleteAllDataSources(e.Argument.ToString());
+            try
+            {
+                DropAllDatabases(e.Argument.ToString());
+                DeleteAllDataSources(e.Argument.ToString());
+            }
+            catch (Exception ex)
+            {
+                logger.Error(GenericTools.ExceptionDetails(ex, true));
+            }
             e.Result = e.Argument.ToString();
         }
 
@@ -314,6 +332,7 @@ namespace UIComponents.HelperClasses.Analytics
                 }
                 // The total is fixed here and used as the target for the converted count in the
                 // progress message.
+                _filesConverted.Clear();
                 _noOfFilesToConvert = _filesToConvert.Count;
                 OnHostWindow(() => _hostWindow.UpdateDataBaseConversionStatus($"Converting {_noOfFilesToConvert} files"));
                 if (_filesToConvert.Count > 0) //Do the next in the list
