@@ -616,16 +616,16 @@ namespace UIComponents.HelperClasses
                     int msdCode;
                     if (int.TryParse(cellValue, out msdCode))
                     {
-                        // TheOrder, TheOrderOld and MSDCodeNew get a value only when the cell
-                        // holds a boxed int; any other type, a double included, gives null. The
-                        // four flags are unboxed with (bool), so every row needs a boolean in each
-                        // of those cells.
+                        // TheOrder, TheOrderOld and MSDCodeNew get a value when the cell's text
+                        // parses as an integer, so a whole double also counts; anything else gives
+                        // null. The four flags are unboxed with (bool), so every row needs a
+                        // boolean in each of those cells.
                         var msdSupply = new MSDSupply
                         {
-                            TheOrder = worksheet.Cells[_row, theOrderRow].Value as Nullable<int>,
-                            TheOrderOld = worksheet.Cells[_row, theOrderOldRow].Value as Nullable<int>,
+                            TheOrder = ToNullableInt(worksheet.Cells[_row, theOrderRow].Value),
+                            TheOrderOld = ToNullableInt(worksheet.Cells[_row, theOrderOldRow].Value),
                             MSDcode = msdCode,
-                            MSDCodeNew = worksheet.Cells[_row, msdCodeNewRow].Value as Nullable<int>,
+                            MSDCodeNew = ToNullableInt(worksheet.Cells[_row, msdCodeNewRow].Value),
                             SupplyDescription = worksheet.Cells[_row, supplyDescriptionRow].Value as string,
                             TheForm = worksheet.Cells[_row, theFormRow].Value as string,
                             UnitOfDispensing = worksheet.Cells[_row, unitOfDispensingRow].Value as string,
@@ -646,6 +646,14 @@ namespace UIComponents.HelperClasses
                 }
             }
         }
+        private static int? ToNullableInt(object value)
+        {
+            if (value == null) return null;
+            int result;
+            if (int.TryParse(value.ToString(), out result)) return result;
+            return null;
+        }
+
         private void ReadARVMSDComponentsFromFile()
         {
             if (targetPlatform != "PHARMACY_MODULE") { _ARVMSDComponents = new List<ARVMSDComponent>(); }
