@@ -105,7 +105,7 @@ namespace UIComponents.HelperClasses.CQI
         }
 
         /// <summary>
-        /// Keeps one result per facility, the earliest received. Grouping and the dictionary keys
+        /// Keeps one result per facility, the latest received. Grouping and the dictionary keys
         /// rely on Facility's equality.
         /// </summary>
         void OrganizeComponentSites()
@@ -117,8 +117,8 @@ namespace UIComponents.HelperClasses.CQI
 
             foreach (var currentFacility in groupedByFacility)
             {
-                // Get the results within each facility, in chronological order by date
-                var facilityData = currentFacility.OrderBy(f => f.DateReceived).GroupBy(f => f.Facility).Select(fd => fd).ToList();
+                // Get the results within each facility, newest first by date
+                var facilityData = currentFacility.OrderByDescending(f => f.DateReceived).GroupBy(f => f.Facility).Select(fd => fd).ToList();
 
                 // Count each facility as an individual site
                 foreach (var f in facilityData)
@@ -134,7 +134,7 @@ namespace UIComponents.HelperClasses.CQI
 
         void OrganizeComponentCouncils()
         {
-            // Councils and regions are built from the earliest-per-facility sites, so older
+            // Councils and regions are built from the latest-per-facility sites, so superseded
             // duplicate results never add to a total.
             var groupedByCouncil = ComponentSites.GroupBy(s => s.Facility.Council).Select(cd => cd).ToList();
             _ComponentCouncils = new List<TaskResultsCQIData>();
