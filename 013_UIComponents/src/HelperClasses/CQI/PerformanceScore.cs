@@ -86,7 +86,6 @@ namespace UIComponents.HelperClasses.CQI
             else if (Denom != null)
             {
                 ratio = 0;
-                return;
             }
             else
             {
