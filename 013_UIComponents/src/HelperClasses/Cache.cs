@@ -63,14 +63,17 @@ namespace UIComponents.HelperClasses
         }
 
         /// <summary>
-        /// Reads without taking the lock, and returns null both for a missing key and for a stored
+        /// Reads under the lock, and returns null both for a missing key and for a stored
         /// null.
         /// </summary>
         public object Get(string key)
         {
-            if (dataStore != null && dataStore.ContainsKey(key))
-                return dataStore[key];
-            else return null;
+            lock (obj)
+            {
+                if (dataStore != null && dataStore.ContainsKey(key))
+                    return dataStore[key];
+                else return null;
+            }
         }
     }
 }
