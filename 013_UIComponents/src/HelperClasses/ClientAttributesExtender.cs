@@ -352,10 +352,16 @@ namespace UIComponents.HelperClasses
                 {
                     Query query = customAttributeQuery;
                     rawAttributeData = GenericTools.RunQuery(pharmacyModuleDataset, query, this.customAttributeQueryParameters, remoteServer, arvCodes, null, true, QueryCompatibility.SqlServer);
+                    if (rawAttributeData == null)
+                    {
+                        // No result: drop any earlier table so it is left out of the merge.
+                        if (datasetAttributeCache.Tables.Contains(attribute))
+                            datasetAttributeCache.Tables.Remove(attribute);
+                        continue;
+                    }
                     // Make sure the PatientID column exist and move the result
                     // to the front
                     DataColumn primaryColumn = null;
-                    // A null result from the query is not checked here, unlike the dated overload.
                     foreach (DataColumn column in rawAttributeData.Columns)
                     {
                         if (column.ColumnName == PRIMARY_COLUMN)
@@ -423,6 +429,8 @@ namespace UIComponents.HelperClasses
             foreach (string attribute in attributes)
             {
                 DataTable attributeDataTable = datasetTables[attribute];
+                if (attributeDataTable == null)
+                    continue;
                 attributedDataTable = GenericTools.MergeTables(attributedDataTable, attributeDataTable, PRIMARY_COLUMN);
             }
 
