@@ -56,9 +56,9 @@ namespace UIComponents.HelperClasses.DataClient
         }
         public static IDbConnection CreateConnection(string connectionString)
         {
-            // Any connection string containing "mdb" is treated as Access, anywhere in the string,
-            // not only the extension.
-            if (connectionString.Contains("mdb"))
+            // Any connection string containing "mdb" in any letter case is treated as Access,
+            // anywhere in the string, not only the extension.
+            if (connectionString.IndexOf("mdb", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 if (AccessEngineModel == AccessEngineModel.Internal)
                 {
