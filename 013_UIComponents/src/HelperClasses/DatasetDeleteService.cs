@@ -17,19 +17,21 @@ namespace UIComponents.HelperClasses
     public class DatasetDeleteService
     {
         /// <summary>
-        /// Blocks forever and is meant for its own thread; any exception outside the per-entry try
-        /// ends the loop silently.
+        /// Blocks forever and is meant for its own thread; an exception in an entry or a pass is
+        /// ignored and the loop carries on.
         /// </summary>
         public void Execute()
         {
-            try
+            while (true)
             {
-                while (true)
+                try
                 {
                     string[] filesToBeDeleted = Directory.GetFiles(GenericTools.GetAppDatasetDeletedFolder());
                     // Fetch the datasources
                     foreach (var entryFilePath in filesToBeDeleted)
                     {
+                        try
+                        {
                         var sqlConnectionStringBuilder = GenericTools.GetSqlConnectionStringBuilderDefaultInstance();
                         sqlConnectionStringBuilder.InitialCatalog = "master";
                         using (var connection = new DynamicSQlConnection(sqlConnectionStringBuilder.ToString()))
@@ -90,14 +92,18 @@ namespace UIComponents.HelperClasses
 
                             #endregion
                         }
+                        }
+                        catch
+                        {
+                        }
 
                     }
-                    // Polls the folder every 30 seconds.
-                    Thread.Sleep(TimeSpan.FromSeconds(30));
                 }
-            }
-            catch
-            {
+                catch
+                {
+                }
+                // Polls the folder every 30 seconds.
+                Thread.Sleep(TimeSpan.FromSeconds(30));
             }
         }
     }
