@@ -23,6 +23,7 @@ namespace UIComponents.HelperClasses
         protected Logger logger;
         private FileSystemWatcher _filesystemWatcher;
         private string _databaseName;
+        private readonly object _processLock = new object();
 
         public LocalDatabaseProcessor()
         {
@@ -37,10 +38,9 @@ namespace UIComponents.HelperClasses
                 // Open the SqlConnection.
                 con.Open();
                 var cmdSql = con.CreateCommand();
-                // The LIKE pattern matches any database whose name contains the code and ends in
-                // "_local", so a code that is a substring of another facility's code can match
-                // that facility's database; "_" is also a single-character wildcard here.
-                cmdSql.CommandText = "select Name from  sys.databases where name like '%' + @hfrCode + '%_local'";
+                // The LIKE pattern matches any database whose name ends in "hfr_", the code and
+                // "_local"; an "_" inside the code is still a single-character wildcard here.
+                cmdSql.CommandText = "select Name from  sys.databases where name like '%hfr[_]' + @hfrCode + '[_]local'";
                 cmdSql.Parameters.AddWithValue("@hfrCode", (object)hfrCode ?? string.Empty);
                 var dataTable = new DataTable();
                 using (var reader = cmdSql.ExecuteReader())
@@ -223,18 +223,21 @@ namespace UIComponents.HelperClasses
         {
             try
             {
-                // Stored in a field and read by SaveRoutineTaskResults, so overlapping calls from
-                // watcher threads can write into each other's database.
-                _databaseName = GetOrCreateDatabaseName(hfrCode);
-                using (var dbContext = GenericTools.GetLocalDatabase(_databaseName))
+                lock (_processLock)
                 {
-                    MigrateDatabase(dbContext);
-                }
+                    // Stored in a field and read by SaveRoutineTaskResults; the lock keeps calls
+                    // from watcher threads from overlapping.
+                    _databaseName = GetOrCreateDatabaseName(hfrCode);
+                    using (var dbContext = GenericTools.GetLocalDatabase(_databaseName))
+                    {
+                        MigrateDatabase(dbContext);
+                    }
 
-                SaveRoutineTaskResults(filePath, hfrCode);
-                // The file is deleted only after every record saved; on any exception it stays in
-                // the folder and is processed again at the next start.
-                System.IO.File.Delete(filePath);
+                    SaveRoutineTaskResults(filePath, hfrCode);
+                    // The file is deleted only after every record saved; on any exception it stays in
+                    // the folder and is processed again at the next start.
+                    System.IO.File.Delete(filePath);
+                }
             }
             catch (Exception e)
             {
@@ -247,7 +250,6 @@ namespace UIComponents.HelperClasses
             // Waits 30 seconds so the writer can finish the file before it is read.
             Thread.Sleep(30000);
             ProcessCqiReportData(e.FullPath, Path.GetFileNameWithoutExtension(e.FullPath));
-            System.IO.File.Delete(e.FullPath);
         }
 
 
