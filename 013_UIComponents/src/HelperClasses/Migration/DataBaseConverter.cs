@@ -269,7 +269,7 @@ namespace UIComponents.HelperClasses.Migration
             foreach (DatabaseTable databaseTable in dataMigrator.Tables)
             {
                 bool copySuccess = false;
-                while (!copySuccess)
+                for (int attempt = 0; attempt < 3 && !copySuccess; attempt++)
                 {
                     copySuccess = CopyTableData(dbConnection, databaseTable);
                 }
