@@ -53,6 +53,8 @@ namespace UIComponents.HelperClasses.Migration
 						   Length = s.Field<int?>("CHARACTER_MAXIMUM_LENGTH"),
 						   SqlIsNullable = s.Field<string>("IS_NULLABLE"),
 						   SqlDataType = s.Field<string>("DATA_TYPE"),
+						   NumericPrecision = s.IsNull("NUMERIC_PRECISION") ? (int?)null : Convert.ToInt32(s["NUMERIC_PRECISION"]),
+						   NumericScale = s.IsNull("NUMERIC_SCALE") ? (int?)null : Convert.ToInt32(s["NUMERIC_SCALE"]),
 						   Name = s.Field<string>("COLUMN_NAME")
 					}).ToList());
 			}
@@ -84,6 +86,8 @@ namespace UIComponents.HelperClasses.Migration
     {
         public string SqlIsNullable { get; set; }
         public string SqlDataType { get; set; }
+        public int? NumericPrecision { get; set; }
+        public int? NumericScale { get; set; }
         public override bool IsNullable
         {
             get
@@ -104,6 +108,11 @@ namespace UIComponents.HelperClasses.Migration
             // ntext is recreated as NVARCHAR.
             if(translatedDataType.ToLower() == "ntext")
                 return "NVARCHAR";
+
+            // decimal and numeric keep the source precision and scale.
+            if ((translatedDataType.ToLower() == "decimal" || translatedDataType.ToLower() == "numeric")
+                && NumericPrecision.HasValue && NumericScale.HasValue)
+                return $"{translatedDataType}({NumericPrecision},{NumericScale})";
 
             return translatedDataType;
         }
