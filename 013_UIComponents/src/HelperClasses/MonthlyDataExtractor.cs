@@ -588,10 +588,10 @@ namespace UIComponents.HelperClasses
             resultCohort = GenericTools.RunQuery(dataset, query, parameters);
             int clientsStarted = int.Parse(resultCohort.Rows[0][0].ToString());
 
-            // In this cohort method the completed count is stored in TB_PREV_D and the initiated
-            // count in TB_PREV_N, which differs from the mapping in the simplified method.
-            data.TB_PREV_D = (clientsComplete);
-            data.TB_PREV_N = (clientsInitiated);
+            // In this cohort method the initiated count is stored in TB_PREV_D and the completed
+            // count in TB_PREV_N, matching the numerator mapping in the simplified method.
+            data.TB_PREV_D = (clientsInitiated);
+            data.TB_PREV_N = (clientsComplete);
             data.TB_PREV_NEW = (clientsStarted);
         }
         private void GetLinkageCaseManagementInformation()
