@@ -311,13 +311,15 @@ namespace UIComponents.HelperClasses
                                 //Get the row to use in filling the data
                                 int rowIndexToUse = kvp.Value.Item1;                                
                                 if (backgroundWorker != null) backgroundWorker.ReportProgress(-1, primaryProgressInfo);
-                                // Unlike the other branches, TryCloseConnections is not called
-                                // here.
+                                // As in the other branches, TryCloseConnections is called after
+                                // the fill.
                                 FillMonthlyData(excelSheet, datasetToUse, Period, daysBeforeLost, rowIndexToUse,
                                 primaryProgressInfo, automationSection, datimInfo, true); // |close connection| is set to true
 
                                 //go to the next entry
                                 counter++;
+                                //Close datbase connection if needed.
+                                datasetToUse.TryCloseConnections();
                             }
                             //END: The given datasets are more than the entries in the target worksheet.
                         }
