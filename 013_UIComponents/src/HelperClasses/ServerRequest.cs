@@ -101,10 +101,9 @@ namespace UIComponents.HelperClasses
             if (string.IsNullOrWhiteSpace(requestJson)) return null;
 
             var routines = JsonConvert.DeserializeObject<List<RoutineTask>>(requestJson);
-            // This returns null when the query response is empty, and the Where below then throws,
-            // so an empty query response fails the whole call rather than giving tasks with no
-            // queries.
-            var queries = GetRoutineTaskQueries(remoteServer, hfrCode);
+            // This returns null when the query response is empty; that is taken as no queries, so
+            // the tasks come back with empty query lists.
+            var queries = GetRoutineTaskQueries(remoteServer, hfrCode) ?? new List<RoutineTaskQuery>();
 
             foreach (var routine in routines)
             {
