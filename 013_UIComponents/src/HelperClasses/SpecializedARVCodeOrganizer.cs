@@ -6,7 +6,7 @@ namespace UIComponents.HelperClasses
 {
     public class SpecializedARVCodeOrganizer
     {
-        static Dictionary<int,ARV> ARV_CODES = null;
+        Dictionary<int,ARV> ARV_CODES = null;
         Dictionary<int, int> suppressedCount = null;
         Dictionary<int, int> unsuppressedCount = null;
         public SpecializedARVCodeOrganizer(Dictionary<int,ARV> arvCodes, Dictionary<int, int> suppressedCount, Dictionary<int, int> unsuppressedCount)
@@ -71,7 +71,7 @@ namespace UIComponents.HelperClasses
             return unsuppressedARV;
         }
 
-        static List<string> _IdentifiedCategories = null;
+        List<string> _IdentifiedCategories = null;
         public List<string> IdentifiedCategories
         {
             get {
@@ -101,7 +101,7 @@ namespace UIComponents.HelperClasses
             SetValueByCategory(_UnsuppressedByCategory, _UnsuppressedByARV);
         }
 
-        static void SetValues(Dictionary<ARV, int> byARVs, Dictionary<int, int> byCounts)
+        void SetValues(Dictionary<ARV, int> byARVs, Dictionary<int, int> byCounts)
         {
             foreach (KeyValuePair<int, int> pair in byCounts)
             {
@@ -130,7 +130,7 @@ namespace UIComponents.HelperClasses
             }
         }
 
-        static void SetValueByCategory(Dictionary<string, int> byARVCategories, Dictionary<ARV, int> byARVCounts)
+        void SetValueByCategory(Dictionary<string, int> byARVCategories, Dictionary<ARV, int> byARVCounts)
         {
             foreach(string category in _IdentifiedCategories)
             {
