@@ -76,6 +76,7 @@ namespace UIComponents.HelperClasses.UI_DACService_Interaction.Extensions
             }
             catch
             {
+                throw;
             }
 
         }
