@@ -66,8 +66,9 @@ namespace UIComponents.HelperClasses
 
             foreach(string fileName in changedFiles)
             {
-                string shortFileName = Path.GetFileName(fileName);
+                string shortFileName = fileName.Replace(Path.Combine(_latestPath, "Release\\"), string.Empty);
                 string destinationPath = Path.Combine(latestUpdateIncrementFolder, shortFileName);
+                Directory.CreateDirectory(Path.GetDirectoryName(destinationPath));
                 File.Copy(fileName, destinationPath, true);
             }
 
