@@ -313,11 +313,11 @@ namespace UIComponents.Models
                         workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 14].Value = newFacility.Latitude;
                         workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 15].Value = newFacility.Longitude;
                         workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 16].Value = newFacility.DateOpened;
-                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 17].Value = newFacility.NationalGrid;
-                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 18].Value = newFacility.Generator;
-                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 19].Value = newFacility.SolorPanels;
-                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 20].Value = newFacility.NoElectricity;
-                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 21].Value = newFacility.Other;
+                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 17].Value = ToCellFlag(newFacility.NationalGrid);
+                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 18].Value = ToCellFlag(newFacility.Generator);
+                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 19].Value = ToCellFlag(newFacility.SolorPanels);
+                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 20].Value = ToCellFlag(newFacility.NoElectricity);
+                        workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 21].Value = ToCellFlag(newFacility.Other);
                         workSheet.Cells[currentTopRowIndex, hfrColumnIndex + 22].Value = newFacility.RegistrationStatus;
 
                         currentTopRowIndex++;
@@ -334,6 +334,11 @@ namespace UIComponents.Models
             }
 
             return newFacilitiesAdded;
+        }
+
+        private static int? ToCellFlag(bool? value)
+        {
+            return value.HasValue ? (value.Value ? 1 : 0) : (int?)null;
         }
 
         private static List<string> GetAvailableHFR(ExcelWorksheet facilitySheet, int startRowIndex, int hfrColumnIndex, int numberOfDataRows)
