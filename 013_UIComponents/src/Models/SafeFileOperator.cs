@@ -105,9 +105,9 @@ namespace UIComponents.Models
 
                     if (Files.TryPop(out textToWrite))
                     {
-                        // Only the newest pushed text is written, each time to a new file name
-                        // with a fresh GUID, so earlier files are not overwritten.
-                        File.WriteAllText(Path.Combine(InternalFolderRoot, FileNameRoot + Guid.NewGuid().ToString() + Extension), textToWrite);
+                        // Only the newest pushed text is written, to the file returned by
+                        // GetFilePath, replacing its previous content.
+                        File.WriteAllText(GetFilePath(), textToWrite);
                     }
                     // Older queued versions are discarded, so only the last WriteText call before
                     // a flush survives.
