@@ -164,7 +164,15 @@ namespace UIComponents.Models.Synchronization
                 {
                     // A file still being written by a sender can read as blank or partial JSON; it
                     // is skipped and left in place.
-                    string log = File.ReadAllText(fileInfo.FullName);
+                    string log;
+                    try
+                    {
+                        log = File.ReadAllText(fileInfo.FullName);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
                     if (string.IsNullOrWhiteSpace(log))
                     {
                         continue;
