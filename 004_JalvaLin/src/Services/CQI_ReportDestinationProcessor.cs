@@ -88,9 +88,10 @@ namespace JalvaLin.Services
             {
                 facility = DacDataContext.Facilities.Include(a => a.FacilityType).Where(a => a.FacilityNumber == Submission.HFRCode).FirstOrDefault();
 
-                // A null facility can't be stored in a MemoryCache, so an unknown HFR code can
-                // throw here.
-                Cache.Set(federalIDKey, facility, Policy);
+                // A null facility can't be stored in a MemoryCache, so an unknown HFR code is not
+                // cached.
+                if (facility != null)
+                    Cache.Set(federalIDKey, facility, Policy);
             }
 
             Facility = facility;
