@@ -298,9 +298,9 @@ namespace DataModels.Models.Reporting
         #region Methods
 
         /// <summary>
-        /// Hash over the fields in a fixed order, with "*" for blank ones; TargetPlatform and
-        /// QueryGroup must be loaded or this throws NullReferenceException. Changing the order or
-        /// the fields invalidates stored checksums.
+        /// Hash over the fields in a fixed order, with "*" for blank ones; a null TargetPlatform or
+        /// QueryGroup also hashes as "*". Changing the order or the fields invalidates stored
+        /// checksums.
         /// </summary>
         public string GetHash()
         {
@@ -313,8 +313,8 @@ namespace DataModels.Models.Reporting
                             String.IsNullOrWhiteSpace(this.LinkageName) ? "*" : this.LinkageName.Trim(),
                             String.IsNullOrWhiteSpace(this.Code) ? "*" : this.Code.Trim(),
                             String.IsNullOrWhiteSpace(this.HasAssociatedQuery.ToString()) ? "*" : this.HasAssociatedQuery.ToString().Trim(),
-                            String.IsNullOrWhiteSpace(this.TargetPlatform.Name) ? "*" : this.TargetPlatform.Name.Trim(),
-                            String.IsNullOrWhiteSpace(this.QueryGroup.Name) ? "*" : this.QueryGroup.Name.Trim()));
+                            this.TargetPlatform == null || String.IsNullOrWhiteSpace(this.TargetPlatform.Name) ? "*" : this.TargetPlatform.Name.Trim(),
+                            this.QueryGroup == null || String.IsNullOrWhiteSpace(this.QueryGroup.Name) ? "*" : this.QueryGroup.Name.Trim()));
         }
 
         public string GetGuid()
