@@ -453,8 +453,9 @@ namespace UIComponents.Components
 
         /// <summary>
         /// Static form used by CheckExistingLinkedPharmacyModuleDatasets. It has no window or
-        /// dispatcher, so the matched dataset is updated directly on the calling thread. An
-        /// incomplete dataset is reported by throwing, and the catch below turns that into false.
+        /// dispatcher, so the matched dataset is updated directly on the calling thread. A duplicate
+        /// facility is thrown to the caller; an incomplete dataset is reported by throwing, and the
+        /// catch below turns that into false.
         /// </summary>
         private static bool IsValidPharmacyDataset(LinkingTELBEZO2DatasetsConfig config, string filename,
             string targetHFRCode, List<Dataset> datasets, Dictionary<string, string> alreadyLinkedFiles)
@@ -478,7 +479,7 @@ namespace UIComponents.Components
                                 string message = filename + " and " + existingFilename + " contains datasets of the same facility." + 
                                                  Environment.NewLine + "Linking the same facility using multiple datasets is not allowed." +
                                                  Environment.NewLine + "Remove one from the search folder in order to continue.";
-                                throw new Exception(message);
+                                throw new DuplicateNameException(message);
                             }
 
                             var targetItem = datasets.Where(p =>
@@ -501,6 +502,9 @@ namespace UIComponents.Components
                         string message = "Dataset is missing some of the necessary information. Verify your dataset contents";
                         throw new Exception(message);
                     }
+                }
+                catch(DuplicateNameException) {
+                    throw;
                 }
                 catch(Exception) {
                     return false;
