@@ -22,25 +22,10 @@ namespace DataSeeding.Migrations
         }
         
         /// <summary>
-        /// Rolling back restores the shape of the three summary tables and removes every date
-        /// column that Up added.
+        /// Rolling back removes every date column that Up added.
         /// </summary>
         public override void Down()
         {
-            // The count columns come back as new non-nullable ints, so values they held before are
-            // not brought back.
-            AddColumn("dbo.TaskResultsCQIDatas", "Crude_Resupression_Rate_Den_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.TaskResultsCQIDatas", "Crude_Resupression_Rate_Num_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.TaskResultsCQIDatas", "Crude_Resupression_Rate_Den_50", c => c.Int(nullable: false));
-            AddColumn("dbo.TaskResultsCQIDatas", "Crude_Resupression_Rate_Num_50", c => c.Int(nullable: false));
-            AddColumn("dbo.QuickCQIDatas", "Crude_Resupression_Rate_Den_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.QuickCQIDatas", "Crude_Resupression_Rate_Num_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.QuickCQIDatas", "Crude_Resupression_Rate_Den_50", c => c.Int(nullable: false));
-            AddColumn("dbo.QuickCQIDatas", "Crude_Resupression_Rate_Num_50", c => c.Int(nullable: false));
-            AddColumn("dbo.CQIDataSummarizedOutputs", "Crude_Resupression_Rate_Den_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.CQIDataSummarizedOutputs", "Crude_Resupression_Rate_Num_1000", c => c.Int(nullable: false));
-            AddColumn("dbo.CQIDataSummarizedOutputs", "Crude_Resupression_Rate_Den_50", c => c.Int(nullable: false));
-            AddColumn("dbo.CQIDataSummarizedOutputs", "Crude_Resupression_Rate_Num_50", c => c.Int(nullable: false));
             // The drops undo Up in reverse order. No dropped column depends on another, so the
             // order only mirrors Up.
             DropColumn("dbo.TEPITestOutcomes", "DateUpdated");
