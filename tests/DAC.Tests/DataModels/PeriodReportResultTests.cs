@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using DataModels.Models.Reporting;
 using DataModels.Models.Reporting.PMTCT_EID;
 using Xunit;
@@ -48,7 +50,12 @@ namespace DAC.Tests.DataModels
                 var path = Path.Combine(directory, "report.xml");
                 result.CreateDataSet().WriteXml(path);
 
-                var read = PeriodReportResult.GetResultFromDataSet(path);
+                // read where the decimal separator is a comma
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                PeriodReportResult read;
+                try { read = PeriodReportResult.GetResultFromDataSet(path); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
 
                 Assert.Equal("101234-5", read.Info.HFRCode);
                 Assert.Equal(2.5, read.Info.TELBEZO2Version);

@@ -27,6 +27,7 @@ namespace DAC.Tests.DataModels
         public void RestrictedCommandsAreRecognisedAsWholeWords()
         {
             Assert.True(Query.IsRestrictedQueryCommand("SELECT * INTO tblCopy FROM tblVisits"));
+            Assert.True(Query.IsRestrictedQueryCommand("EXECUTE dbo.sp_CopyVisits"));
             Assert.False(Query.IsRestrictedQueryCommand("SELECT INTO_DATE, UpdatedBy FROM tblVisits"));
         }
     }
