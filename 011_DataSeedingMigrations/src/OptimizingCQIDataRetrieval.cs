@@ -1,450 +1,254 @@
 namespace DataSeeding.Migrations
 {
-    using System.CodeDom.Compiler;
+    using System;
     using System.Data.Entity.Migrations;
-    using System.Data.Entity.Migrations.Infrastructure;
-    using System.Resources;
     
-    [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
-    public sealed partial class OptimizingCQIDataRetrieval1 : DbMigration, IMigrationMetadata
+    public partial class OptimizingCQIDataRetrieval : DbMigration
     {
-        private readonly ResourceManager Resources = new ResourceManager(typeof(OptimizingCQIDataRetrieval1));
-
-        string IMigrationMetadata.Id
-        {
-            get { return "202108052046384_OptimizingCQIDataRetrieval"; }
-        }
-        
-        string IMigrationMetadata.Source
-        {
-            get { return null; }
-        }
-        
-        string IMigrationMetadata.Target
-        {
-            get { return Resources.GetString("Target"); }
-        }
-        
+        /// <summary>
+        /// Creates the table on migrate. It has no foreign keys or indexes beyond the primary key,
+        /// so the single DropTable in Down() fully reverses it. Entity Framework applies migrations
+        /// in order of their Id timestamp. Any later migration that adds a key, index or column to
+        /// this table must be rolled back before this one.
+        /// </summary>
         public override void Up()
         {
+            // Only the identity key and AdmissionDate are NOT NULL. Every other column is nullable
+            // and has no default, so a row can be inserted with just an admission date and every
+            // score left null. The identity key is assigned by SQL Server, so inserts must leave
+            // it unset. The strings map to nvarchar with the given limits: 250 characters for the
+            // level-of-care and code lists, 128 for AdmissionStatus. A longer value makes SQL
+            // Server reject the insert. It is not cut short. Each raw score is a 32-bit int paired
+            // with a float "Normalized" column. The two are stored independently, so nothing here
+            // keeps them consistent with each other. The table name must stay identical to the one
+            // in Down() and to the entity mapping. Changing it in only one place leaves a rollback
+            // that drops nothing or fails.
             CreateTable(
-                "dbo.ApplicationSettings",
+                "dbo.CQI_AAInformationNormalized_Consolidated",
                 c => new
                     {
-                        Id = c.Int(nullable: false, identity: true),
-                        Value = c.String(nullable: false),
-                        Name = c.String(nullable: false, maxLength: 250),
-                        Description = c.String(maxLength: 3000),
+                        CQI_AAInformationNormalized_ConsolidatedId = c.Int(nullable: false, identity: true),
+                        BoggartID = c.Int(),
+                        CaseNumber = c.Int(),
+                        LevelOfCare = c.String(maxLength: 250),
+                        ICDCodes = c.String(maxLength: 250),
+                        CDSCodes = c.String(maxLength: 250),
+                        AdmissionStatus = c.String(maxLength: 128),
+                        HADRGOne = c.Int(),
+                        HADRGOneCMI = c.Double(),
+                        HADRGOneWeight = c.Double(),
+                        HADRGOneDescription = c.Double(),
+                        HADRGOneStandardDayHigh = c.Double(),
+                        HADRGOneStandardDayLow = c.Double(),
+                        HADRGOneStandardDayMean = c.Double(),
+                        HADRGTwo = c.Int(),
+                        HADRGTwoCMI = c.Double(),
+                        HADRGTwoWeight = c.Double(),
+                        HADRGTwoDescription = c.Double(),
+                        HADRGTwoStandardDayHigh = c.Double(),
+                        HADRGTwoStandardDayLow = c.Double(),
+                        HADRGTwoStandardDayMean = c.Double(),
+                        HADRGThree = c.Int(),
+                        HADRGThreeCMI = c.Double(),
+                        HADRGThreeWeight = c.Double(),
+                        HADRGThreeDescription = c.Double(),
+                        HADRGThreeStandardDayHigh = c.Double(),
+                        HADRGThreeStandardDayLow = c.Double(),
+                        HADRGThreeStandardDayMean = c.Double(),
+                        HADRGFour = c.Int(),
+                        HADRGFourCMI = c.Double(),
+                        HADRGFourWeight = c.Double(),
+                        HADRGFourDescription = c.Double(),
+                        HADRGFourDescriptionHigh = c.Double(),
+                        HADRGFourDescriptionLow = c.Double(),
+                        HADRGFourDescriptionMean = c.Double(),
+                        HADRGFive = c.Int(),
+                        HADRGFiveCMI = c.Double(),
+                        HADRGFiveWeight = c.Double(),
+                        HADRGFiveDescription = c.Double(),
+                        HADRGFiveStandardDayHigh = c.Double(),
+                        HADRGFiveStandardDayLow = c.Double(),
+                        HADRGFiveStandardDayMean = c.Double(),
+                        ClinicalOne = c.Int(),
+                        ClinicalOneCMI = c.Double(),
+                        ClinicalOneWeight = c.Double(),
+                        ClinicalOneDescription = c.Double(),
+                        ClinicalOneStandardDayHigh = c.Double(),
+                        ClinicalOneStandardDayLow = c.Double(),
+                        ClinicalOneStandardDayMean = c.Double(),
+                        ClinicalTwo = c.Int(),
+                        ClinicalTwoCMI = c.Double(),
+                        ClinicalTwoWeight = c.Double(),
+                        ClinicalTwoDescription = c.Double(),
+                        ClinicalTwoStandardDayHigh = c.Double(),
+                        ClinicalTwoStandardDayLow = c.Double(),
+                        ClinicalTwoStandardDayMean = c.Double(),
+                        ClinicalThree = c.Int(),
+                        ClinicalThreeCMI = c.Double(),
+                        ClinicalThreeWeight = c.Double(),
+                        ClinicalThreeDescription = c.Double(),
+                        ClinicalThreeStandardDayHigh = c.Double(),
+                        ClinicalThreeStandardDayLow = c.Double(),
+                        ClinicalThreeStandardDayMean = c.Double(),
+                        ClinicalFour = c.Int(),
+                        ClinicalFourCMI = c.Double(),
+                        ClinicalFourWeight = c.Double(),
+                        ClinicalFourDescription = c.Double(),
+                        ClinicalFourStandardDayHigh = c.Double(),
+                        ClinicalFourStandardDayLow = c.Double(),
+                        ClinicalFourStandardDayMean = c.Double(),
+                        ClinicalFive = c.Int(),
+                        ClinicalFiveCMI = c.Double(),
+                        ClinicalFiveWeight = c.Double(),
+                        ClinicalFiveDescription = c.Double(),
+                        ClinicalFiveStandardDayHigh = c.Double(),
+                        ClinicalFiveStandardDayLow = c.Double(),
+                        ClinicalFiveStandardDayMean = c.Double(),
+                        Status = c.Int(),
+                        AdmissionDate = c.DateTime(nullable: false),
+                        LOS = c.Int(),
+                        DisplayOrder = c.Int(),
+                        PAA = c.Int(),
+                        PAANormalized = c.Double(),
+                        CNN = c.Int(),
+                        CNNNormalized = c.Double(),
+                        PAACNN = c.Int(),
+                        PAACNNNormalized = c.Double(),
+                        SQI = c.Int(),
+                        SQINormalized = c.Double(),
+                        SQINAA = c.Int(),
+                        SQINAANormalized = c.Double(),
+                        SQIAC = c.Int(),
+                        SQIACNormalized = c.Double(),
+                        SQICon = c.Int(),
+                        SQIConNormalized = c.Double(),
+                        SQIEXT = c.Int(),
+                        SQIEXTNormalized = c.Double(),
+                        Complexity = c.Int(),
+                        ComplexityNormalized = c.Double(),
+                        DCMIO = c.Int(),
+                        DCMIONormalized = c.Double(),
+                        DCMII = c.Int(),
+                        DCMIINormalized = c.Double(),
+                        DCOMIO = c.Int(),
+                        DCOMIONormalized = c.Double(),
+                        EFCMIO = c.Int(),
+                        EFCMIONormalized = c.Double(),
+                        EFCMII = c.Int(),
+                        EFCMIINormalized = c.Double(),
+                        EFCOMIO = c.Int(),
+                        EFCOMIONormalized = c.Double(),
+                        LVCMIO = c.Int(),
+                        LVCMIONormalized = c.Double(),
+                        LVCMII = c.Int(),
+                        LVCMIINormalized = c.Double(),
+                        LVCOMIO = c.Int(),
+                        LVCOMIONormalized = c.Double(),
+                        MCMIO = c.Int(),
+                        MCMIONormalized = c.Double(),
+                        MCMII = c.Int(),
+                        MCMIINormalized = c.Double(),
+                        MCOMIO = c.Int(),
+                        MCOMIONormalized = c.Double(),
+                        TECMIO = c.Int(),
+                        TECMIONormalized = c.Double(),
+                        TECMII = c.Int(),
+                        TECMIINormalized = c.Double(),
+                        TECOMIO = c.Int(),
+                        TECOMIONormalized = c.Double(),
+                        UECMIO = c.Int(),
+                        UECMIONormalized = c.Double(),
+                        UECMII = c.Int(),
+                        UECMIINormalized = c.Double(),
+                        UECOMIO = c.Int(),
+                        UECOMIONormalized = c.Double(),
+                        CCCMIO = c.Int(),
+                        DCCMIONormalized = c.Double(),
+                        CCCMII = c.Int(),
+                        DCCMIINormalized = c.Double(),
+                        CCCOMIO = c.Int(),
+                        DCCOMIONormalized = c.Double(),
+                        PedCMIO = c.Int(),
+                        PedCMIONormalized = c.Double(),
+                        PedCMII = c.Int(),
+                        PedCMIINormalized = c.Double(),
+                        PedCOMIO = c.Int(),
+                        PedCOMIONormalized = c.Double(),
+                        SQIDC = c.Int(),
+                        SQIDCNormalized = c.Double(),
+                        SQIOB = c.Int(),
+                        SQIOBNormalized = c.Double(),
+                        SQIEC = c.Int(),
+                        SQIECNormalized = c.Double(),
+                        SQIO = c.Int(),
+                        SQIONormalized = c.Double(),
+                        SQILV = c.Int(),
+                        SQILVNormalized = c.Double(),
+                        SQIG = c.Int(),
+                        SQIGNormalized = c.Double(),
+                        SQIP = c.Int(),
+                        SQIPNormalized = c.Double(),
+                        SQICL = c.Int(),
+                        SQICLNormalized = c.Double(),
+                        SQINMRC = c.Int(),
+                        SQINMRCNormalized = c.Double(),
+                        SQIRR = c.Int(),
+                        SQIRRNormalized = c.Double(),
+                        SQIMV = c.Int(),
+                        SQIMVNormalized = c.Double(),
+                        SQIN = c.Int(),
+                        SQINNormalized = c.Double(),
+                        SQITR = c.Int(),
+                        SQITRNormalized = c.Double(),
+                        SQIHNL = c.Int(),
+                        SQIHNLNormalized = c.Double(),
+                        SQIHM = c.Int(),
+                        SQIHMNormalized = c.Double(),
+                        SQIRHB = c.Int(),
+                        SQIRHBNormalized = c.Double(),
+                        SQIRTHM = c.Int(),
+                        SQIRTHMNormalized = c.Double(),
+                        SQIPTS = c.Int(),
+                        SQIPTSNormalized = c.Double(),
+                        SQIRTSP = c.Int(),
+                        SQIRTSPNormalized = c.Double(),
+                        SQIF = c.Int(),
+                        SQIFNormalized = c.Double(),
+                        SQITH = c.Int(),
+                        SQITHNormalized = c.Double(),
+                        SQICHL = c.Int(),
+                        SQICHLNormalized = c.Double(),
+                        SQIDJS = c.Int(),
+                        SQIDJSNormalized = c.Double(),
+                        SQINR = c.Int(),
+                        SQINRNormalized = c.Double(),
+                        SQIHI = c.Int(),
+                        SQIHINormalized = c.Double(),
+                        SQIOO = c.Int(),
+                        SQIOONormalized = c.Double(),
+                        SQISTO = c.Int(),
+                        SQISTONormalized = c.Double(),
+                        SQILPF = c.Int(),
+                        SQILPFNormalized = c.Double(),
+                        SQIGI = c.Int(),
+                        SQIGINormalized = c.Double(),
+                        SQIM = c.Int(),
+                        SQIMNormalized = c.Double(),
                     })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true);
+                .PrimaryKey(t => t.CQI_AAInformationNormalized_ConsolidatedId);
             
-            CreateTable(
-                "dbo.OptimizedAgeGroups",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        Name = c.String(nullable: false, maxLength: 250),
-                        Description = c.String(maxLength: 3000),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true);
-            
-            CreateTable(
-                "dbo.OptimizedCQIDatas",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        OptimizedDataScopeId = c.Int(nullable: false),
-                        PeriodId = c.Int(nullable: false),
-                        OrganizationUnitId = c.Int(),
-                        DisplayName = c.String(nullable: false, maxLength: 250),
-                        Agency = c.String(maxLength: 250),
-                        Partner = c.String(maxLength: 250),
-                        Uid = c.String(nullable: false, maxLength: 128),
-                        ContributingUnits = c.Int(),
-                        Num = c.Double(),
-                        Denom = c.Double(),
-                        Score = c.Double(),
-                        DataQualityScoreNum = c.Double(),
-                        DataQualityScoreDenom = c.Double(),
-                        DataQualityScore = c.Double(),
-                        ServiceDeliveryScoreNum = c.Double(),
-                        ServiceDeliveryScoreDenom = c.Double(),
-                        ServiceDeliveryScore = c.Double(),
-                        Tier = c.Int(),
-                        DateUpdated = c.DateTime(nullable: false),
-                        SDI_Num = c.Int(),
-                        SDI_Denom = c.Int(),
-                        SDI_Score = c.Double(),
-                        SDI_Num_Peds = c.Int(),
-                        SDI_Denom_Peds = c.Int(),
-                        SDI_Score_Peds = c.Double(),
-                        EarlyRetention_Num = c.Int(),
-                        EarlyRetention_Denom = c.Int(),
-                        EarlyRetention_Score = c.Double(),
-                        EarlyRetention_Num_Peds = c.Int(),
-                        EarlyRetention_Denom_Peds = c.Int(),
-                        EarlyRetention_Score_Peds = c.Double(),
-                        _3MMD_Num = c.Int(),
-                        _3MMD_Denom = c.Int(),
-                        _3MMD_Score = c.Double(),
-                        _3MMD_Num_Peds = c.Int(),
-                        _3MMD_Denom_Peds = c.Int(),
-                        _3MMD_Score_Peds = c.Double(),
-                        _6MMD_Num = c.Int(),
-                        _6MMD_Denom = c.Int(),
-                        _6MMD_Score = c.Double(),
-                        _6MMD_Num_Peds = c.Int(),
-                        _6MMD_Denom_Peds = c.Int(),
-                        _6MMD_Score_Peds = c.Double(),
-                        RecentRetention_Num = c.Int(),
-                        RecentRetention_Denom = c.Int(),
-                        RecentRetention_Score = c.Double(),
-                        RecentRetention_Num_Peds = c.Int(),
-                        RecentRetention_Denom_Peds = c.Int(),
-                        RecentRetention_Score_Peds = c.Double(),
-                        DTGUptake_Num = c.Int(),
-                        DTGUptake_Denom = c.Int(),
-                        DTGUptake_Score = c.Double(),
-                        DTGUptake_Num_Peds = c.Int(),
-                        DTGUptake_Denom_Peds = c.Int(),
-                        DTGUptake_Score_Peds = c.Double(),
-                        PediatricART_Num = c.Int(),
-                        PediatricART_Denom = c.Int(),
-                        PediatricART_Score = c.Double(),
-                        IPT_Num = c.Int(),
-                        IPT_Denom = c.Int(),
-                        IPT_Score = c.Double(),
-                        IPT_Num_Peds = c.Int(),
-                        IPT_Denom_Peds = c.Int(),
-                        IPT_Score_Peds = c.Double(),
-                        VLCoverage_Num = c.Int(),
-                        VLCoverage_Denom = c.Int(),
-                        VLCoverage_Score = c.Double(),
-                        VLCoverage_Num_Peds = c.Int(),
-                        VLCoverage_Denom_Peds = c.Int(),
-                        VLCoverage_Score_Peds = c.Double(),
-                        VLSuppression_Num = c.Int(),
-                        VLSuppression_Denom = c.Int(),
-                        VLSuppression_Score = c.Double(),
-                        VLSuppression_Num_Peds = c.Int(),
-                        VLSuppression_Denom_Peds = c.Int(),
-                        VLSuppression_Score_Peds = c.Double(),
-                        TransferRate_Num = c.Int(),
-                        TransferRate_Denom = c.Int(),
-                        TransferRate_Score = c.Double(),
-                        TransferRate_Num_Peds = c.Int(),
-                        TransferRate_Denom_Peds = c.Int(),
-                        TransferRate_Score_Peds = c.Double(),
-                        DeathRate_Num = c.Int(),
-                        DeathRate_Denom = c.Int(),
-                        DeathRate_Score = c.Double(),
-                        DeathRate_Num_Peds = c.Int(),
-                        DeathRate_Denom_Peds = c.Int(),
-                        DeathRate_Score_Peds = c.Double(),
-                        _12moRet_Num = c.Int(),
-                        _12moRet_Denom = c.Int(),
-                        _12moRet_Score = c.Double(),
-                        _12moRet_Num_Peds = c.Int(),
-                        _12moRet_Denom_Peds = c.Int(),
-                        _12moRet_Score_Peds = c.Double(),
-                        EID2Months_Num = c.Int(),
-                        EID2Months_Denom = c.Int(),
-                        EID2Months_Score = c.Double(),
-                        EID12Months_Num = c.Int(),
-                        EID12Months_Denom = c.Int(),
-                        EID12Months_Score = c.Double(),
-                        TX_CURR_DataQuality_Num = c.Int(),
-                        TX_CURR_DataQuality_Denom = c.Int(),
-                        TX_CURR_DataQuality_Score = c.Double(),
-                        VisitDataQuality_Num = c.Int(),
-                        VisitDataQuality_Denom = c.Double(),
-                        VisitDataQuality_Score = c.Double(),
-                        AppointmentAdherence_Num = c.Int(),
-                        AppointmentAdherence_Denom = c.Int(),
-                        AppointmentAdherence_Score = c.Double(),
-                        AppointmentAdherence_Num_Peds = c.Int(),
-                        AppointmentAdherence_Denom_Peds = c.Int(),
-                        AppointmentAdherence_Score_Peds = c.Double(),
-                    })
-                .PrimaryKey(t => t.Id)
-                .ForeignKey("dbo.OptimizedDataScopes", t => t.OptimizedDataScopeId, cascadeDelete: true)
-                .ForeignKey("dbo.OrganizationUnits", t => t.OrganizationUnitId)
-                .ForeignKey("dbo.Periods", t => t.PeriodId, cascadeDelete: true)
-                .Index(t => t.OptimizedDataScopeId)
-                .Index(t => t.PeriodId)
-                .Index(t => t.OrganizationUnitId);
-            
-            CreateTable(
-                "dbo.OptimizedDataScopes",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        Name = c.String(nullable: false, maxLength: 250),
-                        Description = c.String(maxLength: 3000),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true);
-            
-            CreateTable(
-                "dbo.OptimizedCQIDatas_",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        OptimizedDataScopeId = c.Int(nullable: false),
-                        PeriodId = c.Int(nullable: false),
-                        OrganizationUnitId = c.Int(),
-                        DisplayName = c.String(nullable: false, maxLength: 250),
-                        Agency = c.String(maxLength: 250),
-                        Partner = c.String(maxLength: 250),
-                        Uid = c.String(nullable: false, maxLength: 128),
-                        ContributingUnits = c.Int(),
-                        Num = c.Double(),
-                        Denom = c.Double(),
-                        Score = c.Double(),
-                        DataQualityScoreNum = c.Double(),
-                        DataQualityScoreDenom = c.Double(),
-                        DataQualityScore = c.Double(),
-                        ServiceDeliveryScoreNum = c.Double(),
-                        ServiceDeliveryScoreDenom = c.Double(),
-                        ServiceDeliveryScore = c.Double(),
-                        Tier = c.Int(),
-                        DateUpdated = c.DateTime(nullable: false),
-                        SDI_Num = c.Int(),
-                        SDI_Denom = c.Int(),
-                        SDI_Score = c.Double(),
-                        SDI_Num_Peds = c.Int(),
-                        SDI_Denom_Peds = c.Int(),
-                        SDI_Score_Peds = c.Double(),
-                        EarlyRetention_Num = c.Int(),
-                        EarlyRetention_Denom = c.Int(),
-                        EarlyRetention_Score = c.Double(),
-                        EarlyRetention_Num_Peds = c.Int(),
-                        EarlyRetention_Denom_Peds = c.Int(),
-                        EarlyRetention_Score_Peds = c.Double(),
-                        _3MMD_Num = c.Int(),
-                        _3MMD_Denom = c.Int(),
-                        _3MMD_Score = c.Double(),
-                        _3MMD_Num_Peds = c.Int(),
-                        _3MMD_Denom_Peds = c.Int(),
-                        _3MMD_Score_Peds = c.Double(),
-                        _6MMD_Num = c.Int(),
-                        _6MMD_Denom = c.Int(),
-                        _6MMD_Score = c.Double(),
-                        _6MMD_Num_Peds = c.Int(),
-                        _6MMD_Denom_Peds = c.Int(),
-                        _6MMD_Score_Peds = c.Double(),
-                        RecentRetention_Num = c.Int(),
-                        RecentRetention_Denom = c.Int(),
-                        RecentRetention_Score = c.Double(),
-                        RecentRetention_Num_Peds = c.Int(),
-                        RecentRetention_Denom_Peds = c.Int(),
-                        RecentRetention_Score_Peds = c.Double(),
-                        DTGUptake_Num = c.Int(),
-                        DTGUptake_Denom = c.Int(),
-                        DTGUptake_Score = c.Double(),
-                        DTGUptake_Num_Peds = c.Int(),
-                        DTGUptake_Denom_Peds = c.Int(),
-                        DTGUptake_Score_Peds = c.Double(),
-                        PediatricART_Num = c.Int(),
-                        PediatricART_Denom = c.Int(),
-                        PediatricART_Score = c.Double(),
-                        IPT_Num = c.Int(),
-                        IPT_Denom = c.Int(),
-                        IPT_Score = c.Double(),
-                        IPT_Num_Peds = c.Int(),
-                        IPT_Denom_Peds = c.Int(),
-                        IPT_Score_Peds = c.Double(),
-                        VLCoverage_Num = c.Int(),
-                        VLCoverage_Denom = c.Int(),
-                        VLCoverage_Score = c.Double(),
-                        VLCoverage_Num_Peds = c.Int(),
-                        VLCoverage_Denom_Peds = c.Int(),
-                        VLCoverage_Score_Peds = c.Double(),
-                        VLSuppression_Num = c.Int(),
-                        VLSuppression_Denom = c.Int(),
-                        VLSuppression_Score = c.Double(),
-                        VLSuppression_Num_Peds = c.Int(),
-                        VLSuppression_Denom_Peds = c.Int(),
-                        VLSuppression_Score_Peds = c.Double(),
-                        TransferRate_Num = c.Int(),
-                        TransferRate_Denom = c.Int(),
-                        TransferRate_Score = c.Double(),
-                        TransferRate_Num_Peds = c.Int(),
-                        TransferRate_Denom_Peds = c.Int(),
-                        TransferRate_Score_Peds = c.Double(),
-                        DeathRate_Num = c.Int(),
-                        DeathRate_Denom = c.Int(),
-                        DeathRate_Score = c.Double(),
-                        DeathRate_Num_Peds = c.Int(),
-                        DeathRate_Denom_Peds = c.Int(),
-                        DeathRate_Score_Peds = c.Double(),
-                        _12moRet_Num = c.Int(),
-                        _12moRet_Denom = c.Int(),
-                        _12moRet_Score = c.Double(),
-                        _12moRet_Num_Peds = c.Int(),
-                        _12moRet_Denom_Peds = c.Int(),
-                        _12moRet_Score_Peds = c.Double(),
-                        EID2Months_Num = c.Int(),
-                        EID2Months_Denom = c.Int(),
-                        EID2Months_Score = c.Double(),
-                        EID12Months_Num = c.Int(),
-                        EID12Months_Denom = c.Int(),
-                        EID12Months_Score = c.Double(),
-                        TX_CURR_DataQuality_Num = c.Int(),
-                        TX_CURR_DataQuality_Denom = c.Int(),
-                        TX_CURR_DataQuality_Score = c.Double(),
-                        VisitDataQuality_Num = c.Int(),
-                        VisitDataQuality_Denom = c.Double(),
-                        VisitDataQuality_Score = c.Double(),
-                        AppointmentAdherence_Num = c.Int(),
-                        AppointmentAdherence_Denom = c.Int(),
-                        AppointmentAdherence_Score = c.Double(),
-                        AppointmentAdherence_Num_Peds = c.Int(),
-                        AppointmentAdherence_Denom_Peds = c.Int(),
-                        AppointmentAdherence_Score_Peds = c.Double(),
-                    })
-                .PrimaryKey(t => t.Id)
-                .ForeignKey("dbo.OptimizedDataScopes", t => t.OptimizedDataScopeId, cascadeDelete: true)
-                .ForeignKey("dbo.OrganizationUnits", t => t.OrganizationUnitId)
-                .ForeignKey("dbo.Periods", t => t.PeriodId, cascadeDelete: true)
-                .Index(t => t.OptimizedDataScopeId)
-                .Index(t => t.PeriodId)
-                .Index(t => t.OrganizationUnitId);
-            
-            CreateTable(
-                "dbo.OptimizedIndicators",
-                c => new
-                    {
-                        Id = c.Int(nullable: false, identity: true),
-                        Name = c.String(nullable: false, maxLength: 250),
-                        Description = c.String(maxLength: 3000),
-                    })
-                .PrimaryKey(t => t.Id)
-                .Index(t => t.Name, unique: true);
-            
-            AddColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Num", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Denom", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Num", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Denom", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Num", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Num_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Denom", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Denom_Peds", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "EID2Months_Num", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "EID2Months_Denom", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "EID12Months_Num", c => c.Int());
-            AddColumn("dbo.CQIDataSummarizedOutputs", "EID12Months_Denom", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "TransferRate_Num", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "TransferRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "TransferRate_Denom", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "TransferRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "DeathRate_Num", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "DeathRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "DeathRate_Denom", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "DeathRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "_12moRet_Num", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "_12moRet_Num_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "_12moRet_Denom", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "_12moRet_Denom_Peds", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "EID2Months_Num", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "EID2Months_Denom", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "EID12Months_Num", c => c.Int());
-            AddColumn("dbo.QuickCQIDatas", "EID12Months_Denom", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "TransferRate_Num", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "TransferRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "TransferRate_Denom", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "TransferRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "DeathRate_Num", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "DeathRate_Num_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "DeathRate_Denom", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "DeathRate_Denom_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "_12moRet_Num", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "_12moRet_Num_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "_12moRet_Denom", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "_12moRet_Denom_Peds", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "EID2Months_Num", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "EID2Months_Denom", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "EID12Months_Num", c => c.Int());
-            AddColumn("dbo.TaskResultsCQIDatas", "EID12Months_Denom", c => c.Int());
         }
         
+        /// <summary>
+        /// Reverses Up() on rollback. It drops the whole table and every row in it, and no copy of
+        /// the data is kept anywhere. Rolling back and reapplying gives an empty table, which has
+        /// to be filled again from its source tables.
+        /// </summary>
         public override void Down()
         {
-            DropForeignKey("dbo.OptimizedCQIDatas_", "PeriodId", "dbo.Periods");
-            DropForeignKey("dbo.OptimizedCQIDatas_", "OrganizationUnitId", "dbo.OrganizationUnits");
-            DropForeignKey("dbo.OptimizedCQIDatas_", "OptimizedDataScopeId", "dbo.OptimizedDataScopes");
-            DropForeignKey("dbo.OptimizedCQIDatas", "PeriodId", "dbo.Periods");
-            DropForeignKey("dbo.OptimizedCQIDatas", "OrganizationUnitId", "dbo.OrganizationUnits");
-            DropForeignKey("dbo.OptimizedCQIDatas", "OptimizedDataScopeId", "dbo.OptimizedDataScopes");
-            DropIndex("dbo.OptimizedIndicators", new[] { "Name" });
-            DropIndex("dbo.OptimizedCQIDatas_", new[] { "OrganizationUnitId" });
-            DropIndex("dbo.OptimizedCQIDatas_", new[] { "PeriodId" });
-            DropIndex("dbo.OptimizedCQIDatas_", new[] { "OptimizedDataScopeId" });
-            DropIndex("dbo.OptimizedDataScopes", new[] { "Name" });
-            DropIndex("dbo.OptimizedCQIDatas", new[] { "OrganizationUnitId" });
-            DropIndex("dbo.OptimizedCQIDatas", new[] { "PeriodId" });
-            DropIndex("dbo.OptimizedCQIDatas", new[] { "OptimizedDataScopeId" });
-            DropIndex("dbo.OptimizedAgeGroups", new[] { "Name" });
-            DropColumn("dbo.TaskResultsCQIDatas", "EID12Months_Denom");
-            DropColumn("dbo.TaskResultsCQIDatas", "EID12Months_Num");
-            DropColumn("dbo.TaskResultsCQIDatas", "EID2Months_Denom");
-            DropColumn("dbo.TaskResultsCQIDatas", "EID2Months_Num");
-            DropColumn("dbo.TaskResultsCQIDatas", "_12moRet_Denom_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "_12moRet_Denom");
-            DropColumn("dbo.TaskResultsCQIDatas", "_12moRet_Num_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "_12moRet_Num");
-            DropColumn("dbo.TaskResultsCQIDatas", "DeathRate_Denom_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "DeathRate_Denom");
-            DropColumn("dbo.TaskResultsCQIDatas", "DeathRate_Num_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "DeathRate_Num");
-            DropColumn("dbo.TaskResultsCQIDatas", "TransferRate_Denom_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "TransferRate_Denom");
-            DropColumn("dbo.TaskResultsCQIDatas", "TransferRate_Num_Peds");
-            DropColumn("dbo.TaskResultsCQIDatas", "TransferRate_Num");
-            DropColumn("dbo.QuickCQIDatas", "EID12Months_Denom");
-            DropColumn("dbo.QuickCQIDatas", "EID12Months_Num");
-            DropColumn("dbo.QuickCQIDatas", "EID2Months_Denom");
-            DropColumn("dbo.QuickCQIDatas", "EID2Months_Num");
-            DropColumn("dbo.QuickCQIDatas", "_12moRet_Denom_Peds");
-            DropColumn("dbo.QuickCQIDatas", "_12moRet_Denom");
-            DropColumn("dbo.QuickCQIDatas", "_12moRet_Num_Peds");
-            DropColumn("dbo.QuickCQIDatas", "_12moRet_Num");
-            DropColumn("dbo.QuickCQIDatas", "DeathRate_Denom_Peds");
-            DropColumn("dbo.QuickCQIDatas", "DeathRate_Denom");
-            DropColumn("dbo.QuickCQIDatas", "DeathRate_Num_Peds");
-            DropColumn("dbo.QuickCQIDatas", "DeathRate_Num");
-            DropColumn("dbo.QuickCQIDatas", "TransferRate_Denom_Peds");
-            DropColumn("dbo.QuickCQIDatas", "TransferRate_Denom");
-            DropColumn("dbo.QuickCQIDatas", "TransferRate_Num_Peds");
-            DropColumn("dbo.QuickCQIDatas", "TransferRate_Num");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "EID12Months_Denom");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "EID12Months_Num");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "EID2Months_Denom");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "EID2Months_Num");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Denom_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Denom");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Num_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "_12moRet_Num");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Denom_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Denom");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Num_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "DeathRate_Num");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Denom_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Denom");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Num_Peds");
-            DropColumn("dbo.CQIDataSummarizedOutputs", "TransferRate_Num");
-            DropTable("dbo.OptimizedIndicators");
-            DropTable("dbo.OptimizedCQIDatas_");
-            DropTable("dbo.OptimizedDataScopes");
-            DropTable("dbo.OptimizedCQIDatas");
-            DropTable("dbo.OptimizedAgeGroups");
-            DropTable("dbo.ApplicationSettings");
+            // This must name exactly the table created in Up(). DropTable fails if the table is
+            // already gone or is still referenced by a foreign key from another table.
+            DropTable("dbo.CQI_AAInformationNormalized_Consolidated");
         }
     }
 }
