@@ -49,95 +49,97 @@ namespace JalvaLin.Services
         public void ProcessFiles()
         {
             while (true)
-            try
             {
-                while (true)
+                try
                 {
-                    using (var dbContext = new DACDbContext())
+                    while (true)
                     {
-                        // The list is read once per run; submissions that arrive during a run are
-                        // picked up on the next run.
-                        var reportSubmissions = dbContext.ReportSubmissions
-                                                                      .Where(a => a.FileStatus == "Pending")
-                                                                      .OrderBy(a => a.DateReceived)
-                                                                      .ToList();
-
-                        foreach (var record in reportSubmissions)
+                        using (var dbContext = new DACDbContext())
                         {
-                            logger.Info(record.Facility + "-" + record.HFRCode + " found for processing");
+                            // The list is read once per run; submissions that arrive during a run are
+                            // picked up on the next run.
+                            var reportSubmissions = dbContext.ReportSubmissions
+                                                                          .Where(a => a.FileStatus == "Pending")
+                                                                          .OrderBy(a => a.DateReceived)
+                                                                          .ToList();
 
-                            // A missing file is marked "File Not Found" and is never retried,
-                            // because only "Pending" rows are queried.
-                            if (File.Exists(record.FilePath))
+                            foreach (var record in reportSubmissions)
                             {
-                                try
+                                logger.Info(record.Facility + "-" + record.HFRCode + " found for processing");
+
+                                // A missing file is marked "File Not Found" and is never retried,
+                                // because only "Pending" rows are queried.
+                                if (File.Exists(record.FilePath))
                                 {
-                                    // The status is saved as "Processing" before work starts, so a
-                                    // crash mid-file leaves the row out of later "Pending"
-                                    // queries.
-                                    record.FileStatus = "Processing";
-                                    record.TimeStartedProcessing = DateTime.Now;
-                                    record.ErrorMessage = string.Empty;
-
-                                    dbContext.SaveChanges();
-
-                                    // Process and the finalize methods read the submission field
-                                    // rather than a parameter, so it must be set before they are
-                                    // called.
-                                    submission = record;
                                     try
                                     {
-                                        logger.Info(submission.Facility + "-" + submission.HFRCode + "  processing started");
+                                        // The status is saved as "Processing" before work starts, so a
+                                        // crash mid-file leaves the row out of later "Pending"
+                                        // queries.
+                                        record.FileStatus = "Processing";
+                                        record.TimeStartedProcessing = DateTime.Now;
+                                        record.ErrorMessage = string.Empty;
 
-                                        Process();
+                                        dbContext.SaveChanges();
 
-                                        FinalizeFileProcessingSucess();
-                                        logger.Info(submission.Facility + "-" + submission.HFRCode + "  processing Ended");
+                                        // Process and the finalize methods read the submission field
+                                        // rather than a parameter, so it must be set before they are
+                                        // called.
+                                        submission = record;
+                                        try
+                                        {
+                                            logger.Info(submission.Facility + "-" + submission.HFRCode + "  processing started");
+
+                                            Process();
+
+                                            FinalizeFileProcessingSucess();
+                                            logger.Info(submission.Facility + "-" + submission.HFRCode + "  processing Ended");
+                                        }
+                                        catch (PartialRecordsUpdatedException)
+                                        {
+                                            logger.Info(submission.Facility + "-" + submission.HFRCode + "  partial processing detected , processing halted");
+                                            FinalizeFileProcessingFailure();
+                                        }
                                     }
-                                    catch (PartialRecordsUpdatedException)
+                                    catch (Exception ex)
                                     {
-                                        logger.Info(submission.Facility + "-" + submission.HFRCode + "  partial processing detected , processing halted");
+                                        string error = GenericTools.ExceptionDetails(ex, true);
+                                        logger.Error(error);
+                                        record.ErrorMessage = error;
+                                        // The exception details are stored on the record before the
+                                        // failure status is set, and the following SaveChanges
+                                        // persists both.
+                                        submission = record;
                                         FinalizeFileProcessingFailure();
                                     }
+
+                                    dbContext.SaveChanges();
                                 }
-                                catch (Exception ex)
+                                else
                                 {
-                                    string error = GenericTools.ExceptionDetails(ex, true);
-                                    logger.Error(error);
-                                    record.ErrorMessage = error;
-                                    // The exception details are stored on the record before the
-                                    // failure status is set, and the following SaveChanges
-                                    // persists both.
-                                    submission = record;
-                                    FinalizeFileProcessingFailure();
+                                    record.FileStatus = "File Not Found";
+                                    dbContext.SaveChanges();
                                 }
 
-                                dbContext.SaveChanges();
+                                // The setting is in seconds; a missing or non-numeric value throws
+                                // here, outside the per-file catch, and restarts the whole loop.
+                                int gapForProcessBetWeenFiles = int.Parse(ConfigurationManager.AppSettings["BetweenFileProcessingBreak"]);
+                                Thread.Sleep(gapForProcessBetWeenFiles * 1000 /*in seconds*/);
                             }
-                            else
-                            {
-                                record.FileStatus = "File Not Found";
-                                dbContext.SaveChanges();
-                            }
-
-                            // The setting is in seconds; a missing or non-numeric value throws
-                            // here, outside the per-file catch, and restarts the whole loop.
-                            int gapForProcessBetWeenFiles = int.Parse(ConfigurationManager.AppSettings["BetweenFileProcessingBreak"]);
-                            Thread.Sleep(gapForProcessBetWeenFiles * 1000 /*in seconds*/);
                         }
+                        int gapForProcessBetWeenRuns = int.Parse(ConfigurationManager.AppSettings["BetweenRunningProcessingBreak"]);
+                        Thread.Sleep(gapForProcessBetWeenRuns * 1000 /*in seconds*/);
                     }
-                    int gapForProcessBetWeenRuns = int.Parse(ConfigurationManager.AppSettings["BetweenRunningProcessingBreak"]);
-                    Thread.Sleep(gapForProcessBetWeenRuns * 1000 /*in seconds*/);
                 }
-            }
-            catch (Exception ex)
-            {
-                string error = GenericTools.ExceptionDetails(ex, true);
-                logger.Fatal(error);
+                catch (Exception ex)
+                {
+                    string error = GenericTools.ExceptionDetails(ex, true);
+                    logger.Fatal(error);
 
-                int retryDelay;
-                if (int.TryParse(ConfigurationManager.AppSettings["BetweenRunningProcessingBreak"], out retryDelay))
-                    Thread.Sleep(retryDelay * 1000 /*in seconds*/);
+                    int retryDelay;
+                    if (int.TryParse(ConfigurationManager.AppSettings["BetweenRunningProcessingBreak"], out retryDelay))
+                        Thread.Sleep(retryDelay * 1000 /*in seconds*/);
+                }
             }
         }
 

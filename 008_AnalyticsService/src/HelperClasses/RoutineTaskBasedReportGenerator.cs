@@ -338,30 +338,30 @@ namespace Analytics.Service.HelperClasses
     {
       lock (_resultLocker)
       {
-      foreach (var kvp in e.Reports)
-      {
-        if (kvp.Key == typeof(NonCQIPeriodReport))
+        foreach (var kvp in e.Reports)
         {
-          Result.NonCQIDatas.AddRange(kvp.Value.Select(a => (NonCQIData)a.GetReport()).ToList());
-        }
-        else if (kvp.Key == typeof(CQIPeriodReport))
-        {
-          Result.CQIDatas.AddRange(kvp.Value.Select(a => (DataModels.Models.Reporting.QuickCQIData)a.GetReport()).ToList());
-        }
-        else if (kvp.Key == typeof(PMTCT_EIDReport))
-        {
-          List<PMTCT_EIDReport> pMTCT_EIDReports = kvp.Value.Select(a => (PMTCT_EIDReport)a).ToList();
-          foreach (PMTCT_EIDReport pMTCT_EIDReport in pMTCT_EIDReports)
+          if (kvp.Key == typeof(NonCQIPeriodReport))
           {
-            Result.DBSCollection12Months.Add(pMTCT_EIDReport.DBSCollection12MonthPeriodicReport.Report);
-            Result.WomenDeliveredToHEIRegistrations.Add(pMTCT_EIDReport.WomenDeliveredToHEIRegistrationPeriodicReport.Report);
-            Result.DBSCollection2Months.Add(pMTCT_EIDReport.DBSCollection2MonthPeriodicReport.Report);
-            Result.DBSSampleCollectionToResultsReturns.Add(pMTCT_EIDReport.DBSSampleCollectionToResultsReturnPeriodicReport.Report);
-            Result.DBSCollection24Months.Add(pMTCT_EIDReport.DBSCollection24MonthPeriodicReport.Report);
-            Result.FinalOutcomesHEI24MonthsAfterBirths.Add(pMTCT_EIDReport.FinalOutcomesHEI24MonthsAfterBirthPeriodicReport.Report);
+            Result.NonCQIDatas.AddRange(kvp.Value.Select(a => (NonCQIData)a.GetReport()).ToList());
+          }
+          else if (kvp.Key == typeof(CQIPeriodReport))
+          {
+            Result.CQIDatas.AddRange(kvp.Value.Select(a => (DataModels.Models.Reporting.QuickCQIData)a.GetReport()).ToList());
+          }
+          else if (kvp.Key == typeof(PMTCT_EIDReport))
+          {
+            List<PMTCT_EIDReport> pMTCT_EIDReports = kvp.Value.Select(a => (PMTCT_EIDReport)a).ToList();
+            foreach (PMTCT_EIDReport pMTCT_EIDReport in pMTCT_EIDReports)
+            {
+              Result.DBSCollection12Months.Add(pMTCT_EIDReport.DBSCollection12MonthPeriodicReport.Report);
+              Result.WomenDeliveredToHEIRegistrations.Add(pMTCT_EIDReport.WomenDeliveredToHEIRegistrationPeriodicReport.Report);
+              Result.DBSCollection2Months.Add(pMTCT_EIDReport.DBSCollection2MonthPeriodicReport.Report);
+              Result.DBSSampleCollectionToResultsReturns.Add(pMTCT_EIDReport.DBSSampleCollectionToResultsReturnPeriodicReport.Report);
+              Result.DBSCollection24Months.Add(pMTCT_EIDReport.DBSCollection24MonthPeriodicReport.Report);
+              Result.FinalOutcomesHEI24MonthsAfterBirths.Add(pMTCT_EIDReport.FinalOutcomesHEI24MonthsAfterBirthPeriodicReport.Report);
+            }
           }
         }
-      }
       }
     }
   }
