@@ -211,8 +211,8 @@ namespace Analytics.Service.HelperClasses.Reports
 
             using (var timeoutChecker = new SqlConnection(GenericTools.GetNonPeriodDatabaseConnectionString()))
             {
-                var hhh = GetTablesInFinalSchema();
-                GetDynamicTableColumns(hhh);
+                var tablesInFinalSchema = GetTablesInFinalSchema();
+                GetDynamicTableColumns(tablesInFinalSchema);
 
                 timeoutChecker.Open();
 
