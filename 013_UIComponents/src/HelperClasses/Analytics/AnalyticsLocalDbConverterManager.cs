@@ -80,14 +80,6 @@ namespace UIComponents.HelperClasses.Analytics
                 // The failed request is always the first pending one; drop it and carry on.
                 _filesToConvert.RemoveAt(0);
                 _noOfFilesToConvert--;
-                if (_filesConverted.Count == _noOfFilesToConvert)
-                {
-                    Thread.Sleep(30000);
-                    OnHostWindow(() => _hostWindow.DataBaseConversionFinishedStatus());
-                    OnFilesProcessed();
-                }
-                else if (_filesToConvert.Count > 0)
-                    _databaseConverterBackGroundWorker.RunWorkerAsync(_filesToConvert[0]);
             } else {
                 FacilityConverterRequest fileCovnerted = e.Result as FacilityConverterRequest;
                 // Matched by file location because the result passed back from the worker may not
@@ -96,19 +88,19 @@ namespace UIComponents.HelperClasses.Analytics
                 _filesToConvert.Remove(facilityrequest);
                 _filesConverted.Add(facilityrequest);
                 OnHostWindow(() => _hostWindow.UpdateDataBaseConversionStatus($"Converting Dataset.... {_filesConverted.Count} of {_noOfFilesToConvert} Converted"));                
-                // All files are done only when the converted count reaches the number queued;
-                // until then the next request starts, so only one conversion runs at a time.
-                if (_filesConverted.Count == _noOfFilesToConvert)
-                {
-                    // Runs on the completion handler's thread, so the caller waits 30 seconds
-                    // before the finish status and event are raised.
-                    Thread.Sleep(30000);
-                    OnHostWindow(() => _hostWindow.DataBaseConversionFinishedStatus());
-                    OnFilesProcessed();
-                }
-                else if(_filesToConvert.Count > 0)  //Do the next in the list
-                    _databaseConverterBackGroundWorker.RunWorkerAsync(_filesToConvert[0]);              
             }
+            // All files are done only when the converted count reaches the number queued;
+            // until then the next request starts, so only one conversion runs at a time.
+            if (_filesConverted.Count == _noOfFilesToConvert)
+            {
+                // Runs on the completion handler's thread, so the caller waits 30 seconds
+                // before the finish status and event are raised.
+                Thread.Sleep(30000);
+                OnHostWindow(() => _hostWindow.DataBaseConversionFinishedStatus());
+                OnFilesProcessed();
+            }
+            else if(_filesToConvert.Count > 0)  //Do the next in the list
+                _databaseConverterBackGroundWorker.RunWorkerAsync(_filesToConvert[0]);              
         }
 
         private void _databaseConverterBackGroundWorker_DoWork(object sender, DoWorkEventArgs e)
