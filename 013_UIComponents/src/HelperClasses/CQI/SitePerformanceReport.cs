@@ -75,7 +75,7 @@ namespace UIComponents.HelperClasses.CQI
 
         /// <summary>
         /// Per-facility rows that join the three periods by FacilityId. The batch constructor
-        /// builds this list, and only when data0 has at least one entry.
+        /// builds this list; it holds rows only when data0 has at least one entry.
         /// </summary>
         private readonly List<QuartelyData>
             data;
@@ -104,8 +104,8 @@ namespace UIComponents.HelperClasses.CQI
         #region Constructor for Initial Version
         /// <summary>
         /// Single-facility entry point. The chained call passes null lists, so it skips the
-        /// aggregation and does not build the per-facility data list. Only the site report's code
-        /// path works without that list.
+        /// aggregation and leaves the per-facility data list empty. Only the site report's code
+        /// path works without its rows.
         /// </summary>
         public SitePerformanceReport(
             int reportType,
@@ -173,12 +173,12 @@ namespace UIComponents.HelperClasses.CQI
             valueFont = FontFactory.GetFont(FontFactory.HELVETICA);
             valueFont.Size = valueFontSize;
 
+            data = new List<QuartelyData>();
             if (data0 != null && data0.Count > 0)
             {
                 // The period label comes from the first entry. Every entry in a list is expected
                 // to share one period.
                 period0 = data0.First().Period;
-                data = new List<QuartelyData>();
                 foreach (var datum in data0)
                 {
                     // Starts from a null field, so the first addition has a null left operand. The
@@ -916,8 +916,9 @@ namespace UIComponents.HelperClasses.CQI
 
         /// <summary>
         /// Three-period score table. data must hold at least three entries in latest-first order,
-        /// since the headers read indexes 0 to 2. In simple mode the last column shows the maximum
-        /// possible count. Otherwise it repeats the best period's score.
+        /// since the headers read indexes 0 to 2; an earlier period without data has an empty
+        /// header. In simple mode the last column shows the maximum possible count. Otherwise it
+        /// repeats the best period's score.
         /// </summary>
         private static PdfPTable CreateScoreSummaryTable(List<PerformanceData> data, bool simple = true)
         {
@@ -966,8 +967,8 @@ namespace UIComponents.HelperClasses.CQI
             PdfPTable table = CreateTable();
             // Columns run oldest to newest, left to right: index 2, then 1, then 0. This matches
             // the reverse loops in AddSummaryTableRow.
-            string[] headers = { string.Empty, data[2].CqiData.Period.ShortDescription,
-                data[1].CqiData.Period.ShortDescription, data[0].CqiData.Period.ShortDescription, "Max" };
+            string[] headers = { string.Empty, data[2].CqiData?.Period?.ShortDescription,
+                data[1].CqiData?.Period?.ShortDescription, data[0].CqiData.Period.ShortDescription, "Max" };
             if (simple)
                 headers[headers.Length - 1] = "Max Score Possible";
             AddTableTitle(headers, table, TABLE_CONTENTS_FONT_SIZE, TABLE_CONTENTS_FONT_SIZE);
@@ -1947,7 +1948,7 @@ namespace UIComponents.HelperClasses.CQI
 
                     // Headers run oldest to newest, matching the column order of the contributing
                     // tables. Slots 0 and 4 are filled per report type.
-                    string[] headers = { string.Empty, period2.ShortDescription, period1.ShortDescription,
+                    string[] headers = { string.Empty, period2?.ShortDescription, period1?.ShortDescription,
                     period0.ShortDescription, string.Empty };
                     switch (reportType)
                     {
@@ -2393,9 +2394,9 @@ namespace UIComponents.HelperClasses.CQI
 
                 }
             }
-            // Not limited to the target period. When a unit has several prioritizations, the last
-            // one in list order sets agency, partner and tier.
-            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId)).ToList();
+            // Limited, as above, to prioritizations whose period contains the target period; they
+            // set agency, partner and tier.
+            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId) && p.Period.StartDate <= period.StartDate && period.EndDate <= p.Period.EndDate).ToList();
 
             if (organizationUnitPrioritizations.Count > 0)
             {
@@ -2487,7 +2488,7 @@ namespace UIComponents.HelperClasses.CQI
             var taskResultsMetadataIds = tempData.Select(d => d.TaskResultsMetadataId.Value).Distinct().ToList();
             var taskResultsMetadataList = db.PendingSyncs.Where(m => taskResultsMetadataIds.Contains(m.Id)).ToList();
             var organizationUnitIds = tempData.Select(d => d.Facility.OrganizationUnitId).ToList();
-            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId)).ToList();
+            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId) && p.Period.StartDate <= period.StartDate && period.EndDate <= p.Period.EndDate).ToList();
             if (organizationUnitPrioritizations.Count > 0)
             {
                 foreach (var organizationUnitPrioritization in organizationUnitPrioritizations)
@@ -2574,7 +2575,7 @@ namespace UIComponents.HelperClasses.CQI
             var taskResultsMetadataIds = tempData.Select(d => d.TaskResultsMetadataId.Value).Distinct().ToList();
             var taskResultsMetadataList = db.PendingSyncs.Where(m => taskResultsMetadataIds.Contains(m.Id)).ToList();
             var organizationUnitIds = tempData.Select(d => d.Facility.OrganizationUnitId).ToList();
-            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId)).ToList();
+            var organizationUnitPrioritizations = db.OrganizationUnitPrioritizations.Include(p => p.ImplementingPartner).Include(p => p.ImplementingPartner.FundingAgency).Where(p => organizationUnitIds.Contains(p.OrganizationUnitId) && p.Period.StartDate <= period.StartDate && period.EndDate <= p.Period.EndDate).ToList();
             if (organizationUnitPrioritizations.Count > 0)
             {
                 foreach (var organizationUnitPrioritization in organizationUnitPrioritizations)

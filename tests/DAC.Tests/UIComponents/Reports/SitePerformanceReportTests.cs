@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using DataModels.Models.Administration;
 using DataModels.Models.Reporting;
 using iTextSharp.text.pdf;
 using OfficeOpenXml;
@@ -116,6 +117,37 @@ namespace DAC.Tests.UIComponents.Reports
                 // 88 points of the 96 that apply (100 less same day initiation's 4): 92%.
                 Assert.Equal(0.92d, Convert.ToDouble(cell("Site Performance Score")), 3);
             }
+        }
+
+        /// <summary>
+        /// A council report of a facility that reported only in the latest month has empty
+        /// earlier months; one whose council has no latest month gives no report.
+        /// </summary>
+        [Fact]
+        public void CouncilReportOfAUnitMissingAMonthLeavesThatMonthEmpty()
+        {
+            var monthly = Month(3, 2024, 3);
+            var facility = new Facility
+            {
+                Id = 7, FacilityNumber = "100123", FacilityName = "Kilima Health Centre",
+                Region = new OrganizationUnit { Name = "Pwani" },
+                Council = new OrganizationUnit { Name = "Kibaha" }
+            };
+            Func<QuickCQIData, TaskResultsCQIData> result = m => new TaskResultsCQIData
+            {
+                FacilityId = 7, Facility = facility, PeriodId = m.PeriodId.Value, Period = m.Period, Tier = 1, Council = "Kibaha", Region = "Pwani",
+                TX_CURR_30 = m.TX_CURR_30, VLCoverage_Num = m.VLCoverage_Num, VLCoverage_Denom = m.VLCoverage_Denom
+            };
+            var report = new SitePerformanceReport(SitePerformanceReport.TYPE_COUNCIL_REPORT,
+                new List<TaskResultsCQIData> { result(monthly) }, new List<TaskResultsCQIData>(), new List<TaskResultsCQIData>());
+
+            var texts = PdfTexts(report.CreateSitePerformanceContents(new List<OrganizationUnitTier> { new OrganizationUnitTier { Tier = 1, Count = 1 } }));
+
+            Assert.Contains("Mar 2024", texts);
+            Assert.Contains("G. Facility Overall Score", texts);
+            var noLatestMonth = new SitePerformanceReport(SitePerformanceReport.TYPE_COUNCIL_REPORT,
+                new List<TaskResultsCQIData>(), new List<TaskResultsCQIData> { result(Month(2, 2024, 2)) }, null);
+            Assert.Null(noLatestMonth.CreateSitePerformanceContents());
         }
     }
 }
