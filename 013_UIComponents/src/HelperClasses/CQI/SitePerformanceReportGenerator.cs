@@ -76,10 +76,10 @@ namespace UIComponents.HelperClasses.CQI
             valueFont = FontFactory.GetFont("Helvetica");
             valueFont.Size = valueFontSize;
 
+            data = new List<QuartelyData>();
             if (data0 != null && data0.Count > 0)
             {
                 period0 = data0.First().Period;
-                data = new List<QuartelyData>();
 
                 if (!ExportToExcel)
                 {
@@ -89,6 +89,10 @@ namespace UIComponents.HelperClasses.CQI
                         var quart = new QuartelyData { QuickData0 = d };
                         data.Add(quart);
                     }
+                }
+                else
+                {
+                    foreach (var d in data0) datum0 += d;
                 }
 
                 if (reportType == ReportType.COUNCIL_REPORT)
@@ -1739,12 +1743,12 @@ namespace UIComponents.HelperClasses.CQI
                 var titles = new[]
                              {
                                  "",
-                                 period2.ShortDescription,
-                                 period1.ShortDescription,
+                                 period2?.ShortDescription,
+                                 period1?.ShortDescription,
                                  period0.ShortDescription, ""
                              };
 
-                var pds = datum0.PeriodId.Value + "," + datum1.PeriodId.Value + "," + datum2.PeriodId.Value;
+                var pds = string.Join(",", new[] { datum0, datum1, datum2 }.Where(d => d != null).Select(d => d.PeriodId.Value));
 
                 switch (reportType)
                 {
