@@ -57,22 +57,23 @@ namespace Analytics.Components
                 return;
             }
             // Outside instant query mode the lists keep 50 units for the header row. For example,
-            // a height of 400 gives lists 350 and the conversion grid (400 - 25) * 2 = 750.
+            // a height of 400 gives lists 350 and the conversion grid (400 - 25) * 2 = 750. A
+            // height too small for that gives 0, as MaxHeight takes no negative value.
             if (!IsIntantQuery)
             {
-                activeDataSets_FlatView.lstActiveDatasets2.MaxHeight = MainActualHeight - 50;
-                activeDataSets_TreeView.treeView.MaxHeight = MainActualHeight - 50;
-                activeDataSets_Filtered.lstActiveDatasets2.MaxHeight = MainActualHeight - 50;
-                conversionProgress.facilitiesGrid.MaxHeight = (MainActualHeight - 25) * 2;
+                activeDataSets_FlatView.lstActiveDatasets2.MaxHeight = Math.Max(0, MainActualHeight - 50);
+                activeDataSets_TreeView.treeView.MaxHeight = Math.Max(0, MainActualHeight - 50);
+                activeDataSets_Filtered.lstActiveDatasets2.MaxHeight = Math.Max(0, MainActualHeight - 50);
+                conversionProgress.facilitiesGrid.MaxHeight = Math.Max(0, (MainActualHeight - 25) * 2);
             }
             else
             {
                 // In instant query mode every child gets (height - 25) * 2. For example, a height
                 // of 200 gives 350.
-                activeDataSets_FlatView.lstActiveDatasets2.MaxHeight = (MainActualHeight - 25) * 2;
-                activeDataSets_TreeView.treeView.MaxHeight = (MainActualHeight - 25) * 2;
-                activeDataSets_Filtered.lstActiveDatasets2.MaxHeight = (MainActualHeight - 25) * 2;
-                conversionProgress.facilitiesGrid.MaxHeight = (MainActualHeight - 25) * 2;
+                activeDataSets_FlatView.lstActiveDatasets2.MaxHeight = Math.Max(0, (MainActualHeight - 25) * 2);
+                activeDataSets_TreeView.treeView.MaxHeight = Math.Max(0, (MainActualHeight - 25) * 2);
+                activeDataSets_Filtered.lstActiveDatasets2.MaxHeight = Math.Max(0, (MainActualHeight - 25) * 2);
+                conversionProgress.facilitiesGrid.MaxHeight = Math.Max(0, (MainActualHeight - 25) * 2);
             }
         }
 
@@ -156,8 +157,8 @@ namespace Analytics.Components
         /// <summary>
         /// When a new list is assigned, this subscribes to its changes, rebuilds the facility
         /// collections, and picks a view. Ten or fewer loaded datasets show the flat view, eleven
-        /// or more the grouped view. The count uses the list passed in, so a value that is not an
-        /// IList&lt;Dataset&gt; fails at the Where call.
+        /// or more the grouped view. A null list, as a binding may pass on the way to the next one,
+        /// leaves the current collections as they are.
         /// </summary>
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -165,6 +166,8 @@ namespace Analytics.Components
             var items = e.NewValue as IList<Dataset>;
              
             var _this = d as Analytics.Components.ActiveDataSets;
+            if (items == null)
+                return;
             _this.ListenCollectionChanged();
             _this.PopulateInternalCollections();
           
@@ -268,13 +271,19 @@ namespace Analytics.Components
         }
 
         /// <summary>
-        /// Removed datasets are matched to their wrapper by council, region and full facility name.
-        /// A dataset with no location info, or no match, throws inside the try and is skipped
-        /// silently. Only the first match is removed, which is why the collection is expected to
-        /// hold no repeated datasets.
+        /// Added datasets are watched and, as after a reset or a replace, the collections are
+        /// rebuilt. Removed datasets are matched to the wrapper that holds them; one with no
+        /// wrapper (an unloaded dataset) throws inside the try and is skipped.
         /// </summary>
         private void Datasets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.NewItems != null || e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (Dataset ds in e.NewItems ?? new Dataset[0])
+                    ds.PropertyChanged += Dataset_PropertyChanged;
+                PopulateInternalCollections();
+                return;
+            }
             if (e.OldItems != null)
             {
                 foreach (var newItem in e.OldItems)
@@ -284,8 +293,7 @@ namespace Analytics.Components
                         var ds = newItem as Dataset;
                         var col = activeDataSet_Facilities;
                         var item = col
-                            .Where(a => a.Council.CouncilName == ds.FacilityLocationInfo.HFRFacilityInfo.Council && a.Council.Region.RegionName == ds.FacilityLocationInfo.HFRFacilityInfo.Region && 
-                            a.FacilityName == ds.FacilityLocationInfo.HFRFacilityInfo.FacilityFullName)
+                            .Where(a => a.Dataset == ds)
                             .First();
 
                         col.Remove(item);
