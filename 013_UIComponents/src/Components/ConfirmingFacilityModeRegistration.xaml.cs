@@ -75,6 +75,7 @@ namespace UIComponents.Components
         private void DispatcherTimer_Tick(object sender, EventArgs e)
         {
             bool exitWaiting = false;
+            bool failed = false;
             try
             {                
                 // Polls the local service's message store; the timer is stopped while a tick runs
@@ -134,10 +135,10 @@ namespace UIComponents.Components
                                                 "Please contact your system administrator in order to resolve the problem.\n\n" +
                                                 "Specific error description: " + message.Description;
 
-                            // A failure message ends waiting through the catch below, which shows
-                            // the error and hides the window; the timer then stays stopped and
-                            // nothing is posted.
-                            throw new Exception(descripton);
+                            // A failure message ends waiting: the error is shown, the rest of the
+                            // batch is still deleted, and the failure is posted below.
+                            failed = true;
+                            MessageBox.Show(this, descripton, "Error");
                         }
                     }
 
@@ -148,9 +149,9 @@ namespace UIComponents.Components
                         if (!backgroundWorker.IsBusy)
                         {
                             btnCancel.IsEnabled = false;
-                            // true reports completion; Cancel passes false through the same
-                            // request.
-                            backgroundWorker.RunWorkerAsync(true);
+                            // true reports completion; a failure, like Cancel, passes false
+                            // through the same request.
+                            backgroundWorker.RunWorkerAsync(!failed);
                             dispatcherTimer.Stop();
                         }
                     }
