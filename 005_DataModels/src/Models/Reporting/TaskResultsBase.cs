@@ -34,8 +34,8 @@ namespace DataModels.Models.Reporting
         public DateTime DateReceived { get; set; }
 
         /// <summary>
-        /// Unique index: at most one result row may point at a given sync record, while several
-        /// rows may leave it null.
+        /// Unique index: at most one result row may point at a given sync record. The migrated
+        /// column (OrganizeRoutineTasks) takes no null, and the report loaders read its value.
         /// </summary>
         [DataMember]
         [Index(IsUnique=true)]
